@@ -1,0 +1,12 @@
+namespace DalriVex.FlatArmy
+{
+    /// <summary>
+    /// Kind of key used to open a chest.
+    /// </summary>
+    public enum KeyType
+    {
+        Free,
+        Promotional,
+        Gold
+    }
+}

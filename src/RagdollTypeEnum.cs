@@ -1,0 +1,18 @@
+namespace DalriVex.FlatArmy
+{
+    #region using
+
+    #endregion
+
+    /// <summary>
+    /// How a body behaves when it turns into a ragdoll.
+    /// </summary>
+    public enum RagdollTypeEnum
+    {
+        Default,
+        RocketHead,
+        Decapitation,
+        WeakBones,
+        Beef
+    }
+}

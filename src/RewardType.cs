@@ -1,0 +1,14 @@
+namespace DalriVex.FlatArmy
+{
+    /// <summary>
+    /// What a reward grants.
+    /// </summary>
+    public enum RewardType
+    {
+        PlayerCurrency,
+        PlayerWeapon,
+        PlayerArmor,
+        StuffPremium,
+        PlayerInventoryItem,
+    }
+}

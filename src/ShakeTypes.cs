@@ -1,0 +1,12 @@
+namespace DalriVex.FlatArmy
+{
+    /// <summary>
+    /// Kind of camera shake.
+    /// </summary>
+    public enum ShakeTypes
+    {
+        Recoil,
+        Explosion,
+        SniperRecoil,
+    }
+}
