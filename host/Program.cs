@@ -1,0 +1,1 @@
+namespace FlatArmy.Host { public static class Program { public static void Main(string[] args) { } } }
