@@ -4,7 +4,6 @@ namespace DalriVex.FlatArmy
 	using System.Collections.Generic;
 	using UnityEngine.UI;
 	using UnityEngine;
-	using Rotorz.Tile;
 	using System.Linq;
 	using DalriVex.FSM;
 	using DalriVex.Center;

@@ -2,7 +2,6 @@ namespace DalriVex.FlatArmy
 {
 	using UnityEngine.UI;
 	using UnityEngine;
-	using Rotorz.Tile;
 
 	public class CanvasGetScale : MonoBehaviour
 	{

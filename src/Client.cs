@@ -489,7 +489,7 @@ namespace DalriVex.FlatArmy
                     {
                         GameRoom.BonusTypeEnum bonus = (GameRoom.BonusTypeEnum) ((byte) data[(byte) 1]);
                         Vector2 pos = (Vector2) data[(byte) 2];
-                        base.CurrentRoom.OnBonusSpawn(bonus, pos);
+                        this.CurrentRoom.OnBonusSpawn(bonus, pos);
                     }
                 }
             }

@@ -1,19 +1,8 @@
 using UnityEngine;
-using DalriVex.Utilities;
 using DalriVex.FlatArmy;
 
 namespace DalriVex.FlatArmy
 {
-    /// <summary>
-    /// Presets turned into power, swing count and speeds by ShakeInfo.
-    /// </summary>
-    public enum ShakeTypes
-    {
-        Recoil,
-        Explosion,
-        SniperRecoil,
-    }
-
     /// <summary>
     /// Power is the offset radius in world units. The velocities are units per second, used with
     /// MoveTowards.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DalriVex.Utilities;
 using DalriVex.FSM;
 
 namespace DalriVex.FlatArmy

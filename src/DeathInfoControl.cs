@@ -2,7 +2,6 @@ namespace DalriVex.FlatArmy
 {
 	using UnityEngine.UI;
 	using UnityEngine;
-	using Rotorz.Tile;
 
 	/// <summary>
 	/// Fades the death panel in or out whenever the weapon-select panel state flips.

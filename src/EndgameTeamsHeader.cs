@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UniLinq;
 using DalriVex.FSM;
-using DalriVex.Utilities;
 using DalriVex.FlatArmy;
 
 namespace DalriVex.FlatArmy

@@ -1,5 +1,4 @@
 using System;
-using DalriVex.FlatArmy.Managers;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -5,19 +5,16 @@ using ExitGames.Client.Photon.LoadBalancing;
 
 using DalriVex.Center;
 using DalriVex.FSM;
-using DalriVex.IO;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 using UnityEngine.Events;
 
-using ItemVariant = GameItemInfo.ItemVariant;
-using SlotTypeEnum = DeviceItemInfo.SlotTypeEnum;
 
 namespace DalriVex.FlatArmy
 {
-  using Promo = SGPromo;
+  using Promo = DalriVex.Center.SGPromo;
 
   /// <summary>
   /// Hangar state of the main menu: picks the panel to show, handles menu and shop buttons, and
@@ -176,7 +173,7 @@ namespace DalriVex.FlatArmy
 
       // Server settings are refreshed here without a reload; a server version above 1 then sends
       // Service to LoadFailedState.
-      LoadDataState.UpdateServerSettings(isNeedToReload: false);
+      LoadDataState.UpdateServerSettings(force: false);
 
       if (CharacterData.Instance.NeedShowCheaterMessage)
       {

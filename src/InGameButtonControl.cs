@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-using DalriVex.DI;
 using DalriVex.FSM;
 
 namespace DalriVex.FlatArmy

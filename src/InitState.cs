@@ -2,8 +2,6 @@ using DalriVex.FSM;
 
 using UnityEngine;
 
-using ItemVariant = GameItemInfo.ItemVariant;
-using SlotTypeEnum = DeviceItemInfo.SlotTypeEnum;
 
 namespace DalriVex.FlatArmy
 {

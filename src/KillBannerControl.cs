@@ -4,7 +4,6 @@ namespace DalriVex.FlatArmy
 	using System.Collections.Generic;
 	using UnityEngine.UI;
 	using UnityEngine;
-	using Rotorz.Tile;
 
 	/// <summary>
 	/// Queues kill-streak and special-kill banners, with sound, and shows them one after another.

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-using DalriVex.DI;
 using DalriVex.FSM;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UniLinq;
 using ExitGames.Client.Photon.LoadBalancing;
-using DalriVex.FlatArmy.UI;
 
 namespace DalriVex.FlatArmy
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-using GPGSystem;
 using Prime31;
 
 using DalriVex.Center;

@@ -2,12 +2,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using FullInspector;
 using DalriVex.Center;
-using DalriVex.FlatArmy.EventHandlers;
-using DalriVex.FlatArmy.Null;
 using UnityEngine;
-using DalriVex.UI;
 using UnityEngine.Advertisements;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
@@ -261,7 +257,7 @@ namespace DalriVex.FlatArmy
 
             if (gameType.GivesExp)
             {
-                var averageScore = stat.players.Average(o => o.realScore);
+                var averageScore = (float)stat.players.Average(o => o.realScore);
                 var mod = 1f;
 
                 if (averageScore > 0)
@@ -305,12 +301,12 @@ namespace DalriVex.FlatArmy
                 if (myPlayers.Count > 0)
                 {
                     myAverageElo = myPlayers.Average(o => o.elo ?? stat.roomElo);
-                    myAverage = myPlayers.Average(o => o.realScore);
+                    myAverage = (float)myPlayers.Average(o => o.realScore);
                 }
                 if (enemyPlayers.Count > 0)
                 {
                     enemyAverageElo = enemyPlayers.Average(o => o.elo ?? stat.roomElo);
-                    enemyAverage = enemyPlayers.Average(o => o.realScore);
+                    enemyAverage = (float)enemyPlayers.Average(o => o.realScore);
                 }
 
                 var advantage = myAverage - enemyAverage;
@@ -464,7 +460,7 @@ namespace DalriVex.FlatArmy
             {
                 InventoryItems.Add(new InventoryItem(item.Rarity, item.ItemType, item.ItemSubtype){ Amount = item.Amount });
             }
-            Main.Send("rebuild_craft");
+            Main.Send("rebuild_craft", null);
         }
 
 

@@ -3,7 +3,6 @@ using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.LoadBalancing;
 using Common;
 using DalriVex.FSM;
-using DalriVex.SequenceUiManager;
 
 namespace DalriVex.FlatArmy
 {

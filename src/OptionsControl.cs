@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Prime31;
-using SQLite4Unity3d;
 using DalriVex.Center;
 using DalriVex.FSM;
 using UnityEngine;

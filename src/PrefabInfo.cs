@@ -10,9 +10,9 @@ namespace DalriVex.FlatArmy
 	{
 		public Animation Animator;
 
-		public SkinnedMeshRenderer[] BodySkinRenderers;
+		public System.Collections.Generic.List<SkinnedMeshRenderer> BodySkinRenderers;
 
-		public Jetpack[] Jetpacks;
+		public System.Collections.Generic.List<Jetpack> Jetpacks;
 		public GameObject RespawnEffect;
 
 		public EffectHolder[] Effects;

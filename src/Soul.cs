@@ -1,6 +1,5 @@
 using System;
 using ExitGames.Client.Photon.LoadBalancing;
-using DalriVex.Framework;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -1,7 +1,6 @@
 using DalriVex;
 using DalriVex.FlatArmy;
 using DalriVex.FSM;
-using DalriVex.Input;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -76,7 +76,7 @@ namespace DalriVex.Center {
         #region BUILD_URL
 
         private string BuildUrl(string url) {
-            return DOMAIN_URL + "/api" + url;
+            return (System.Environment.GetEnvironmentVariable("FLATARMY_SERVER") ?? DOMAIN_URL).TrimEnd('/') + "/api" + url;
         }
 
         #endregion

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Diagnostics;
+using Stopwatch = System.Diagnostics.Stopwatch;
 using System;
 using UnityEngine;
 using System.Linq;

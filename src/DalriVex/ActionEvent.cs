@@ -1,0 +1,5 @@
+// Parameterless listener that BaseBindableBehaviour wraps into a DZEvent.
+namespace DalriVex
+{
+    public delegate void ActionEvent();
+}

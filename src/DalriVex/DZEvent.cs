@@ -1,0 +1,5 @@
+// Listener of an EventManager event.
+namespace DalriVex
+{
+    public delegate void DZEvent(DalriVex.FSM.ZEventArgs args);
+}

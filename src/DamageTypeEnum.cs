@@ -1,0 +1,21 @@
+namespace DalriVex.FlatArmy
+{
+    // How a hit was dealt; weapons take it from the stuff data's "mech" number. 255 is not a type: Create reads it as "any".
+    public enum DamageTypeEnum : byte
+    {
+        None,
+        Rifle,
+        Shotgun,
+        Sniper,
+        Launcher,
+        Melee,
+        HandGrenade,
+        Claw,
+        LandMine,
+        Healthkit,
+        Accident,
+        Shot,
+        NovaStrikeOrExplosiveBelt,
+        AssaultRifle = Rifle,
+    }
+}

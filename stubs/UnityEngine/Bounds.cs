@@ -1,0 +1,65 @@
+// Stand-in for UnityEngine.Bounds: an axis-aligned box.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Bounds
+    {
+        Vector3 m_Center;
+        Vector3 m_Extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            m_Center = center;
+            m_Extents = size * 0.5f;
+        }
+
+        public Vector3 center
+        {
+            get { return m_Center; }
+            set { m_Center = value; }
+        }
+
+        public Vector3 size
+        {
+            get { return m_Extents * 2f; }
+            set { m_Extents = value * 0.5f; }
+        }
+
+        public Vector3 extents
+        {
+            get { return m_Extents; }
+            set { m_Extents = value; }
+        }
+
+        public Vector3 min
+        {
+            get { return m_Center - m_Extents; }
+        }
+
+        public Vector3 max
+        {
+            get { return m_Center + m_Extents; }
+        }
+
+        public bool Contains(Vector3 point)
+        {
+            Vector3 a = min, b = max;
+            return point.x >= a.x && point.y >= a.y && point.z >= a.z && point.x <= b.x && point.y <= b.y && point.z <= b.z;
+        }
+
+        public bool Intersects(Bounds other)
+        {
+            Vector3 a = min, b = max, c = other.min, d = other.max;
+            return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z;
+        }
+
+        public void Encapsulate(Vector3 point)
+        {
+            Vector3 a = Vector3.Min(min, point), b = Vector3.Max(max, point);
+            m_Center = (a + b) * 0.5f;
+            m_Extents = (b - a) * 0.5f;
+        }
+    }
+}

@@ -1,0 +1,205 @@
+// Stand-in for UnityEngine.Coroutine and the yield instructions: a routine stepped by the frame loop.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction
+    {
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+
+        public WaitForSeconds(float seconds)
+        {
+            this.seconds = seconds;
+        }
+    }
+
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        readonly float until;
+
+        public WaitForSecondsRealtime(float time)
+        {
+            until = Time.realtimeSinceStartup + time;
+        }
+
+        public override bool keepWaiting
+        {
+            get { return Time.realtimeSinceStartup < until; }
+        }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction
+    {
+    }
+
+    public sealed class WaitForFixedUpdate : YieldInstruction
+    {
+    }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+
+        public object Current
+        {
+            get { return null; }
+        }
+
+        public bool MoveNext()
+        {
+            return keepWaiting;
+        }
+
+        public virtual void Reset()
+        {
+        }
+    }
+
+    public class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+
+        public WaitUntil(Func<bool> predicate)
+        {
+            this.predicate = predicate;
+        }
+
+        public override bool keepWaiting
+        {
+            get { return !predicate(); }
+        }
+    }
+
+    public class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+
+        public WaitWhile(Func<bool> predicate)
+        {
+            this.predicate = predicate;
+        }
+
+        public override bool keepWaiting
+        {
+            get { return predicate(); }
+        }
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal enum Phase
+        {
+            Now,
+            Update,
+            Fixed,
+            EndOfFrame
+        }
+
+        readonly MonoBehaviour owner;
+        readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal readonly IEnumerator Root;
+        internal readonly string MethodName;
+        Phase waitPhase;
+        float waitUntil;
+        Coroutine waitFor;
+        int stamp;
+        internal bool done;
+
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            this.owner = owner;
+            Root = routine;
+            MethodName = MethodOf(routine);
+            stack.Push(routine);
+        }
+
+        static string MethodOf(IEnumerator routine)
+        {
+            string n = routine.GetType().Name;
+            int a = n.IndexOf('<'), b = n.IndexOf('>');
+            return a >= 0 && b > a ? n.Substring(a + 1, b - a - 1) : n;
+        }
+
+        internal void Stop()
+        {
+            done = true;
+            owner.coroutines.Remove(this);
+        }
+
+        internal void Step(Phase phase)
+        {
+            if (done)
+                return;
+            if (phase != Phase.Now)
+            {
+                if (phase != waitPhase)
+                    return;
+                if (waitFor != null && !waitFor.done)
+                    return;
+                if (waitPhase == Phase.Update && (Time.time < waitUntil || Time.frameCount <= stamp))
+                    return;
+                if (waitPhase == Phase.Fixed && EngineLoop.fixedSteps <= stamp)
+                    return;
+            }
+            waitFor = null;
+            waitUntil = 0f;
+            while (true)
+            {
+                IEnumerator top = stack.Peek();
+                bool more;
+                try
+                {
+                    more = top.MoveNext();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    Stop();
+                    return;
+                }
+                if (done)
+                    return;
+                if (!more)
+                {
+                    stack.Pop();
+                    if (stack.Count == 0)
+                    {
+                        Stop();
+                        return;
+                    }
+                    continue;
+                }
+                object y = top.Current;
+                if (y is IEnumerator nested)
+                {
+                    stack.Push(nested);
+                    continue;
+                }
+                if (y is Coroutine other)
+                {
+                    waitFor = other;
+                    waitPhase = Phase.Update;
+                }
+                else if (y is WaitForSeconds ws)
+                {
+                    waitUntil = Time.time + ws.seconds;
+                    waitPhase = Phase.Update;
+                }
+                else if (y is WaitForFixedUpdate)
+                    waitPhase = Phase.Fixed;
+                else if (y is WaitForEndOfFrame)
+                    waitPhase = Phase.EndOfFrame;
+                else
+                    waitPhase = Phase.Update;
+                stamp = waitPhase == Phase.Fixed ? EngineLoop.fixedSteps : Time.frameCount;
+                return;
+            }
+        }
+    }
+}
