@@ -64,7 +64,7 @@ namespace DalriVex.FlatArmy
             Init();
             if (Alive)
             {
-                UpdateAvatarWeapons();
+                UpdateAvatarWeapons(null);
                 AttachedAvatar.RagdollEnable(false, RagdollTypeEnum.Default);
             }
         }
@@ -303,7 +303,7 @@ namespace DalriVex.FlatArmy
                 CurrentRoom.Bonuses.Remove(bonus);
                 switch (bt)
                 {
-                    case GameRoom.BonusTypeEnum.HP:
+                    case GameRoom.BonusTypeEnum.Medkit:
                     case GameRoom.BonusTypeEnum.Regeneration:
                         if (bt == GameRoom.BonusTypeEnum.Regeneration)
                         {

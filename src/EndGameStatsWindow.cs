@@ -51,7 +51,7 @@ namespace DalriVex.FlatArmy
 					new [] { "yes", "no" }) });
 		}
 
-		private void MessageBoxClosed(ZEventArgs args)
+		private void MessageBoxClosed(FSM.ZEventArgs args)
 		{
 			// The message box is shared, so only closes of the report dialog are handled.
 			if (args.Args[0].ToString() != "ask_report")

@@ -229,7 +229,7 @@ namespace DalriVex.FlatArmy
             if (collider.tag == "bonus")
             {
                 GameRoom.BonusTypeEnum bonusType = collider.GetComponent<MapPickupBonus>().bonusType;
-                if (bonusType == GameRoom.BonusTypeEnum.HealthPack || bonusType == GameRoom.BonusTypeEnum.Regeneration)
+                if (bonusType == GameRoom.BonusTypeEnum.Medkit || bonusType == GameRoom.BonusTypeEnum.Regeneration)
                 {
                     switch (bonusType)
                     {

@@ -16,12 +16,13 @@ namespace DalriVex.FlatArmy
 
         public static IEnumerable<T> GetEnumValues<T>()
         {
-            return Enum.GetValues(typeof(T)).Cast<T>();
+            return Enum.GetValues(typeof(T)).Cast<T>().Distinct();
         }
 
         public static WeaponSlotEnum[] GetActualWeaponSlots()
         {
-            return (WeaponSlotEnum[])Enum.GetValues(typeof(WeaponSlotEnum));
+            // The slots a player carries items in; the explosive belt comes from a perk, not from an item.
+            return new[] { WeaponSlotEnum.Primary, WeaponSlotEnum.Melee, WeaponSlotEnum.Grenade };
         }
 
         /// <summary>

@@ -20,8 +20,8 @@ namespace DalriVex.FlatArmy
       Debug.Log("--------- INIT ---------");
 
       L.Init();
-      // The three parts must be joined in this order to build LoadDataState.p0.
-      LoadDataState.p0 = HangarState.p1 + RegistrationState.p2 + TutorialCombatState.p3;
+      // The three parts are joined in this order to build the cache IV, LoadDataState.VIKey.
+      LoadDataState.VIKey = HangarState.p1 + RegistrationState.KeyPart + TutorialCombatState.p3;
 
       Main.Instance.Data.Set("current_selected_item", null);
       Main.Instance.Data.Set("close_scene_loader_fader", false);

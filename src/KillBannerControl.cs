@@ -91,7 +91,7 @@ namespace DalriVex.FlatArmy
 				nickname.text = name;
 		}
 
-		private void OnChangeSeries(ZEventArgs args)
+		private void OnChangeSeries(FSM.ZEventArgs args)
 		{
 			// Streak counts start at 1, so a streak of 1 uses element 0. A streak longer than the
 			// list goes out of range.
@@ -101,7 +101,7 @@ namespace DalriVex.FlatArmy
 			CreateKillEvent(einfo, (string)args.Args[1]);
 		}
 
-		private void OnShowCombatKillEvent(ZEventArgs args)
+		private void OnShowCombatKillEvent(FSM.ZEventArgs args)
 		{
 			var eventEnum = (CombatEventEnum) (int) args.Args[0];
 			// An unknown type gives a default EventInfo with no image or sound, so nothing is

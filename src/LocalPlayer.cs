@@ -234,7 +234,7 @@ namespace DalriVex.FlatArmy
                 var mapPickupBonus = collider.GetComponent<MapPickupBonus>();
                 var type = mapPickupBonus.bonusType;
                 CurrentRoom.Bonuses.Remove(mapPickupBonus);
-                if (type == GameRoom.BonusTypeEnum.Health || type == GameRoom.BonusTypeEnum.Regeneration)
+                if (type == GameRoom.BonusTypeEnum.Medkit || type == GameRoom.BonusTypeEnum.Regeneration)
                 {
                     if (type == GameRoom.BonusTypeEnum.Regeneration)
                     {

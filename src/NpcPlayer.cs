@@ -1,7 +1,6 @@
 using ExitGames.Client.Photon.LoadBalancing;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.LoadBalancing;
-using Common;
 using DalriVex.FSM;
 
 namespace DalriVex.FlatArmy
@@ -54,7 +53,7 @@ namespace DalriVex.FlatArmy
             CacheProperties();
         }
 
-        public override Common.EndGamePlayerStat GetStats()
+        public override EndGamePlayerStat GetStats()
         {
             EndGamePlayerStat stat = base.GetStats();
             stat.isBot = true;

@@ -108,7 +108,7 @@ namespace DalriVex.FlatArmy
         /// The first argument may be a single reward or a collection of rewards; anything else adds
         /// nothing.
         /// </summary>
-        private void GetRewardsData(ZEventArgs args)
+        private void GetRewardsData(FSM.ZEventArgs args)
         {
             var list = new List<IRewardItem>();
             var argObject = args.Args[0];

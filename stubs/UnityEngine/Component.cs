@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Component and Behaviour: the parts attached to a GameObject.
-using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -39,24 +37,9 @@ namespace UnityEngine
             return go.tag == tag;
         }
 
-        public Component GetComponent(Type type)
-        {
-            return go.GetComponent(type);
-        }
-
         public T GetComponent<T>()
         {
             return go.GetComponent<T>();
-        }
-
-        public Component GetComponent(string type)
-        {
-            return go.GetComponent(type);
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            return go.GetComponents(type);
         }
 
         public T[] GetComponents<T>()
@@ -64,34 +47,9 @@ namespace UnityEngine
             return go.GetComponents<T>();
         }
 
-        public void GetComponents<T>(List<T> results)
-        {
-            go.GetComponents(results);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return go.GetComponentInChildren(type);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            return go.GetComponentInChildren(type, includeInactive);
-        }
-
         public T GetComponentInChildren<T>()
         {
             return go.GetComponentInChildren<T>();
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return go.GetComponentInChildren<T>(includeInactive);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            return go.GetComponentsInChildren(type, includeInactive);
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -104,44 +62,14 @@ namespace UnityEngine
             return go.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            go.GetComponentsInChildren(includeInactive, results);
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            return go.GetComponentInParent(type);
-        }
-
         public T GetComponentInParent<T>()
         {
             return go.GetComponentInParent<T>();
         }
 
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
+        public T[] GetComponentsInParent<T>()
         {
-            return go.GetComponentsInParent(type, includeInactive);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            return go.GetComponentsInParent<T>(includeInactive);
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            go.SendMessage(methodName, value, options);
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            go.SendMessage(methodName, null, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            go.BroadcastMessage(methodName, parameter, options);
+            return go.GetComponentsInParent<T>();
         }
     }
 

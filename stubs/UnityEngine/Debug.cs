@@ -11,15 +11,13 @@ namespace UnityEngine
         {
             string text = message == null ? "Null" : message.ToString();
             Console.WriteLine((type == LogType.Log ? "" : type + ": ") + text);
-            Application.RaiseLog(text, "", type);
+            if (message is Exception e)
+                Application.RaiseLog(e.GetType().Name + ": " + e.Message, e.StackTrace ?? "", type);
+            else
+                Application.RaiseLog(text, "", type);
         }
 
         public static void Log(object message)
-        {
-            Write(LogType.Log, message);
-        }
-
-        public static void Log(object message, Object context)
         {
             Write(LogType.Log, message);
         }
@@ -34,22 +32,12 @@ namespace UnityEngine
             Write(LogType.Warning, message);
         }
 
-        public static void LogWarning(object message, Object context)
-        {
-            Write(LogType.Warning, message);
-        }
-
         public static void LogWarningFormat(string format, params object[] args)
         {
             Write(LogType.Warning, string.Format(format, args));
         }
 
         public static void LogError(object message)
-        {
-            Write(LogType.Error, message);
-        }
-
-        public static void LogError(object message, Object context)
         {
             Write(LogType.Error, message);
         }
@@ -64,28 +52,7 @@ namespace UnityEngine
             Write(LogType.Exception, exception);
         }
 
-        public static void LogException(Exception exception, Object context)
-        {
-            Write(LogType.Exception, exception);
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true)
-        {
-        }
-
-        public static void Break()
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f)
         {
         }
     }

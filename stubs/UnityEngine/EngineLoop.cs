@@ -117,28 +117,6 @@ namespace UnityEngine
             return null;
         }
 
-        internal static bool HasMethod(Behaviour b, string name)
-        {
-            return Find(b.GetType(), name, false) != null;
-        }
-
-        internal static object Invoke(Behaviour b, string name, object arg)
-        {
-            MethodInfo m = Find(b.GetType(), name, true);
-            if (m == null)
-                return null;
-            object[] args = m.GetParameters().Length == 0 ? null : new[] { arg };
-            try
-            {
-                return m.Invoke(b, args);
-            }
-            catch (TargetInvocationException e)
-            {
-                Debug.LogException(e.InnerException);
-                return null;
-            }
-        }
-
         internal static bool Call(Behaviour b, string name, object arg, bool withArg)
         {
             MethodInfo m = Find(b.GetType(), name, withArg);
@@ -160,16 +138,6 @@ namespace UnityEngine
             return true;
         }
 
-        /// Sends a message to every live behaviour of the scene (OnApplicationPause, OnApplicationQuit...).
-        internal static void CallAll(string name, object arg)
-        {
-            foreach (Behaviour b in behaviours.ToArray())
-            {
-                if (b.live)
-                    Call(b, name, arg, true);
-            }
-        }
-
         public static void RunFrame(float deltaTime)
         {
             Time.BeginFrame(deltaTime);
@@ -179,12 +147,12 @@ namespace UnityEngine
             {
                 fixedAccum -= Time.fixedDeltaTime;
                 fixedSteps++;
-                Time.BeginFixed();
+                Time.SetFixed(true);
                 Phase("FixedUpdate");
                 if (FixedStep != null)
                     FixedStep();
                 StepCoroutines(Coroutine.Phase.Fixed);
-                Time.EndFixed();
+                Time.SetFixed(false);
             }
             foreach (Behaviour b in behaviours.ToArray())
             {
@@ -296,7 +264,7 @@ namespace UnityEngine
             c.destroyed = true;
         }
 
-        /// Unloads the scene: destroys every root object not kept by DontDestroyOnLoad.
+        // Unloads the scene: destroys every root object not kept by DontDestroyOnLoad.
         internal static void UnloadScene()
         {
             foreach (GameObject go in objects.ToArray())

@@ -1,7 +1,6 @@
-// Stand-in for UnityEngine.GameObject: components, activation, tags, layers, Find.
+// Stand-in for UnityEngine.GameObject: components, activation, tag, layer, messages.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -27,12 +26,6 @@ namespace UnityEngine
             trans = new Transform();
             Attach(trans);
             EngineLoop.Register(this);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components)
-                AddComponent(t);
         }
 
         public Transform transform
@@ -65,13 +58,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isStatic { get; set; }
-
-        public Scene scene
-        {
-            get { return SceneManager.GetActiveScene(); }
-        }
-
         public void SetActive(bool value)
         {
             if (active == value)
@@ -93,11 +79,6 @@ namespace UnityEngine
             components.Add(c);
         }
 
-        internal void ReplaceTransform(Transform t)
-        {
-            trans = t;
-        }
-
         public T AddComponent<T>() where T : Component
         {
             return (T)AddComponent(typeof(T));
@@ -115,11 +96,8 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                {
-                    if (r != null && GetComponent(r) == null)
-                        AddComponent(r);
-                }
+                if (GetComponent(req.m_Type0) == null)
+                    AddComponent(req.m_Type0);
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             Attach(c);
@@ -142,113 +120,49 @@ namespace UnityEngine
             return (T)(object)GetComponent(typeof(T));
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-            {
-                if (c.GetType().Name == type)
-                    return c;
-            }
-            return null;
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> list = new List<Component>();
-            Collect(type, list, false, true);
-            return list.ToArray();
-        }
-
         public T[] GetComponents<T>()
         {
-            return Cast<T>(GetComponents(typeof(T)));
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            Component[] all = GetComponentsInChildren(type, includeInactive);
-            return all.Length > 0 ? all[0] : null;
+            return Collect<T>(false, true);
         }
 
         public T GetComponentInChildren<T>()
         {
-            return (T)(object)GetComponentInChildren(typeof(T), false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            List<Component> list = new List<Component>();
-            Collect(type, list, true, includeInactive);
-            return list.ToArray();
+            T[] all = Collect<T>(true, false);
+            return all.Length > 0 ? all[0] : default(T);
         }
 
         public T[] GetComponentsInChildren<T>()
         {
-            return GetComponentsInChildren<T>(false);
+            return Collect<T>(true, false);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
-            return Cast<T>(GetComponentsInChildren(typeof(T), includeInactive));
-        }
-
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = trans; t != null; t = t.parentInternal)
-            {
-                if (!t.gameObject.activeInHierarchy && !isAsset)
-                    continue;
-                Component c = t.gameObject.GetComponent(type);
-                if (c != null)
-                    return c;
-            }
-            return null;
+            return Collect<T>(true, includeInactive);
         }
 
         public T GetComponentInParent<T>()
         {
-            return (T)(object)GetComponentInParent(typeof(T));
+            T[] all = GetComponentsInParent<T>();
+            return all.Length > 0 ? all[0] : default(T);
         }
 
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
+        public T[] GetComponentsInParent<T>()
         {
             List<Component> list = new List<Component>();
             for (Transform t = trans; t != null; t = t.parentInternal)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy || isAsset)
-                    t.gameObject.Collect(type, list, false, true);
-            }
-            return list.ToArray();
+                t.gameObject.Collect(typeof(T), list, false, false);
+            return Cast<T>(list);
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+        T[] Collect<T>(bool children, bool includeInactive)
         {
-            return Cast<T>(GetComponentsInParent(typeof(T), includeInactive));
+            List<Component> list = new List<Component>();
+            Collect(typeof(T), list, children, includeInactive);
+            return Cast<T>(list);
         }
 
-        internal void Collect(Type type, List<Component> list, bool children, bool includeInactive)
+        void Collect(Type type, List<Component> list, bool children, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy && !isAsset)
                 return;
@@ -263,20 +177,15 @@ namespace UnityEngine
                 child.gameObject.Collect(type, list, true, includeInactive);
         }
 
-        static T[] Cast<T>(Component[] all)
+        static T[] Cast<T>(List<Component> all)
         {
-            T[] result = new T[all.Length];
-            for (int i = 0; i < all.Length; i++)
+            T[] result = new T[all.Count];
+            for (int i = 0; i < all.Count; i++)
                 result[i] = (T)(object)all[i];
             return result;
         }
 
-        public bool CompareTag(string tag)
-        {
-            return this.tag == tag;
-        }
-
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool found = false;
             foreach (Component c in components.ToArray())
@@ -286,63 +195,6 @@ namespace UnityEngine
             }
             if (!found && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            SendMessage(methodName, null, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-            foreach (Transform child in trans.children.ToArray())
-                child.gameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject go in EngineLoop.AllObjects())
-            {
-                if (!go.activeInHierarchy)
-                    continue;
-                if (name.Contains("/"))
-                {
-                    string path = name.TrimStart('/');
-                    string[] parts = path.Split('/');
-                    if (go.transform.parentInternal == null && go.name == parts[0])
-                    {
-                        Transform t = parts.Length == 1 ? go.transform : go.transform.Find(path.Substring(parts[0].Length + 1));
-                        if (t != null && t.gameObject.activeInHierarchy)
-                            return t.gameObject;
-                    }
-                }
-                else if (go.name == name)
-                    return go;
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            GameObject[] all = FindGameObjectsWithTag(tag);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> list = new List<GameObject>();
-            foreach (GameObject go in EngineLoop.AllObjects())
-            {
-                if (go.activeInHierarchy && go.tag == tag)
-                    list.Add(go);
-            }
-            return list.ToArray();
         }
     }
 

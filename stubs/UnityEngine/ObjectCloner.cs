@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     static class ObjectCloner
     {
-        internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
             if (ReferenceEquals(original, null) || original.destroyed)
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -43,25 +43,15 @@ namespace UnityEngine
             }
             root.name = source.name + "(Clone)";
             Transform t = root.transform;
-            if (position.HasValue)
+            if (parent != null)
             {
-                t.parentInternal = parent;
-                if (parent != null)
-                    parent.children.Add(t);
-                t.position = position.Value;
-                t.rotation = rotation.Value;
-            }
-            else if (parent != null)
-            {
-                Vector3 pos = t.localPosition;
-                Quaternion rot = t.localRotation;
                 t.parentInternal = parent;
                 parent.children.Add(t);
-                if (worldSpace)
-                {
-                    t.position = pos;
-                    t.rotation = rot;
-                }
+            }
+            if (position.HasValue)
+            {
+                t.position = position.Value;
+                t.rotation = rotation.Value;
             }
             if (!wasSuspended)
                 EngineLoop.RefreshTree(t);

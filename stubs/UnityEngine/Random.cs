@@ -10,11 +10,6 @@ namespace UnityEngine
             set { rng = new System.Random(value); }
         }
 
-        public static void InitState(int seed)
-        {
-            rng = new System.Random(seed);
-        }
-
         public static float value
         {
             get { return (float)rng.NextDouble(); }
@@ -40,25 +35,21 @@ namespace UnityEngine
             }
         }
 
-        public static Vector3 onUnitSphere
+        public static Color ColorHSV()
         {
-            get
+            float h = value * 6f, v = value, sat = value;
+            int sector = (int)h % 6;
+            float f = h - (int)h;
+            float p = v * (1f - sat), q = v * (1f - sat * f), t = v * (1f - sat * (1f - f));
+            switch (sector)
             {
-                float z = Range(-1f, 1f);
-                float angle = value * Mathf.PI * 2f;
-                float r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(Mathf.Cos(angle) * r, Mathf.Sin(angle) * r, z);
+                case 0: return new Color(v, t, p);
+                case 1: return new Color(q, v, p);
+                case 2: return new Color(p, v, t);
+                case 3: return new Color(p, q, v);
+                case 4: return new Color(t, p, v);
+                default: return new Color(v, p, q);
             }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); }
-        }
-
-        public static Quaternion rotation
-        {
-            get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); }
         }
     }
 }

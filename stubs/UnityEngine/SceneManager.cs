@@ -25,11 +25,6 @@ namespace UnityEngine.SceneManagement
             get { return sceneName; }
         }
 
-        public bool isLoaded
-        {
-            get { return true; }
-        }
-
         public bool IsValid()
         {
             return index >= 0;
@@ -60,7 +55,6 @@ namespace UnityEngine.SceneManagement
     {
         static Scene active = new Scene { index = 0, sceneName = "Scene0" };
         static Scene? pending;
-        static LoadSceneMode pendingMode;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
@@ -71,30 +65,7 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(int sceneBuildIndex)
         {
-            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
             pending = new Scene { index = sceneBuildIndex, sceneName = "Scene" + sceneBuildIndex };
-            pendingMode = mode;
-        }
-
-        public static void LoadScene(string sceneName)
-        {
-            LoadScene(sceneName, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            pending = new Scene { index = NameToIndex(sceneName), sceneName = sceneName };
-            pendingMode = mode;
-        }
-
-        static int NameToIndex(string sceneName)
-        {
-            int i;
-            return sceneName.StartsWith("Scene") && int.TryParse(sceneName.Substring(5), out i) ? i : Math.Abs(sceneName.GetHashCode() % 1000) + 1000;
         }
 
         internal static void ProcessPending()
@@ -103,14 +74,11 @@ namespace UnityEngine.SceneManagement
                 return;
             Scene s = pending.Value;
             pending = null;
-            if (pendingMode == LoadSceneMode.Single)
-            {
-                EngineLoop.UnloadScene();
-                active = s;
-                Time.LevelLoaded();
-            }
+            EngineLoop.UnloadScene();
+            active = s;
+            Time.LevelLoaded();
             if (sceneLoaded != null)
-                sceneLoaded(s, pendingMode);
+                sceneLoaded(s, LoadSceneMode.Single);
         }
 
         internal static void Reset()

@@ -97,22 +97,12 @@ namespace UnityEngine
             get { return done ? err : null; }
         }
 
-        public byte[] bytes
-        {
-            get { return done ? data : new byte[0]; }
-        }
-
         public string text
         {
             get { return done ? new UTF8Encoding(false).GetString(data).TrimStart('\uFEFF') : ""; }
         }
 
-        // Images are art: a blank placeholder texture.
-        public Texture2D texture
-        {
-            get { return new Texture2D(1, 1); }
-        }
-
+        // Images are art: the texture stays a blank placeholder.
         public void LoadImageIntoTexture(Texture2D tex)
         {
         }

@@ -21,18 +21,6 @@ namespace UnityEngine.Advertisements
         public static bool TestVideoReady;
         public static ShowResult TestShowResult = ShowResult.Skipped;
 
-        public static bool isInitialized { get; private set; }
-
-        public static void Initialize(string gameId, bool testMode = false)
-        {
-            isInitialized = true;
-        }
-
-        public static bool IsReady()
-        {
-            return IsReady(null);
-        }
-
         public static bool IsReady(string placementId)
         {
             return TestVideoReady;

@@ -32,6 +32,8 @@ namespace UnityEngine
         public AudioRolloffMode rolloffMode;
         public float minDistance = 1f;
         public float maxDistance = 500f;
+        public bool playOnAwake = true;
+        public bool ignoreListenerVolume;
 
         public bool isPlaying
         {
@@ -41,6 +43,12 @@ namespace UnityEngine
                     return false;
                 return (playing && (loop || Time.time < endTime)) || Time.time < oneShotEnd;
             }
+        }
+
+        void OnEnable()
+        {
+            if (playOnAwake)
+                Play();
         }
 
         public void Play()

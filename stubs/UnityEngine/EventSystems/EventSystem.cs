@@ -75,17 +75,8 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        protected readonly EventSystem eventSystem;
-
         public BaseEventData(EventSystem eventSystem)
         {
-            this.eventSystem = eventSystem;
-        }
-
-        public GameObject selectedObject
-        {
-            get { return eventSystem == null ? null : eventSystem.currentSelectedGameObject; }
-            set { if (eventSystem != null) eventSystem.SetSelectedGameObject(value, this); }
         }
     }
 
@@ -102,13 +93,9 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public InputButton button { get; set; }
         public Camera enterEventCamera { get; set; }
-        public Camera pressEventCamera { get; set; }
     }
 
     public class EventSystem : UIBehaviour

@@ -26,9 +26,8 @@ namespace UnityEngine.UI
         Material mat;
 
         public Color color = Color.white;
-        public bool raycastTarget = true;
 
-        public static Material defaultGraphicMaterial
+        static Material defaultGraphicMaterial
         {
             get { return defaultMaterial ?? (defaultMaterial = new Material(Shader.Find("UI/Default"))); }
         }
@@ -38,16 +37,10 @@ namespace UnityEngine.UI
             get { return mat ?? defaultGraphicMaterial; }
             set { mat = value; }
         }
-
-        public RectTransform rectTransform
-        {
-            get { return transform as RectTransform; }
-        }
     }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable = true;
     }
 
     public class Text : MaskableGraphic

@@ -21,8 +21,6 @@ namespace UnityEngine.UI
         public Color highlightedColor;
         public Color pressedColor;
         public Color disabledColor;
-        public float colorMultiplier;
-        public float fadeDuration;
 
         public static ColorBlock defaultColorBlock
         {
@@ -33,9 +31,7 @@ namespace UnityEngine.UI
                     normalColor = new Color32(255, 255, 255, 255),
                     highlightedColor = new Color32(245, 245, 245, 255),
                     pressedColor = new Color32(200, 200, 200, 255),
-                    disabledColor = new Color32(200, 200, 200, 128),
-                    colorMultiplier = 1f,
-                    fadeDuration = 0.1f
+                    disabledColor = new Color32(200, 200, 200, 128)
                 };
             }
         }
@@ -134,7 +130,7 @@ namespace UnityEngine.UI
             if (transition != Transition.ColorTint || targetGraphic == null)
                 return;
             Color c = state == SelectionState.Pressed ? colors.pressedColor : state == SelectionState.Highlighted ? colors.highlightedColor : state == SelectionState.Disabled ? colors.disabledColor : colors.normalColor;
-            targetGraphic.color = c * colors.colorMultiplier;
+            targetGraphic.color = c;
         }
 
         void Evaluate()
@@ -186,22 +182,16 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent
         {
         }
 
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
-                onClick.Invoke();
-        }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         public class ToggleEvent : UnityEvent<bool>
         {
@@ -222,12 +212,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
-                isOn = !isOn;
-        }
     }
 
     public class Slider : Selectable
@@ -238,8 +222,6 @@ namespace UnityEngine.UI
 
         float val;
 
-        public float minValue;
-        public float maxValue = 1f;
         public SliderEvent onValueChanged = new SliderEvent();
 
         public float value
@@ -247,7 +229,7 @@ namespace UnityEngine.UI
             get { return val; }
             set
             {
-                float v = Mathf.Clamp(value, minValue, maxValue);
+                float v = Mathf.Clamp01(value);
                 if (v == val)
                     return;
                 val = v;
@@ -276,10 +258,9 @@ namespace UnityEngine.UI
         public OnValidateInput onValidateInput;
         public ContentType contentType;
         public TouchScreenKeyboardType keyboardType;
-        public int characterLimit;
 
         // Like the engine's setter: each character passes the validator (the content type's or
-        // onValidateInput), then the character limit applies.
+        // onValidateInput).
         public string text
         {
             get { return content; }
@@ -296,8 +277,6 @@ namespace UnityEngine.UI
                             result += c;
                     }
                 }
-                if (characterLimit > 0 && result.Length > characterLimit)
-                    result = result.Substring(0, characterLimit);
                 if (result == content)
                     return;
                 content = result;
