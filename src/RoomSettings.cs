@@ -21,7 +21,7 @@ namespace DalriVex.FlatArmy
         public RoomSettings()
         {
             AvailabeMaps = new List<string>();
-            Duration = (int)Options.LevelDuration;
+            Duration = Options.LevelDuration;
             IsOpenAtStart = true;
             Lobby = TypedLobby.Default;
         }

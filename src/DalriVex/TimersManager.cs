@@ -88,10 +88,9 @@ namespace DalriVex
                 timer.Next = timer.Once ? float.MaxValue : now + timer.Interval;
                 timer.Action();
             }
-            var due = tasks.FindAll(t => now >= t.Next);
-            tasks.RemoveAll(due.Contains);
-            foreach (var task in due)
-                task.Action();
+            foreach (var task in tasks.FindAll(t => now >= t.Next))
+                if (tasks.Remove(task))
+                    task.Action();
         }
     }
 }

@@ -28,6 +28,12 @@ namespace UnityEngine
             EngineLoop.Register(this);
         }
 
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (Type t in components)
+                AddComponent(t);
+        }
+
         public Transform transform
         {
             get { return trans; }

@@ -1,4 +1,4 @@
-// Stand-in for Canvas, CanvasGroup, CanvasScaler, GraphicRaycaster, layout components and Outline: settings kept, no layout or drawing.
+// Stand-in for Canvas, CanvasGroup, CanvasScaler, GraphicRaycaster, layout components, Outline (settings kept, no layout or drawing) and RectTransformUtility.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
