@@ -117,6 +117,14 @@ namespace UnityEngine
                 go.transform.root.gameObject.dontDestroy = true;
         }
 
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            Object[] all = FindObjectsOfType(typeof(T));
+            T[] result = new T[all.Length];
+            Array.Copy(all, result, all.Length);
+            return result;
+        }
+
         public static Object[] FindObjectsOfType(Type type)
         {
             List<Object> result = new List<Object>();

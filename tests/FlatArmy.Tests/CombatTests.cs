@@ -15,7 +15,6 @@ namespace FlatArmy.Tests
         // Main with the stuff data and a fresh profile, switched to offline, asked for a room as EnterGameState asks.
         internal static Client StartOffline(GameRoom.GameTypeEnum type, string map)
         {
-            EngineLoop.Reset();
             if (Main.Instance == null)
                 new GameObject("Main").AddComponent<Main>();
             var doc = new XmlDocument();
@@ -31,11 +30,19 @@ namespace FlatArmy.Tests
             return client;
         }
 
-        // Main's Update services the offline client every frame.
+        // Main's Update services the offline client every frame; once an engine reset has taken
+        // Main's object (a second Main can't be made), the client is serviced here. The combat
+        // scene's main camera is kept as the scene would have it.
         internal static void Tick(float seconds)
         {
             for (float t = 0; t < seconds; t += 0.05f)
+            {
                 EngineLoop.RunFrame(0.05f);
+                if (Camera.main == null)
+                    new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AudioListener>();
+                if (!Main.Instance.isActiveAndEnabled)
+                    Main.Instance.PhotonClient.Service(0.05f);
+            }
         }
 
         // A combat bot as Client adds it on a NpcJoin event. The stand-in has no avatar prefab, so
@@ -97,7 +104,6 @@ namespace FlatArmy.Tests
             finally
             {
                 Options.DisableBotSpawn = false;
-                EngineLoop.Reset();
             }
         }
     }

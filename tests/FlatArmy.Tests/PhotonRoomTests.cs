@@ -26,7 +26,6 @@ namespace FlatArmy.Tests
             finally
             {
                 Options.DisableBotSpawn = false;
-                EngineLoop.Reset();
             }
         }
     }

@@ -24,6 +24,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void ButtonControlClickReachesTheCurrentStateAndFollowsItsEnabledAndVisibleKeys()
         {
+            EngineLoop.Reset();
             if (Main.Instance == null)
                 new GameObject("Main").AddComponent<Main>();
             var state = new ButtonProbeState();

@@ -1,0 +1,90 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using DalriVex.FlatArmy;
+using FlatArmy.GameServer;
+using UnityEngine;
+
+namespace FlatArmy.Tests
+{
+    // Starts the game as the host does: the game server stand-in on a free loopback port, a data folder,
+    // the Main object, frames; and clicks buttons the way ButtonControl does (Main.Send).
+    public sealed class Game : IDisposable
+    {
+        public Server Server { get; private set; }
+        public string Folder { get; private set; }
+
+        public Game(string folder = null, bool start = true)
+        {
+            Folder = folder ?? Path.Combine(Path.GetTempPath(), "flatarmy-test-" + Guid.NewGuid().ToString("N"));
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            string prefix = "http://127.0.0.1:" + port + "/";
+            Server = Server.Start(prefix, Path.Combine(Folder, "server"));
+            Environment.SetEnvironmentVariable("FLATARMY_SERVER", prefix);
+            if (start)
+                Start();
+        }
+
+        // A fresh game process on the same data folder and server.
+        public void Start()
+        {
+            Reset();
+            Application.persistentDataPath = Path.Combine(Folder, "client");
+            new GameObject("Main").AddComponent<Main>();
+        }
+
+        public static string State
+        {
+            get { return Main.Instance.StateMachine.StateName; }
+        }
+
+        public static bool Pump(Func<bool> done, float seconds = 20)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed.TotalSeconds < seconds)
+            {
+                EngineLoop.RunFrame(0.02f);
+                Thread.Sleep(1);
+            }
+            return done();
+        }
+
+        public static bool WaitState(string state, float seconds = 20)
+        {
+            return Pump(() => State == state, seconds);
+        }
+
+        public static void Frames(int count, float delta = 0.02f)
+        {
+            for (int i = 0; i < count; i++)
+                EngineLoop.RunFrame(delta);
+        }
+
+        public static void Click(string name, params object[] args)
+        {
+            Main.Send(name, null, args);
+        }
+
+        static void Reset()
+        {
+            EngineLoop.Reset();
+            typeof(Main).GetProperty("Instance").SetValue(null, null);
+            CharacterData.Instance = null;
+            typeof(StuffManager).GetProperty("Instance").SetValue(null, null);
+        }
+
+        public void Dispose()
+        {
+            Reset();
+            Server.Dispose();
+            Environment.SetEnvironmentVariable("FLATARMY_SERVER", null);
+        }
+    }
+}

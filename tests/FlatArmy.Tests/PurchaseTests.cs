@@ -1,0 +1,51 @@
+// Billing: an in-app purchase bought through SGIAP gets the store's unpaid answer and gives nothing.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using DalriVex;
+using DalriVex.Center;
+using DalriVex.FlatArmy;
+using Prime31;
+using UnityEngine;
+using Xunit;
+
+namespace FlatArmy.Tests
+{
+    public class PurchaseTests
+    {
+        [Fact]
+        public void UnpaidPurchaseLeavesGoldUnchanged()
+        {
+            if (Main.Instance == null)
+                new GameObject("Main").AddComponent<Main>();
+            var doc = new XmlDocument();
+            doc.Load(Path.Combine(AppContext.BaseDirectory, "Data", "stuff.xml"));
+            StuffManager.Init(doc.DocumentElement);
+            CharacterData.MakeTutorialData();
+            var iap = StuffManager.Instance.IAPs.First(o => o.Type == IAPType.GoldChest);
+            int gold = CharacterData.Instance.GetCurrency(CurrencyEnum.Gold);
+
+            // The game lists the product and the store knows it, so the purchase itself is what answers.
+            SGCenter.instance.iapSettings.products.Add(iap.Key);
+            IAP.StoreProducts = new List<IAPProduct> { new IAPProduct { productId = Bundle.identifier + "." + iap.Key, price = "4.99", currencyCode = "USD", displayPrice = "$4.99" } };
+            try
+            {
+                new GameObject("SGIAP").AddComponent<SGIAP>();
+                EngineLoop.RunFrame(0.02f);
+                bool? paid = null;
+                iap.Purchase(ok => paid = ok);
+
+                Assert.Equal("$4.99", iap.DisplayPrice);
+                Assert.False(paid);
+                Assert.Equal(gold, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+            }
+            finally
+            {
+                IAP.StoreProducts = null;
+                SGCenter.instance.iapSettings.products.Remove(iap.Key);
+            }
+        }
+    }
+}
