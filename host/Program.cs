@@ -26,6 +26,9 @@ namespace FlatArmy.Host
             }) { IsBackground = true };
             input.Start();
 
+            // Each scene the game loads has its main camera with the audio listener.
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AudioListener>();
             new GameObject("Main").AddComponent<DalriVex.FlatArmy.Main>();
             const float frame = 1f / 60f;
             while (true)

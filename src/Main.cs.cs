@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using DalriVex.Center;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using Application = UnityEngine.Application;

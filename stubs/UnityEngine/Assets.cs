@@ -9,12 +9,7 @@ namespace UnityEngine
 
         public string text
         {
-            get { return Encoding.UTF8.GetString(data); }
-        }
-
-        public byte[] bytes
-        {
-            get { return data; }
+            get { return Encoding.UTF8.GetString(data).TrimStart('\uFEFF'); }
         }
     }
 
@@ -39,13 +34,11 @@ namespace UnityEngine
 
     public partial class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot };
+            return new Sprite { rect = rect };
         }
     }
 

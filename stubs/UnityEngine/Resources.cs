@@ -71,7 +71,7 @@ namespace UnityEngine
                 foreach (string line in File.ReadAllLines(file))
                 {
                     string name = line.Trim();
-                    if (name.Length == 0)
+                    if (name.Length == 0 || PrefabParts.AddChild(go, name))
                         continue;
                     Type t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(x => x != null);
                     if (t == null)
@@ -79,6 +79,7 @@ namespace UnityEngine
                     if (go.GetComponent(t) == null)
                         go.AddComponent(t);
                 }
+                PrefabParts.Fill(go);
                 return go;
             }
             finally

@@ -31,8 +31,8 @@ namespace FlatArmy.Tests
         }
 
         // Main's Update services the offline client every frame; once an engine reset has taken
-        // Main's object (a second Main can't be made), the client is serviced here. The combat
-        // scene's main camera is kept as the scene would have it.
+        // Main's object (a second Main can't be made), the client is serviced here, its exceptions
+        // logged as the engine logs those of Update. The scene's main camera is kept.
         internal static void Tick(float seconds)
         {
             for (float t = 0; t < seconds; t += 0.05f)
@@ -40,8 +40,15 @@ namespace FlatArmy.Tests
                 EngineLoop.RunFrame(0.05f);
                 if (Camera.main == null)
                     new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AudioListener>();
-                if (!Main.Instance.isActiveAndEnabled)
-                    Main.Instance.PhotonClient.Service(0.05f);
+                try
+                {
+                    if (!Main.Instance.isActiveAndEnabled)
+                        Main.Instance.PhotonClient.Service(0.05f);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
         }
 

@@ -78,6 +78,8 @@ namespace FlatArmy.Tests
             typeof(Main).GetProperty("Instance").SetValue(null, null);
             CharacterData.Instance = null;
             typeof(StuffManager).GetProperty("Instance").SetValue(null, null);
+            // A new process starts without InGameLog's "already created" flag (else the second Main is destroyed).
+            typeof(InGameLog).GetField("created", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         }
 
         public void Dispose()

@@ -47,7 +47,9 @@ namespace FlatArmy.Tests
                 client.CurrentRoom.StorePlayer(bot);
                 bot.DoRespawn();
                 bot.GiveAvatar();
-                CombatTests.Tick(0.3f);
+                // Past the 1.5 s of protection after a respawn.
+                CombatTests.Tick(2f);
+                Assert.False(bot.Invulnerable);
                 float hitPoints = bot.HitPoints;
 
                 var rifle = new GameObject("rifle").AddComponent<RiflePrefabInfo>();
@@ -55,10 +57,7 @@ namespace FlatArmy.Tests
                 rifle.FireSounds = new[] { Resources.Load<AudioClip>("Sounds/rifle") };
                 var stuff = StuffManager.Instance.Weapons.First(w => w.DamageType == DamageTypeEnum.Rifle);
                 var weapon = new PlayerWeaponInstance { Item = new WeaponItem(stuff.StuffId, 1, 0.5f, 0.5f, 0.5f, 0), Info = rifle };
-                rifle.Shoot(bot.Position + new Vector2(-4, 1), Vector2.right, client.LocalPlayer, weapon, 1f);
-                var b = BulletPool.Instance.GetComponentsInChildren<Bullet>(true);
-                Console.WriteLine("DBG bullets " + b.Length + " speed " + stuff.BulletSpeed + " mass " + stuff.BulletMass + " botpos " + bot.Position + " av " + bot.AttachedAvatar.transform.position + " alive " + bot.Alive + " hp " + hitPoints + " status " + client.CurrentRoom.GameStatus);
-                for (int i = 0; i < 20; i++) { CombatTests.Tick(0.05f); Console.WriteLine("DBG " + string.Join(",", b.Select(x => x.transform.position + " v" + x.Visible)) + " hp " + bot.HitPoints + " av " + bot.AttachedAvatar.transform.position); }
+                rifle.Shoot(bot.Position + new Vector2(-4, 0.5f), Vector2.right, client.LocalPlayer, weapon, 1f);
 
                 Assert.True(bot.HitPoints < hitPoints);
             }
