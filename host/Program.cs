@@ -26,9 +26,13 @@ namespace FlatArmy.Host
             }) { IsBackground = true };
             input.Start();
 
-            // Each scene the game loads has its main camera with the audio listener.
+            // Each scene the game loads has its main camera with the audio listener; scene 1 has the registration window.
             UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+            {
                 new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AudioListener>();
+                if (scene.buildIndex == 1)
+                    RegisterWindowScene();
+            };
             new GameObject("Main").AddComponent<DalriVex.FlatArmy.Main>();
             const float frame = 1f / 60f;
             while (true)
@@ -41,10 +45,20 @@ namespace FlatArmy.Host
                         continue;
                     if (words[0] == "quit")
                         return;
+                    // "field text..." types the text into the shown input field of that name.
+                    var field = UnityEngine.Object.FindObjectsOfType<InputFieldControl>().FirstOrDefault(f => f.dataName == words[0]);
+                    if (field != null)
+                    {
+                        field.InputFieldConponent.text = line.Trim().Substring(words[0].Length).Trim();
+                        continue;
+                    }
                     object[] arguments = words.Skip(1).Select(w => { int i; return int.TryParse(w, out i) ? (object)i : w; }).ToArray();
                     try
                     {
-                        DalriVex.FlatArmy.Main.Send(words[0], null, arguments);
+                        // "name N" with N-th shown button of that name (a message box's row) is a click on that button.
+                        var button = arguments.Length == 1 && arguments[0] is int ? UnityEngine.Object.FindObjectsOfType<ButtonControl>()
+                            .Where(b => b.dataName == words[0] && b.isActiveAndEnabled).ElementAtOrDefault((int)arguments[0]) : null;
+                        DalriVex.FlatArmy.Main.Send(words[0], button, button != null ? new object[0] : arguments);
                     }
                     catch (Exception ex)
                     {
@@ -54,6 +68,18 @@ namespace FlatArmy.Host
                 EngineLoop.RunFrame(frame);
                 Thread.Sleep((int)(frame * 1000));
             }
+        }
+
+        // The registration scene's window: the nickname field and the register button.
+        public static RegisterWindow RegisterWindowScene()
+        {
+            var window = new GameObject("register_window").AddComponent<RegisterWindow>();
+            window.progressBar = new GameObject("progress").AddComponent<UnityEngine.UI.Image>();
+            window.nickname = new GameObject("nickname").AddComponent<UnityEngine.UI.InputField>().gameObject.AddComponent<InputFieldControl>();
+            window.nickname.dataName = "nick_name_to_register";
+            window.registerButton = new GameObject("register").AddComponent<ButtonControl>();
+            window.registerButton.dataName = "register";
+            return window;
         }
     }
 }

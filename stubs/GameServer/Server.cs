@@ -49,7 +49,8 @@ namespace FlatArmy.GameServer
                 HttpListenerContext ctx;
                 try { ctx = listener.GetContext(); }
                 catch (Exception) { return; }
-                Handle(ctx);
+                try { Handle(ctx); }
+                catch (ObjectDisposedException) { return; }
             }
         }
 

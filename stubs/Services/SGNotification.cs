@@ -9,11 +9,18 @@ namespace DalriVex.Center
     {
         public static event Action<OSNotification> OnNotificationReceived;
 
-        // Test hook: delivers a push as the service would.
+        // Test hook: delivers a push as the service would; like the engine's message call, a handler's exception is logged.
         public static void Receive(OSNotification notification)
         {
-            if (OnNotificationReceived != null)
-                OnNotificationReceived(notification);
+            try
+            {
+                if (OnNotificationReceived != null)
+                    OnNotificationReceived(notification);
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         public static void IdsAvailable(Action<string, string> callback)

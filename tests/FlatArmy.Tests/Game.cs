@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -18,7 +19,7 @@ namespace FlatArmy.Tests
         public Server Server { get; private set; }
         public string Folder { get; private set; }
 
-        public Game(string folder = null, bool start = true)
+        public Game(string folder = null, bool start = true, string serverData = null)
         {
             Folder = folder ?? Path.Combine(Path.GetTempPath(), "flatarmy-test-" + Guid.NewGuid().ToString("N"));
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -26,7 +27,7 @@ namespace FlatArmy.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             string prefix = "http://127.0.0.1:" + port + "/";
-            Server = Server.Start(prefix, Path.Combine(Folder, "server"));
+            Server = Server.Start(prefix, Path.Combine(Folder, "server"), serverData);
             Environment.SetEnvironmentVariable("FLATARMY_SERVER", prefix);
             if (start)
                 Start();
@@ -80,6 +81,10 @@ namespace FlatArmy.Tests
             typeof(StuffManager).GetProperty("Instance").SetValue(null, null);
             // A new process starts without InGameLog's "already created" flag (else the second Main is destroyed).
             typeof(InGameLog).GetField("created", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            // A fresh process has no handlers left on static events (a HangarState of an earlier game would stay subscribed).
+            foreach (var type in typeof(Main).Assembly.GetTypes().Concat(typeof(DalriVex.Center.SGStoreGameServices).Assembly.GetTypes()))
+                foreach (var ev in type.GetEvents(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    type.GetField(ev.Name, BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
         }
 
         public void Dispose()

@@ -58,6 +58,7 @@ namespace FlatArmy.Tests
                 var stuff = StuffManager.Instance.Weapons.First(w => w.DamageType == DamageTypeEnum.Rifle);
                 var weapon = new PlayerWeaponInstance { Item = new WeaponItem(stuff.StuffId, 1, 0.5f, 0.5f, 0.5f, 0), Info = rifle };
                 rifle.Shoot(bot.Position + new Vector2(-4, 0.5f), Vector2.right, client.LocalPlayer, weapon, 1f);
+                CombatTests.Tick(0.5f);
 
                 Assert.True(bot.HitPoints < hitPoints);
             }

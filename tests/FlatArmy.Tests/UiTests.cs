@@ -51,15 +51,15 @@ namespace FlatArmy.Tests
             button.OnPointerUp(outside);
             Assert.Single(state.Events);
 
+            System.Console.WriteLine("DBG before: active=" + go.activeSelf + " inH=" + go.activeInHierarchy + " main=" + Main.Instance.GetInstanceID() + " bcdata=" + (typeof(ButtonControl).GetProperty("Model", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(button) == Main.Instance.Data) + " bound=" + typeof(ButtonControl).GetField("bound", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(button));
             Main.Instance.Data.Set(ButtonControl.GetEnabledKey("ui_test_play"), false);
+            System.Console.WriteLine("DBG after: inter=" + button.interactable + " val=" + Main.Instance.Data.Get(ButtonControl.GetEnabledKey("ui_test_play")));
             Assert.False(button.interactable);
             button.OnPointerDown(inside);
             button.OnPointerUp(inside);
             Assert.Single(state.Events);
 
-            System.Console.WriteLine("DBG before visible: active=" + go.activeSelf + " inH=" + go.activeInHierarchy + " main=" + Main.Instance.GetInstanceID() + " bcdata=" + (typeof(ButtonControl).GetProperty("Model", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(button) == Main.Instance.Data));
             Main.Instance.Data.Set(ButtonControl.GetVisibleKey("ui_test_play"), false);
-            System.Console.WriteLine("DBG after visible: active=" + go.activeSelf + " val=" + Main.Instance.Data.Get(ButtonControl.GetVisibleKey("ui_test_play")));
             Assert.False(go.activeSelf);
             Main.Instance.Data.Set(ButtonControl.GetVisibleKey("ui_test_play"), true);
             Main.Instance.Data.Set(ButtonControl.GetEnabledKey("ui_test_play"), true);

@@ -1,0 +1,102 @@
+// A returning player's login through Main: the save back in the hangar, a save conflict, an outdated client, pushes.
+using System.IO;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using DalriVex.Center;
+using DalriVex.FlatArmy;
+using UnityEngine;
+using Xunit;
+
+namespace FlatArmy.Tests
+{
+    public class LoginTests
+    {
+        // Registers as RegisterWindow does (credentials saved, the save uploaded), then starts again and waits for the hangar.
+        static Game Returning(string nick, int gold)
+        {
+            var game = new Game();
+            Assert.True(Game.Pump(() => StuffManager.Instance != null && StuffManager.Instance.IsReady));
+            int status = -2;
+            XmlNode answer = null;
+            WebClient.Register(nick, (s, node) => { status = s; answer = node; });
+            Assert.True(Game.Pump(() => status != -2));
+            Options.Credentials = new CredentialsInfo(answer["id"].InnerText, answer["password"].InnerText);
+            Options.Credentials.Save();
+            CharacterData.MakeTutorialData();
+            CharacterData.Instance.SetRegistrationsData(nick, answer["id"].InnerText);
+            CharacterData.Instance.ChangeCurrency(CurrencyEnum.Gold, gold - CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+            CharacterData.Manager.NeedSave(true);
+            Game.Frames(200);
+            return game;
+        }
+
+        [Fact]
+        public void ReturningPlayerPicksASaveAndReachesTheHangar()
+        {
+            using var game = Returning("Login1", 77);
+            game.Start();
+            Assert.True(Game.WaitState("HangarState"));
+            Assert.Equal("Login1", CharacterData.Instance.Nickname);
+            Assert.Equal(77, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+
+            // The server copy now comes from another device: the player is asked which save to keep.
+            string file = Path.Combine(game.Folder, "server", Options.Credentials.Uid + ".xml");
+            var account = XElement.Load(file);
+            account.SetElementValue("device_id", "other-device");
+            account.Save(file);
+            object[] choice = null;
+            game.Start();
+            Main.Instance.Data.EventManager.AddEvent("show_account_selector_window", e => choice = e.Args);
+            Assert.True(Game.Pump(() => choice != null));
+            var web = (CharacterData)choice[1];
+            Assert.Equal("other-device", web.DeviceId);
+            Game.Click("select_account_btn", web);
+            Assert.True(Game.WaitState("HangarState"));
+            Assert.Same(web, CharacterData.Instance);
+        }
+
+        [Fact]
+        public void OutdatedClientAsksForAnUpdate()
+        {
+            // The server stand-in's data files, with a newer server version.
+            string data = Path.Combine(Path.GetTempPath(), "flatarmy-data-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(data);
+            foreach (var f in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "Data")))
+                File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
+            var settings = XElement.Load(Path.Combine(data, "settings.xml"));
+            settings.Elements("s").First(o => (string)o.Attribute("name") == "server_verson").SetAttributeValue("value", 2);
+            settings.Save(Path.Combine(data, "settings.xml"));
+            using var game = new Game(serverData: data);
+            Assert.True(Game.WaitState("LoadFailedState"));
+            Assert.True(Main.Instance.Data.Get<bool>("wrong_client_version_window_state"));
+            var console = System.Console.Out;
+            var output = new StringWriter();
+            System.Console.SetOut(output);
+            Game.Click("update_button");
+            System.Console.SetOut(console);
+            Assert.Contains("[OpenURL] " + Constants.MarketLink, output.ToString());
+        }
+
+        [Fact]
+        public void PushSetsValuesUnlessItsCheckRefusesThem()
+        {
+            using var game = Returning("Login3", 10);
+            game.Start();
+            Assert.True(Game.WaitState("HangarState"));
+            var push = new OSNotification();
+            push.payload.additionalData["set_gold"] = 500;
+            push.payload.additionalData["set_level"] = 5;
+            SGNotification.Receive(push);
+            Assert.True(Game.WaitState("HangarState"));
+            Assert.Equal(500, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+            Assert.Equal(5, CharacterData.Instance.Level);
+
+            push = new OSNotification();
+            push.payload.additionalData["set_gold"] = -5;
+            SGNotification.Receive(push);
+            Assert.True(Game.WaitState("HangarState"));
+            Assert.Equal(500, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+        }
+    }
+}
