@@ -107,7 +107,7 @@ namespace UnityEngine
                 bool all = EngineType(t);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized)
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))
                         continue;
                     if (!all && !f.IsPublic && !f.IsDefined(typeof(SerializeField), false))
                         continue;
@@ -159,7 +159,7 @@ namespace UnityEngine
                 result = copy;
                 return true;
             }
-            if (value is Delegate || vt.Namespace == null || vt.Namespace.StartsWith("System") || !vt.IsSerializable)
+            if (value is Delegate || vt.Namespace == null || vt.Namespace.StartsWith("System") || !vt.IsDefined(typeof(SerializableAttribute), false))
                 return false;
             if (vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
                 return false;

@@ -33,7 +33,10 @@ namespace FlatArmy.Tests
         // The armory panel's item info as the scene holds it, and the model on its pedestal.
         static void Armory()
         {
-            var info = new GameObject("EquipItemInfo").AddComponent<EquipItemInfoControl>();
+            // Inactive until its fields are set, as a scene object is when Awake runs.
+            var infoObject = new GameObject("EquipItemInfo");
+            infoObject.SetActive(false);
+            var info = infoObject.AddComponent<EquipItemInfoControl>();
             info.icon = new GameObject().AddComponent<Image>();
             info.rarity = new GameObject().AddComponent<Text>();
             info.upgradeStar = new GameObject();
@@ -44,11 +47,12 @@ namespace FlatArmy.Tests
             row.MainBar = new GameObject().AddComponent<Image>();
             row.BonusBar = new GameObject().AddComponent<Image>();
             info.rowInfo = row;
+            infoObject.SetActive(true);
             var model = new GameObject("CharacterModel");
             var pedestal = new GameObject("pedestal");
             pedestal.transform.SetParent(model.transform);
             new GameObject("base").transform.SetParent(pedestal.transform);
-            model.AddComponent<CharacterModelController>();
+            model.AddComponent(typeof(Main).Assembly.GetType("DalriVex.FlatArmy.CharacterModelController"));
             Game.Frames(3);
         }
 
@@ -91,7 +95,9 @@ namespace FlatArmy.Tests
             data.ChangeCurrency(CurrencyEnum.Tags, weapon.UpgradePrice - 1 - data.GetCurrency(CurrencyEnum.Tags));
             string box = null;
             Main.Instance.Data.EventManager.AddEvent("messagebox_show", e => box = ((MessageContent)e.Args[0]).Id);
+            System.Console.WriteLine("DBG tags=" + data.GetCurrency(CurrencyEnum.Tags) + " price=" + weapon.UpgradePrice + " same=" + (data == CharacterData.Instance));
             Game.Click("upgrade_item");
+            System.Console.WriteLine("DBG up=" + weapon.Upgrades);
             Assert.Equal("isnt_enough_tags", box);
             Assert.Equal(0, weapon.Upgrades);
 

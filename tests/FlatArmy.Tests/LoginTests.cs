@@ -57,6 +57,21 @@ namespace FlatArmy.Tests
         }
 
         [Fact]
+        public void LostCredentialsAreRestoredFromTheDevicesSave()
+        {
+            using var game = Returning("Login4", 33);
+            // A reinstall: the game's prefs (credentials, local save) are gone, the device stays.
+            PlayerPrefs.DeleteAll();
+            game.Start();
+            Assert.True(Game.Pump(() => Main.Instance.Data.Get(MessageBox.Fields.CurrentId) as string == "create_or_restore_account"));
+            Game.Click("messagebox_closed", "create_or_restore_account", 1);
+            Assert.True(Game.WaitState("HangarState"));
+            Assert.Equal("Login4", CharacterData.Instance.Nickname);
+            Assert.Equal(33, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+            Assert.True(Options.Credentials.IsValid);
+        }
+
+        [Fact]
         public void OutdatedClientAsksForAnUpdate()
         {
             // The server stand-in's data files, with a newer server version.

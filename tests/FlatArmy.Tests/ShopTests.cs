@@ -28,6 +28,7 @@ namespace FlatArmy.Tests
             Game.Frames(200);
             game.Start();
             Assert.True(Game.WaitState("HangarState"));
+            Game.Frames(5); // the hangar scene is loaded before its UI is made
             return game;
         }
 
@@ -81,6 +82,7 @@ namespace FlatArmy.Tests
         public void UnpaidInAppPurchaseGivesNoGold()
         {
             using var game = Registered("Shop2");
+            new GameObject("SGIAP").AddComponent<DalriVex.Center.SGIAP>(); // the first scene's billing object
             Popup();
             var iap = StuffManager.Instance.IAPs.First(o => o.Type == IAPType.GoldChest);
             int gold = CharacterData.Instance.GetCurrency(CurrencyEnum.Gold);
@@ -94,6 +96,7 @@ namespace FlatArmy.Tests
         static GameObject Card()
         {
             var card = new GameObject("card");
+            card.SetActive(false);
             card.AddComponent<CanvasGroup>();
             card.AddComponent<RewardCard>().mainIcon = new GameObject().AddComponent<Image>();
             return card;
@@ -103,6 +106,7 @@ namespace FlatArmy.Tests
         public void FreeChestGivesARewardOncePerInterval()
         {
             using var game = Registered("Shop3");
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             CharacterData.Instance.WheelLastDate = DateTime.Now - ServerSettings.FreeChestInterval - TimeSpan.FromMinutes(1);
             var go = new GameObject("FreeChest");
             go.SetActive(false);
