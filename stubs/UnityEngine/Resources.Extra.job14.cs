@@ -66,6 +66,9 @@ namespace UnityEngine
 
         static GameObject Child(Component owner, string name)
         {
+            Transform named = owner.transform.Find(name);
+            if (named != null)
+                return named.gameObject;
             GameObject go = new GameObject(name);
             go.transform.SetParent(owner.transform, false);
             return go;

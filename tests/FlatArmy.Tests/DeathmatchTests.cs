@@ -17,6 +17,9 @@ namespace FlatArmy.Tests
             data.Set("current_selected_map", StuffManager.Instance.Maps.First(m => m.Key == "canyon"));
             Game.Click("play");
             Assert.True(Game.WaitState("CombatState"));
+            // The combat scene's camera, as the scene holds it.
+            new UnityEngine.GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<UnityEngine.Camera>().gameObject.AddComponent<UnityEngine.AudioListener>();
+            new UnityEngine.GameObject("Camera").AddComponent<CombatCamera>();
             Game.Frames(200, 0.05f);
             var room = Main.Instance.PhotonClient.CurrentRoom;
             Assert.NotNull(room);

@@ -82,7 +82,7 @@ namespace FlatArmy.Tests
             // A new process starts without InGameLog's "already created" flag (else the second Main is destroyed).
             typeof(InGameLog).GetField("created", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             // A fresh process has no handlers left on static events (a HangarState of an earlier game would stay subscribed).
-            foreach (var type in typeof(Main).Assembly.GetTypes().Concat(typeof(DalriVex.Center.SGStoreGameServices).Assembly.GetTypes()))
+            foreach (var type in typeof(Main).Assembly.GetTypes().Concat(typeof(DalriVex.Center.SGStoreGameServices).Assembly.GetTypes().Where(t => t.Namespace == "DalriVex.Center")))
                 foreach (var ev in type.GetEvents(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                     type.GetField(ev.Name, BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
         }

@@ -27,6 +27,7 @@ namespace FlatArmy.Tests
             Game.Frames(200);
             game.Start();
             Assert.True(Game.WaitState("HangarState"));
+            Game.Frames(5); // the hangar scene loads: the panels below belong to it
             return game;
         }
 
@@ -54,6 +55,7 @@ namespace FlatArmy.Tests
             new GameObject("base").transform.SetParent(pedestal.transform);
             model.AddComponent(typeof(Main).Assembly.GetType("DalriVex.FlatArmy.CharacterModelController"));
             Game.Frames(3);
+            System.Console.WriteLine("DBG alive=" + (info != null) + " active=" + infoObject.activeInHierarchy + " scene=" + UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
         }
 
         static WeaponItem SecondWeapon()

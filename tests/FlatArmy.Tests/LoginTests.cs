@@ -1,6 +1,7 @@
 // A returning player's login through Main: the save back in the hangar, a save conflict, an outdated client, pushes.
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using System.Xml.Linq;
 using DalriVex.Center;
@@ -69,6 +70,30 @@ namespace FlatArmy.Tests
             Assert.Equal("Login4", CharacterData.Instance.Nickname);
             Assert.Equal(33, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
             Assert.True(Options.Credentials.IsValid);
+        }
+
+        [Fact]
+        public void TimersSaveAndUploadAndALongPauseReloads()
+        {
+            using var game = Returning("Login5", 10);
+            game.Start();
+            Assert.True(Game.WaitState("HangarState"));
+            CharacterData.Instance.ChangeCurrency(CurrencyEnum.Gold, 5);
+            CharacterData.Manager.NeedSave();
+            Game.Frames(60);
+            Assert.Equal(15, CharacterData.Manager.TryToLoadData().GetCurrency(CurrencyEnum.Gold));
+            string file = Path.Combine(game.Folder, "server", Options.Credentials.Uid + ".xml");
+            Game.Frames(750);
+            Assert.Equal(15, CharacterData.Load((string)XElement.Load(file).Element("data")).GetCurrency(CurrencyEnum.Gold));
+
+            // The engine's pause message, the app coming back after 31 minutes.
+            var pause = typeof(Main).GetMethod("OnApplicationPause", BindingFlags.NonPublic | BindingFlags.Instance);
+            pause.Invoke(Main.Instance, new object[] { true });
+            typeof(Main).GetField("pauseTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Main.Instance, System.DateTime.UtcNow.AddMinutes(-31));
+            pause.Invoke(Main.Instance, new object[] { false });
+            Assert.Equal("LoadDataState", Game.State);
+            Assert.True(Game.WaitState("HangarState"));
+            Assert.Equal(15, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
         }
 
         [Fact]
