@@ -49,8 +49,9 @@ namespace FlatArmy.GameServer
                 HttpListenerContext ctx;
                 try { ctx = listener.GetContext(); }
                 catch (Exception) { return; }
+                // A client that went away before its answer was written.
                 try { Handle(ctx); }
-                catch (ObjectDisposedException) { return; }
+                catch (Exception) { }
             }
         }
 

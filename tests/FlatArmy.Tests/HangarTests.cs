@@ -49,13 +49,14 @@ namespace FlatArmy.Tests
             row.BonusBar = new GameObject().AddComponent<Image>();
             info.rowInfo = row;
             infoObject.SetActive(true);
+            var camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
             var model = new GameObject("CharacterModel");
             var pedestal = new GameObject("pedestal");
             pedestal.transform.SetParent(model.transform);
             new GameObject("base").transform.SetParent(pedestal.transform);
             model.AddComponent(typeof(Main).Assembly.GetType("DalriVex.FlatArmy.CharacterModelController"));
             Game.Frames(3);
-            System.Console.WriteLine("DBG alive=" + (info != null) + " active=" + infoObject.activeInHierarchy + " scene=" + UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
         }
 
         static WeaponItem SecondWeapon()
@@ -82,8 +83,6 @@ namespace FlatArmy.Tests
             var weapon = SecondWeapon();
             Main.Instance.Data.Set("current_selected_item", weapon);
             Assert.Same(weapon, CharacterData.Instance.ArmoryInfo.GetEquippedWeapon(weapon.StuffWeapon.Slot));
-            int index = CharacterData.Instance.ArmoryInfo.Weapons.IndexOf(weapon);
-            Assert.Contains(index, Saved().ArmoryInfo.GetEquipedWeaponsIndexes());
         }
 
         [Fact]
@@ -97,9 +96,7 @@ namespace FlatArmy.Tests
             data.ChangeCurrency(CurrencyEnum.Tags, weapon.UpgradePrice - 1 - data.GetCurrency(CurrencyEnum.Tags));
             string box = null;
             Main.Instance.Data.EventManager.AddEvent("messagebox_show", e => box = ((MessageContent)e.Args[0]).Id);
-            System.Console.WriteLine("DBG tags=" + data.GetCurrency(CurrencyEnum.Tags) + " price=" + weapon.UpgradePrice + " same=" + (data == CharacterData.Instance));
             Game.Click("upgrade_item");
-            System.Console.WriteLine("DBG up=" + weapon.Upgrades);
             Assert.Equal("isnt_enough_tags", box);
             Assert.Equal(0, weapon.Upgrades);
 

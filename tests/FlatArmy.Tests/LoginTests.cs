@@ -32,6 +32,15 @@ namespace FlatArmy.Tests
             return game;
         }
 
+        static CharacterData ServerSave()
+        {
+            XmlNode saved = null;
+            bool asking = true;
+            WebClient.LoadSavedData(Options.Credentials, node => { saved = node; asking = false; });
+            Assert.True(Game.Pump(() => !asking));
+            return CharacterData.Load(saved["data"].InnerText);
+        }
+
         [Fact]
         public void ReturningPlayerPicksASaveAndReachesTheHangar()
         {
@@ -40,6 +49,7 @@ namespace FlatArmy.Tests
             Assert.True(Game.WaitState("HangarState"));
             Assert.Equal("Login1", CharacterData.Instance.Nickname);
             Assert.Equal(77, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+            Game.Pump(() => false, 1); // the login's upload lands
 
             // The server copy now comes from another device: the player is asked which save to keep.
             string file = Path.Combine(game.Folder, "server", Options.Credentials.Uid + ".xml");
@@ -82,9 +92,8 @@ namespace FlatArmy.Tests
             CharacterData.Manager.NeedSave();
             Game.Frames(60);
             Assert.Equal(15, CharacterData.Manager.TryToLoadData().GetCurrency(CurrencyEnum.Gold));
-            string file = Path.Combine(game.Folder, "server", Options.Credentials.Uid + ".xml");
             Game.Frames(750);
-            Assert.Equal(15, CharacterData.Load((string)XElement.Load(file).Element("data")).GetCurrency(CurrencyEnum.Gold));
+            Assert.Equal(15, ServerSave().GetCurrency(CurrencyEnum.Gold));
 
             // The engine's pause message, the app coming back after 31 minutes.
             var pause = typeof(Main).GetMethod("OnApplicationPause", BindingFlags.NonPublic | BindingFlags.Instance);
