@@ -10,7 +10,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void AnOfflineRoundAgainstBotsStartsFromTheHangar()
         {
-            using var game = HangarTests.Registered("Deathmatch1");
+            using var game = Game.Registered("Deathmatch1");
             var data = Main.Instance.Data;
             data.Set("selected_online_status", CombatModeEnum.Offline);
             data.Set("mission_gametype", StuffManager.Instance.GameTypes.First(t => t.Type == GameRoom.GameTypeEnum.Deathmatch));

@@ -41,6 +41,36 @@ namespace FlatArmy.Tests
             new GameObject("Main").AddComponent<Main>();
         }
 
+        // Registers a player as RegisterWindow does: credentials saved, the save uploaded.
+        public static Game Register(string nick, int gold = -1)
+        {
+            var game = new Game();
+            Xunit.Assert.True(Pump(() => StuffManager.Instance != null && StuffManager.Instance.IsReady));
+            int status = -2;
+            System.Xml.XmlNode answer = null;
+            DalriVex.FlatArmy.WebClient.Register(nick, (s, node) => { status = s; answer = node; });
+            Xunit.Assert.True(Pump(() => status != -2));
+            Options.Credentials = new CredentialsInfo(answer["id"].InnerText, answer["password"].InnerText);
+            Options.Credentials.Save();
+            CharacterData.MakeTutorialData();
+            CharacterData.Instance.SetRegistrationsData(nick, answer["id"].InnerText);
+            if (gold >= 0)
+                CharacterData.Instance.ChangeCurrency(CurrencyEnum.Gold, gold - CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+            CharacterData.Manager.NeedSave(true);
+            Frames(200);
+            return game;
+        }
+
+        // A registered player starting again: LoginState loads the save into the hangar.
+        public static Game Registered(string nick)
+        {
+            var game = Register(nick);
+            game.Start();
+            Xunit.Assert.True(WaitState("HangarState"));
+            Frames(5); // the hangar scene loads: the panels a test makes belong to it
+            return game;
+        }
+
         public static string State
         {
             get { return Main.Instance.StateMachine.StateName; }

@@ -10,27 +10,6 @@ namespace FlatArmy.Tests
 {
     public class HangarTests
     {
-        // Registers a player as RegisterWindow does, then starts the game again: LoginState loads the save into the hangar.
-        internal static Game Registered(string nick)
-        {
-            var game = new Game();
-            Assert.True(Game.Pump(() => StuffManager.Instance != null && StuffManager.Instance.IsReady));
-            int status = -2;
-            XmlNode answer = null;
-            WebClient.Register(nick, (s, node) => { status = s; answer = node; });
-            Assert.True(Game.Pump(() => status != -2));
-            Options.Credentials = new CredentialsInfo(answer["id"].InnerText, answer["password"].InnerText);
-            Options.Credentials.Save();
-            CharacterData.MakeTutorialData();
-            CharacterData.Instance.SetRegistrationsData(nick, answer["id"].InnerText);
-            CharacterData.Manager.NeedSave(true);
-            Game.Frames(200);
-            game.Start();
-            Assert.True(Game.WaitState("HangarState"));
-            Game.Frames(5); // the hangar scene loads: the panels below belong to it
-            return game;
-        }
-
         // The armory panel's item info as the scene holds it, and the model on its pedestal.
         static void Armory()
         {
@@ -76,7 +55,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void EquipPutsTheItemInItsSlot()
         {
-            using var game = Registered("Hangar1");
+            using var game = Game.Registered("Hangar1");
             Armory();
             Game.Click("armory");
             Assert.Equal((int)PanelEnum.Armory, Main.Instance.Data.GetInt("panel"));
@@ -88,7 +67,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void UpgradeSpendsTagsAndIsRefusedWhenShort()
         {
-            using var game = Registered("Hangar2");
+            using var game = Game.Registered("Hangar2");
             Armory();
             var weapon = CharacterData.Instance.ArmoryInfo.Weapons[0];
             Main.Instance.Data.Set("current_selected_item", weapon);
@@ -110,7 +89,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void SalvageRemovesTheItemAndGivesTags()
         {
-            using var game = Registered("Hangar3");
+            using var game = Game.Registered("Hangar3");
             Armory();
             var data = CharacterData.Instance;
             var weapon = SecondWeapon();

@@ -13,25 +13,6 @@ namespace FlatArmy.Tests
 {
     public class LoginTests
     {
-        // Registers as RegisterWindow does (credentials saved, the save uploaded), then starts again and waits for the hangar.
-        static Game Returning(string nick, int gold)
-        {
-            var game = new Game();
-            Assert.True(Game.Pump(() => StuffManager.Instance != null && StuffManager.Instance.IsReady));
-            int status = -2;
-            XmlNode answer = null;
-            WebClient.Register(nick, (s, node) => { status = s; answer = node; });
-            Assert.True(Game.Pump(() => status != -2));
-            Options.Credentials = new CredentialsInfo(answer["id"].InnerText, answer["password"].InnerText);
-            Options.Credentials.Save();
-            CharacterData.MakeTutorialData();
-            CharacterData.Instance.SetRegistrationsData(nick, answer["id"].InnerText);
-            CharacterData.Instance.ChangeCurrency(CurrencyEnum.Gold, gold - CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
-            CharacterData.Manager.NeedSave(true);
-            Game.Frames(200);
-            return game;
-        }
-
         static CharacterData ServerSave()
         {
             XmlNode saved = null;
@@ -44,7 +25,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void ReturningPlayerPicksASaveAndReachesTheHangar()
         {
-            using var game = Returning("Login1", 77);
+            using var game = Game.Register("Login1", 77);
             game.Start();
             Assert.True(Game.WaitState("HangarState"));
             Assert.Equal("Login1", CharacterData.Instance.Nickname);
@@ -70,7 +51,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void LostCredentialsAreRestoredFromTheDevicesSave()
         {
-            using var game = Returning("Login4", 33);
+            using var game = Game.Register("Login4", 33);
             // A reinstall: the game's prefs (credentials, local save) are gone, the device stays.
             PlayerPrefs.DeleteAll();
             game.Start();
@@ -85,7 +66,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void TimersSaveAndUploadAndALongPauseReloads()
         {
-            using var game = Returning("Login5", 10);
+            using var game = Game.Register("Login5", 10);
             game.Start();
             Assert.True(Game.WaitState("HangarState"));
             CharacterData.Instance.ChangeCurrency(CurrencyEnum.Gold, 5);
@@ -130,7 +111,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void PushSetsValuesUnlessItsCheckRefusesThem()
         {
-            using var game = Returning("Login3", 10);
+            using var game = Game.Register("Login3", 10);
             game.Start();
             Assert.True(Game.WaitState("HangarState"));
             var push = new OSNotification();

@@ -11,27 +11,6 @@ namespace FlatArmy.Tests
 {
     public class ShopTests
     {
-        // Registers a player as RegisterWindow does, then starts again: LoginState loads the save into the hangar.
-        internal static Game Registered(string nick)
-        {
-            var game = new Game();
-            Assert.True(Game.Pump(() => StuffManager.Instance != null && StuffManager.Instance.IsReady));
-            XmlNode answer = null;
-            int status = -2;
-            WebClient.Register(nick, (s, node) => { status = s; answer = node; });
-            Assert.True(Game.Pump(() => status != -2));
-            Options.Credentials = new CredentialsInfo(answer["id"].InnerText, answer["password"].InnerText);
-            Options.Credentials.Save();
-            CharacterData.MakeTutorialData();
-            CharacterData.Instance.SetRegistrationsData(nick, answer["id"].InnerText);
-            CharacterData.Manager.NeedSave(true);
-            Game.Frames(200);
-            game.Start();
-            Assert.True(Game.WaitState("HangarState"));
-            Game.Frames(5); // the hangar scene is loaded before its UI is made
-            return game;
-        }
-
         static PopupShopWindow Popup()
         {
             var popup = new GameObject("PopupShopWindow").AddComponent<PopupShopWindow>();
@@ -61,7 +40,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void ChestBoughtWithGold()
         {
-            using var game = Registered("Shop1");
+            using var game = Game.Registered("Shop1");
             Popup();
             var chest = StuffManager.Instance.Sales.First(o => o.ItemType == PurchaseType.Chest && o.Currency == CurrencyEnum.Gold);
             SetGold(chest.Price - 1);
@@ -81,7 +60,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void UnpaidInAppPurchaseGivesNoGold()
         {
-            using var game = Registered("Shop2");
+            using var game = Game.Registered("Shop2");
             new GameObject("SGIAP").AddComponent<DalriVex.Center.SGIAP>(); // the first scene's billing object
             Popup();
             var iap = StuffManager.Instance.IAPs.First(o => o.Type == IAPType.GoldChest);
@@ -105,7 +84,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void FreeChestGivesARewardOncePerInterval()
         {
-            using var game = Registered("Shop3");
+            using var game = Game.Registered("Shop3");
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             CharacterData.Instance.WheelLastDate = DateTime.Now - ServerSettings.FreeChestInterval - TimeSpan.FromMinutes(1);
             var go = new GameObject("FreeChest");

@@ -16,7 +16,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void ButtonControlClickReachesTheHangarAndFollowsItsEnabledAndVisibleKeys()
         {
-            using var game = HangarTests.Registered("UiButton1");
+            using var game = Game.Registered("UiButton1");
             var events = new GameObject("EventSystem").AddComponent<EventSystem>();
             // Fields are set before the button is enabled, as a scene loads them.
             var go = new GameObject("armory_button");
