@@ -10,12 +10,13 @@ namespace DalriVex.FlatArmy
         Launcher,
         Melee,
         HandGrenade,
-        Claw,
-        LandMine,
+        LandMine = 8,
         Healthkit,
         Accident,
         Shot,
         NovaStrikeOrExplosiveBelt,
         AssaultRifle = Rifle,
+        // The monsters' claw is a melee weapon: it takes the melee slot, as the players' knives do.
+        Claw = Melee,
     }
 }
