@@ -12,20 +12,6 @@ namespace FlatArmy.Tests
 {
     public class CharacterDataTests
     {
-        // A fresh tutorial profile over the game server's stuff data.
-        static CharacterData NewCharacter()
-        {
-            if (Main.Instance == null)
-                new GameObject("Main").AddComponent<Main>();
-            var doc = new XmlDocument();
-            doc.Load(Path.Combine(AppContext.BaseDirectory, "Data", "stuff.xml"));
-            StuffManager.Init(doc.DocumentElement);
-            CharacterData.MakeTutorialData();
-            CharacterData.Instance.TutorialNeedRegistration = false;
-            Main.Instance.Data.Set("selected_online_status", CombatModeEnum.Online);
-            return CharacterData.Instance;
-        }
-
         static EndGamePlayerStat Player(int team, int score)
         {
             return new EndGamePlayerStat { team = team, score = score, realScore = score };
@@ -34,7 +20,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void SerializeThenDeserializeKeepsItemsCurrenciesAndEquippedSlots()
         {
-            var cd = NewCharacter();
+            var cd = Game.NewCharacter(CombatModeEnum.Online);
             cd.ChangeCurrency(CurrencyEnum.Tags, 123);
             cd.ChangeCurrency(CurrencyEnum.Gold, 7);
             var part = new InventoryItem(Rarity.Rare, InventoryItem.InventoryItemTypeEnum.WeaponPart, 2) { Amount = 3 };
@@ -61,7 +47,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void AddExpLevelsUpAndGrantsTheLevelUpItems()
         {
-            var cd = NewCharacter();
+            var cd = Game.NewCharacter(CombatModeEnum.Online);
 
             cd.AddExp(CharacterData.GetExpCap(2) + 10);
 
@@ -78,7 +64,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void ApplyCombatStatsGivesExpKeysAndEloForATeamGame()
         {
-            var cd = NewCharacter();
+            var cd = Game.NewCharacter(CombatModeEnum.Online);
             var stat = new EndGameStat { gameType = GameRoom.GameTypeEnum.TeamDeathmatch, roomElo = 1000 };
             stat.localPlayer = Player(1, 10);
             stat.players = new List<EndGamePlayerStat> { stat.localPlayer, Player(1, 6), Player(2, 3), Player(2, 2) };
@@ -98,7 +84,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void ApplyCombatStatsGivesExpKeysAndEloForAFreeForAll()
         {
-            var cd = NewCharacter();
+            var cd = Game.NewCharacter(CombatModeEnum.Online);
             var stat = new EndGameStat { gameType = GameRoom.GameTypeEnum.Deathmatch, roomElo = 1000 };
             stat.localPlayer = Player(0, 10);
             stat.players = new List<EndGamePlayerStat> { stat.localPlayer, Player(0, 6), Player(0, 6), Player(0, 2) };

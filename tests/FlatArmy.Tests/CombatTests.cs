@@ -15,14 +15,7 @@ namespace FlatArmy.Tests
         // Main with the stuff data and a fresh profile, switched to offline, asked for a room as EnterGameState asks.
         internal static Client StartOffline(GameRoom.GameTypeEnum type, string map)
         {
-            if (Main.Instance == null)
-                new GameObject("Main").AddComponent<Main>();
-            var doc = new XmlDocument();
-            doc.Load(Path.Combine(AppContext.BaseDirectory, "Data", "stuff.xml"));
-            StuffManager.Init(doc.DocumentElement);
-            CharacterData.MakeTutorialData();
-            CharacterData.Instance.TutorialNeedRegistration = false;
-            Main.Instance.Data.Set("selected_online_status", CombatModeEnum.Offline);
+            Game.NewCharacter(CombatModeEnum.Offline);
             Main.Instance.InitClient();
             Client client = Main.Instance.PhotonClient;
             var settings = new RoomSettings { GameType = type, MapKey = map };

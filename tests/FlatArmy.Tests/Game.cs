@@ -71,6 +71,20 @@ namespace FlatArmy.Tests
             return game;
         }
 
+        // Main without the server: the stuff data from the server stand-in's data file and a fresh profile.
+        public static CharacterData NewCharacter(CombatModeEnum mode)
+        {
+            if (Main.Instance == null)
+                new GameObject("Main").AddComponent<Main>();
+            var doc = new System.Xml.XmlDocument();
+            doc.Load(Path.Combine(AppContext.BaseDirectory, "Data", "stuff.xml"));
+            StuffManager.Init(doc.DocumentElement);
+            CharacterData.MakeTutorialData();
+            CharacterData.Instance.TutorialNeedRegistration = false;
+            Main.Instance.Data.Set("selected_online_status", mode);
+            return CharacterData.Instance;
+        }
+
         public static string State
         {
             get { return Main.Instance.StateMachine.StateName; }

@@ -18,12 +18,7 @@ namespace FlatArmy.Tests
         [Fact]
         public void UnpaidPurchaseLeavesGoldUnchanged()
         {
-            if (Main.Instance == null)
-                new GameObject("Main").AddComponent<Main>();
-            var doc = new XmlDocument();
-            doc.Load(Path.Combine(AppContext.BaseDirectory, "Data", "stuff.xml"));
-            StuffManager.Init(doc.DocumentElement);
-            CharacterData.MakeTutorialData();
+            Game.NewCharacter(CombatModeEnum.Online);
             var iap = StuffManager.Instance.IAPs.First(o => o.Type == IAPType.GoldChest);
             int gold = CharacterData.Instance.GetCurrency(CurrencyEnum.Gold);
 
