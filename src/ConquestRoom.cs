@@ -45,7 +45,7 @@ namespace DalriVex.FlatArmy
                 int owner = GetCustomProperty<int>("F" + i, 0);
                 if (flag.Team != owner)
                     flag.SetSide(GetSide(owner, localTeam), owner);
-                List<int> teams = GamePlayers.Where(p => p.Alive && p.Team > 0 && Vector2.Distance(p.PositionSmooth, flag.transform.position) < CaptureRadius)
+                List<int> teams = GamePlayers.Where(p => p.Alive && p.Team > 0 && Vector2.Distance(p.Position, flag.transform.position) < CaptureRadius)
                     .Select(p => p.Team).Distinct().ToList();
                 if (teams.Count == 1 && teams[0] != owner)
                 {

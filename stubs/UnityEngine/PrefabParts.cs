@@ -1,4 +1,4 @@
-// Stand-in for the engine's prefab deserialisation: children named in a prefab file, serialized references wired to blank objects.
+// Stand-in for the engine's prefab deserialisation: children and saved values named in a prefab file, serialized references wired to blank objects.
 using System;
 using System.Collections;
 using System.Linq;
@@ -33,6 +33,26 @@ namespace UnityEngine
             return true;
         }
 
+        // A line "name=value" is a saved value: "layer=8" the root's layer, "BulletId=1" a field of one of its components.
+        internal static bool SetValue(GameObject root, string line)
+        {
+            int eq = line.IndexOf('=');
+            if (eq < 0)
+                return false;
+            string name = line.Substring(0, eq), value = line.Substring(eq + 1);
+            if (name == "layer")
+                root.layer = int.Parse(value);
+            else
+            {
+                Component c = root.GetComponents<Component>().FirstOrDefault(x => x.GetType().GetField(name) != null);
+                if (c == null)
+                    throw new InvalidOperationException("Prefab line " + line + ": no component has the field");
+                FieldInfo f = c.GetType().GetField(name);
+                f.SetValue(c, Convert.ChangeType(value, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+            }
+            return true;
+        }
+
         // A saved prefab has no null references: each one left empty gets a blank child object, lists and curves an empty one.
         internal static void Fill(GameObject root, int depth = 0)
         {
@@ -53,6 +73,10 @@ namespace UnityEngine
                             f.SetValue(c, child.AddComponent(ft));
                             Fill(child, depth + 1);
                         }
+                        else if (ft.IsArray && KeyOf(ft.GetElementType()) != null)
+                            f.SetValue(c, Entries(ft.GetElementType()));
+                        else if (ft.IsArray && IsArt(ft.GetElementType()))
+                            f.SetValue(c, Entry(ft.GetElementType()));
                         else if (ft.IsArray)
                             f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
                         else if (typeof(IList).IsAssignableFrom(ft) && ft.IsGenericType)
@@ -62,6 +86,47 @@ namespace UnityEngine
                     }
                 }
             }
+        }
+
+        // Art (a clip, a sprite, a material): a saved array of it holds one blank piece (a weapon's fire sounds).
+        static bool IsArt(Type t)
+        {
+            return typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject);
+        }
+
+        static Array Entry(Type t)
+        {
+            Array one = Array.CreateInstance(t, 1);
+            one.SetValue(Activator.CreateInstance(t, true), 0);
+            return one;
+        }
+
+        // The enum field that keys a [Serializable] entry (an EffectHolder's Type), if it has one.
+        static FieldInfo KeyOf(Type t)
+        {
+            return t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) ? t.GetFields().FirstOrDefault(f => f.FieldType.IsEnum) : null;
+        }
+
+        // A saved array of keyed entries holds one entry per key (an effect holder per effect), its art blank, its lists empty.
+        static Array Entries(Type t)
+        {
+            FieldInfo key = KeyOf(t);
+            Array keys = Enum.GetValues(key.FieldType);
+            Array result = Array.CreateInstance(t, keys.Length);
+            for (int i = 0; i < keys.Length; i++)
+            {
+                object entry = Activator.CreateInstance(t);
+                key.SetValue(entry, keys.GetValue(i));
+                foreach (FieldInfo f in t.GetFields())
+                {
+                    if (f.FieldType.IsArray)
+                        f.SetValue(entry, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                    else if (IsArt(f.FieldType))
+                        f.SetValue(entry, Activator.CreateInstance(f.FieldType, true));
+                }
+                result.SetValue(entry, i);
+            }
+            return result;
         }
 
         static GameObject Child(Component owner, string name)

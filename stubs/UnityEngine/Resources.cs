@@ -48,6 +48,9 @@ namespace UnityEngine
                 GameObject go = LoadPrefab(prefab);
                 return type.IsAssignableFrom(typeof(GameObject)) ? (Object)go : go.GetComponent(type);
             }
+            // A sound file is art: a blank clip.
+            if (files.Any(f => f.EndsWith(".wav")) && type.IsAssignableFrom(typeof(AudioClip)))
+                return GetBuiltinResource(typeof(AudioClip), path);
             string text = files.FirstOrDefault(f => !f.EndsWith(".prefab"));
             if (text != null && type.IsAssignableFrom(typeof(TextAsset)))
                 return LoadText(text);
@@ -71,7 +74,7 @@ namespace UnityEngine
                 foreach (string line in File.ReadAllLines(file))
                 {
                     string name = line.Trim();
-                    if (name.Length == 0 || PrefabParts.AddChild(go, name))
+                    if (name.Length == 0 || PrefabParts.SetValue(go, name) || PrefabParts.AddChild(go, name))
                         continue;
                     Type t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(x => x != null);
                     if (t == null)

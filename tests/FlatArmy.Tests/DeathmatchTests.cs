@@ -1,29 +1,110 @@
-// Deathmatch: an offline round against bots, started from the hangar through Main.
+// Deathmatch: a short offline round against bots, from the hangar through Main to RewardState.
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using DalriVex.FlatArmy;
+using UnityEngine;
 using Xunit;
 
 namespace FlatArmy.Tests
 {
     public class DeathmatchTests
     {
-        [Fact]
-        public void AnOfflineRoundAgainstBotsStartsFromTheHangar()
+        // From the hangar into a short offline Deathmatch (the combat scene's cameras made as the scene holds them).
+        public static GameRoom StartRound()
         {
-            using var game = Game.Registered("Deathmatch1");
+            Options.IsShortRound = true;
             var data = Main.Instance.Data;
             data.Set("selected_online_status", CombatModeEnum.Offline);
             data.Set("mission_gametype", StuffManager.Instance.GameTypes.First(t => t.Type == GameRoom.GameTypeEnum.Deathmatch));
             data.Set("current_selected_map", StuffManager.Instance.Maps.First(m => m.Key == "canyon"));
             Game.Click("play");
             Assert.True(Game.WaitState("CombatState"));
-            // The combat scene's camera, as the scene holds it.
-            new UnityEngine.GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<UnityEngine.Camera>().gameObject.AddComponent<UnityEngine.AudioListener>();
-            new UnityEngine.GameObject("Camera").AddComponent<CombatCamera>();
-            Game.Frames(200, 0.05f);
-            var room = Main.Instance.PhotonClient.CurrentRoom;
-            Assert.NotNull(room);
-            Assert.True(room.Players.Count > 1);
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AudioListener>();
+            FlatArmy.Host.Program.CombatScene();
+            Assert.True(Game.Pump(() => data.GetBool(ButtonControl.GetEnabledKey("respawn_btn"))));
+            return Main.Instance.PhotonClient.CurrentRoom;
+        }
+
+        // Typed input: respawn when allowed, walk to the nearest live bot and (if shooting) shoot, strike and throw grenades at it.
+        public static void Fight(GameRoom room, int frames, bool shoot, Action eachFrame = null)
+        {
+            var input = InGameInputControl.Instance;
+            for (int i = 0; i < frames; i++)
+            {
+                if (Main.Instance.Data.GetBool(ButtonControl.GetEnabledKey("respawn_btn")))
+                    Game.Click("respawn_btn");
+                var me = room.GameLocalPlayer;
+                var bot = room.GamePlayers.Where(p => p.IsBot && p.Alive).OrderBy(p => Vector2.Distance(p.Position, me.Position)).FirstOrDefault();
+                Vector2 aim = bot == null ? Vector2.right : (bot.Position + Vector2.up * 0.5f - me.Position).normalized;
+                input.SetStick(StickerType.Moving, bot == null || Mathf.Abs(bot.Position.x - me.Position.x) < 2 ? Vector2.zero : new Vector2(Mathf.Sign(aim.x), 0), bot != null);
+                input.SetStick(StickerType.Shooting, aim, shoot && bot != null && i % 10 != 9);
+                input.SetStick(StickerType.Melee, aim, shoot && bot != null && Vector2.Distance(bot.Position, me.Position) < 1);
+                input.SetStick(StickerType.Grenade, aim, shoot && i % 100 == 50); // a throw on release
+                Game.Frames(1, 0.05f);
+                eachFrame?.Invoke();
+            }
+        }
+
+        [Fact]
+        public void AShortOfflineRoundAgainstBotsEndsInRewardStateWithTheKillsScored()
+        {
+            using var game = Game.Registered("Deathmatch1");
+            var room = StartRound();
+            Assert.True(room.ElapsedTime <= Options.LevelDuration && Options.LevelDuration == 60);
+            Assert.Equal(4, room.Players.Count);
+
+            // Deaths seen (a live player going down); each kill scores its killer one point.
+            var alive = new Dictionary<int, bool>();
+            int deaths = 0, botDeaths = 0;
+            Action track = () =>
+            {
+                foreach (var p in room.GamePlayers)
+                {
+                    bool was;
+                    if (alive.TryGetValue(p.ID, out was) && was && !p.Alive)
+                    {
+                        deaths++;
+                        botDeaths += p.IsBot ? 1 : 0;
+                    }
+                    alive[p.ID] = p.Alive;
+                }
+            };
+            Fight(room, 600, false, track); // the bots fight
+            Fight(room, 600, true, track);
+            var local = room.GameLocalPlayer;
+            Assert.True(botDeaths > 0 && local.Deaths + botDeaths == deaths);
+
+            // The round's time runs out.
+            room.EndTime = DateTime.UtcNow;
+            Assert.True(Game.WaitState("RewardState"));
+            var stats = Main.Instance.Data.Get<EndGameStat>("update_end_game_stats");
+            Assert.Equal(4, stats.players.Count);
+            Assert.Equal(local.Kills, stats.kills);
+            Assert.Equal(local.Deaths, stats.deaths);
+            Assert.Equal(stats.kills, stats.localPlayer.score);
+            Assert.Equal(room.GamePlayers.Select(p => p.Score).OrderBy(s => s), stats.players.Select(p => p.score).OrderBy(s => s));
+            Assert.True(stats.players.Where(p => p.isBot).Sum(p => p.score) > 0);
+            Assert.InRange(stats.players.Sum(p => p.score), 1, deaths);
+        }
+
+        [Fact]
+        public void LeavingAMatchThroughTheLeaveBoxReturnsToTheHangar()
+        {
+            using var game = Game.Registered("Deathmatch2");
+            StartRound();
+            var data = Main.Instance.Data;
+            Game.Click("back");
+            Assert.True(Game.Pump(() => data.GetString("current_messagebox_id") == "leave"));
+            Game.Click("back"); // "back" again answers no
+            Assert.True(Game.Pump(() => string.IsNullOrEmpty(data.GetString("current_messagebox_id"))));
+            Assert.Equal("CombatState", Game.State);
+            Game.Click("open_exit_window");
+            Assert.True(Game.Pump(() => data.GetString("current_messagebox_id") == "leave"));
+            // "yes", the box's first button.
+            Main.Send("messagebox_button_press", UnityEngine.Object.FindObjectsOfType<ButtonControl>().First(b => b.dataName == "messagebox_button_press" && b.isActiveAndEnabled));
+            Assert.True(Game.WaitState("HangarState"));
+            Assert.Null(Main.Instance.PhotonClient.CurrentRoom);
         }
     }
 }

@@ -1,0 +1,141 @@
+// Team Deathmatch, Conquest and Collect: offline rounds from the hangar to RewardState; a bonus picked up.
+using System;
+using System.Linq;
+using DalriVex.FlatArmy;
+using Xunit;
+
+namespace FlatArmy.Tests
+{
+    public class GameTypesTests
+    {
+        // A short offline round on acid_cave from the hangar (the combat scene's cameras made as the scene holds them), the local player respawned.
+        static Game StartRound(GameRoom.GameTypeEnum type, bool bots = true)
+        {
+            var game = Game.Registered("Modes" + (int)type);
+            Options.IsShortRound = true;
+            Options.DisableBotSpawn = !bots;
+            var data = Main.Instance.Data;
+            data.Set("selected_online_status", CombatModeEnum.Offline);
+            data.Set("mission_gametype", StuffManager.Instance.GameTypes.First(t => t.Type == type));
+            data.Set("current_selected_map", StuffManager.Instance.Maps.First(m => m.Key == "acid_cave"));
+            Game.Click("play");
+            Assert.True(Game.WaitState("CombatState"));
+            new UnityEngine.GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<UnityEngine.Camera>().gameObject.AddComponent<UnityEngine.AudioListener>();
+            new UnityEngine.GameObject("Camera").AddComponent<CombatCamera>();
+            Assert.True(Game.Pump(() => data.GetBool(ButtonControl.GetEnabledKey("respawn_btn"))));
+            Game.Click("respawn_btn");
+            Assert.True(Game.Pump(() => Local.Alive));
+            return game;
+        }
+
+        static GameRoom Room
+        {
+            get { return Main.Instance.PhotonClient.CurrentRoom; }
+        }
+
+        // The round's clock runs out; the stats RewardState shows.
+        static EndGameStat EndRound()
+        {
+            Room.EndTime = DateTime.UtcNow;
+            Assert.True(Game.WaitState("RewardState"));
+            return Main.Instance.Data.Get<EndGameStat>("update_end_game_stats");
+        }
+
+        static LocalPlayer Local
+        {
+            get { return Main.Instance.PhotonClient.LocalPlayer; }
+        }
+
+        // The local player goes to a point (his soul is where he is), just above the ground there.
+        static void Stand(UnityEngine.Vector2 at, int frames = 5)
+        {
+            Soul.Instance.transform.position = at + UnityEngine.Vector2.up * 0.1f;
+            Game.Frames(frames, 0.05f);
+        }
+
+        [Fact]
+        public void TeamDeathmatchScoresEachPlayerWithHisTeamsKills()
+        {
+            using var game = StartRound(GameRoom.GameTypeEnum.TeamDeathmatch);
+            Game.Frames(100, 0.05f);
+            var bots = Room.GamePlayers.Where(p => p is CombatBot).ToList();
+            Assert.Equal(3, bots.Count);
+            Assert.Equal(2, Room.GamePlayers.Count(p => p.Team == Local.Team));
+            Assert.Equal(2, Room.GamePlayers.Count(p => p.Team == 3 - Local.Team));
+            GamePlayer enemy = null;
+            Assert.True(Game.Pump(() => (enemy = bots.FirstOrDefault(b => b.Team != Local.Team && b.Alive && !b.Invulnerable)) != null));
+            int before = Local.Score;
+            enemy.TakeDamage(Local, UnityEngine.Vector3.right, 100000, DamageTypeEnum.Melee);
+            Game.Frames(5, 0.05f);
+            Assert.Equal(before + 1, Local.Score);
+            var stat = EndRound();
+            foreach (var p in stat.players)
+                Assert.Equal(stat.players.Where(o => o.team == p.team).Sum(o => o.score), p.realScore);
+            int mine = stat.teamScore[Local.Team], theirs = stat.teamScore[3 - Local.Team];
+            Assert.True(mine >= 1);
+            Assert.Equal(DalriVex.L._(mine > theirs ? "victory" : "defeat"), Main.Instance.Data.GetString("combat_completed_header"));
+        }
+
+        [Fact]
+        public void ConquestScoresTheTeamHoldingTheFlagASecondAPoint()
+        {
+            // Alone on the map, so that no enemy disputes the flag.
+            using var game = StartRound(GameRoom.GameTypeEnum.Conquest, false);
+            var hud = new UnityEngine.GameObject("ConquestPanel").AddComponent<ConquestManager>();
+            hud.content = new UnityEngine.GameObject("content");
+            hud.redScore = new UnityEngine.GameObject("red").AddComponent<UnityEngine.UI.Text>();
+            hud.blueScore = new UnityEngine.GameObject("blue").AddComponent<UnityEngine.UI.Text>();
+            hud.marks = new[] { new UnityEngine.GameObject("mark").AddComponent<UnityEngine.UI.Image>() };
+            Game.Frames(20, 0.05f);
+            var room = (ConquestRoom)Room;
+            var flag = Assert.Single(room.Flags);
+            Assert.True(hud.content.activeSelf);
+            Stand(flag.transform.position, 80);
+            Assert.Equal(Local.Team, flag.Team);
+            int held = room.ScoreTeam[Local.Team];
+            Game.Frames(60, 0.05f);
+            int score = room.ScoreTeam[Local.Team];
+            Assert.InRange(score - held, 2, 4);
+            Assert.Equal(score.ToString(), hud.blueScore.text);
+            var stat = EndRound();
+            Assert.Equal(room.ScoreTeam[Local.Team], stat.teamScore[Local.Team]);
+            Assert.All(stat.players, p => Assert.Equal(stat.teamScore[p.team], p.realScore));
+        }
+
+        [Fact]
+        public void CollectScoresEachPlayerTheBonusesHePicksUp()
+        {
+            using var game = StartRound(GameRoom.GameTypeEnum.Collect);
+            Game.Frames(20, 0.05f);
+            // Five seconds on the round's clock: a collect bonus appears on a bonus point; the player is there on the next frame.
+            Room.EndTime -= TimeSpan.FromSeconds(5);
+            Game.Frames(1, 0.05f);
+            var bonus = Room.Bonuses.Last(b => b != null && b.bonusType == GameRoom.BonusTypeEnum.Collect);
+            int before = Local.Score;
+            Stand(bonus.transform.position);
+            Assert.Equal(before + 1, Local.Score);
+            var stat = EndRound();
+            Assert.All(stat.players, p => Assert.Equal(p.score, p.realScore));
+            Assert.Equal(Local.Score, stat.localPlayer.realScore);
+        }
+
+        [Fact]
+        public void BonusesPickedUpGiveBerserkForTwentySecondsAndThreeGrenades()
+        {
+            using var game = StartRound(GameRoom.GameTypeEnum.Deathmatch, false);
+            var bar = new BodyEffectControl.EffectProgress { Effect = BodyEffectEnum.Berserk, Obj = new UnityEngine.GameObject("berserk"), Progress = new UnityEngine.GameObject("bar").AddComponent<UnityEngine.UI.Image>() };
+            bar.Obj.SetActive(false);
+            new UnityEngine.GameObject("Effects").AddComponent<BodyEffectControl>().Effects = new System.Collections.Generic.List<BodyEffectControl.EffectProgress> { bar };
+            Game.Frames(5, 0.05f);
+            Main.Instance.PhotonClient.SendBonusSpawn(GameRoom.BonusTypeEnum.Berserk, Local.Position);
+            Game.Frames(5, 0.05f);
+            Assert.True(Local.BodyEffects.HasFlag(BodyEffectEnum.Berserk) && Local.GlobalDamageMod >= 2);
+            Assert.Empty(Room.Bonuses.Where(b => b != null));
+            Assert.True(bar.Obj.activeSelf);
+            Assert.InRange(bar.Value, 19f, 20f);
+            Main.Instance.PhotonClient.SendBonusSpawn(GameRoom.BonusTypeEnum.Grenades, Local.Position);
+            Game.Frames(5, 0.05f);
+            Assert.Equal(3, Local.Grenades);
+        }
+    }
+}
