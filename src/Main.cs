@@ -303,6 +303,9 @@ namespace DalriVex.FlatArmy
 			if (item is ArmorItem)
 				CharacterData.Instance.ArmoryInfo.EquipArmor(item as ArmorItem);
 
+			if (item is IArmoryItem)
+				CharacterData.Manager.NeedSave();
+
 			Send("update_character_model", this);
 		}
 

@@ -54,6 +54,7 @@ namespace DalriVex.FlatArmy
             commonQueue = new Queue<IRewardItem>();
             beautyQueue = new Queue<IRewardItem>();
             BindEvent(Events.ShowRewardWindow, GetRewardsData);
+            BindEvent(Events.CloseRewardWindow, OnClose);
 
             commonInfo = gameObject.GetComponentInChildren<RewardWindowInfo>();
             commonInfo.gameObject.SetActive(false);

@@ -17,6 +17,7 @@ namespace FlatArmy.Tests
     public sealed class Game : IDisposable
     {
         public Server Server { get; private set; }
+        public MailSink Mail { get; private set; }
         public string Folder { get; private set; }
 
         public Game(string folder = null, bool start = true, string serverData = null)
@@ -29,6 +30,8 @@ namespace FlatArmy.Tests
             string prefix = "http://127.0.0.1:" + port + "/";
             Server = Server.Start(prefix, Path.Combine(Folder, "server"), serverData);
             Environment.SetEnvironmentVariable("FLATARMY_SERVER", prefix);
+            Mail = MailSink.Start(0, Path.Combine(Folder, "server", "mail"));
+            Environment.SetEnvironmentVariable("FLATARMY_SMTP", Mail.Url);
             if (start)
                 Start();
         }
@@ -136,6 +139,13 @@ namespace FlatArmy.Tests
             Reset();
             Server.Dispose();
             Environment.SetEnvironmentVariable("FLATARMY_SERVER", null);
+            Mail.Dispose();
+            Environment.SetEnvironmentVariable("FLATARMY_SMTP", null);
+            // The next test's device is signed in to nothing (Facebook, play games) until its own call.
+            Facebook.Unity.FB.User = null;
+            Facebook.Unity.FB.LogOut();
+            DalriVex.Center.SGStoreGameServices.SignInAllowed = false;
+            DalriVex.Center.SGStoreGameServices.Authenticate(false);
         }
     }
 }

@@ -1,40 +1,19 @@
 // The hangar through Main: equipping, upgrading and salvaging an item of a registered player.
-using System.Linq;
-using System.Xml;
 using DalriVex.FlatArmy;
+using FlatArmy.Host;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace FlatArmy.Tests
 {
     public class HangarTests
     {
-        // The armory panel's item info as the scene holds it, and the model on its pedestal.
+        // The first scene's billing object, and the hangar scene (the armory panel's item info, the model on its pedestal) as the host makes it.
         static void Armory()
         {
-            // Inactive until its fields are set, as a scene object is when Awake runs.
-            var infoObject = new GameObject("EquipItemInfo");
-            infoObject.SetActive(false);
-            var info = infoObject.AddComponent<EquipItemInfoControl>();
-            info.icon = new GameObject().AddComponent<Image>();
-            info.rarity = new GameObject().AddComponent<Text>();
-            info.upgradeStar = new GameObject();
-            var row = new GameObject("row").AddComponent<ItemStatRowInfo>();
-            row.Label = new GameObject().AddComponent<Text>();
-            row.Value = new GameObject().AddComponent<Text>();
-            row.BgBar = new GameObject().AddComponent<Image>();
-            row.MainBar = new GameObject().AddComponent<Image>();
-            row.BonusBar = new GameObject().AddComponent<Image>();
-            info.rowInfo = row;
-            infoObject.SetActive(true);
-            var camera = new GameObject("Main Camera").AddComponent<Camera>();
-            camera.tag = "MainCamera";
-            var model = new GameObject("CharacterModel");
-            var pedestal = new GameObject("pedestal");
-            pedestal.transform.SetParent(model.transform);
-            new GameObject("base").transform.SetParent(pedestal.transform);
-            model.AddComponent(typeof(Main).Assembly.GetType("DalriVex.FlatArmy.CharacterModelController"));
+            new GameObject("SGIAP").AddComponent<DalriVex.Center.SGIAP>();
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            Program.HangarScene();
             Game.Frames(3);
         }
 
@@ -62,6 +41,8 @@ namespace FlatArmy.Tests
             var weapon = SecondWeapon();
             Main.Instance.Data.Set("current_selected_item", weapon);
             Assert.Same(weapon, CharacterData.Instance.ArmoryInfo.GetEquippedWeapon(weapon.StuffWeapon.Slot));
+            var saved = Saved().ArmoryInfo;
+            Assert.Equal(CharacterData.Instance.ArmoryInfo.Weapons.IndexOf(weapon), saved.Weapons.IndexOf(saved.GetEquippedWeapon(weapon.StuffWeapon.Slot)));
         }
 
         [Fact]

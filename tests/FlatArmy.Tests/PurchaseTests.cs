@@ -1,9 +1,6 @@
 // Billing: an in-app purchase bought through SGIAP gets the store's unpaid answer and gives nothing.
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml;
 using DalriVex;
 using DalriVex.Center;
 using DalriVex.FlatArmy;
@@ -22,8 +19,7 @@ namespace FlatArmy.Tests
             var iap = StuffManager.Instance.IAPs.First(o => o.Type == IAPType.GoldChest);
             int gold = CharacterData.Instance.GetCurrency(CurrencyEnum.Gold);
 
-            // The game lists the product and the store knows it, so the purchase itself is what answers.
-            SGCenter.instance.iapSettings.products.Add(iap.Key);
+            // The game lists the product (SGCenter) and the store knows it, so the purchase itself is what answers.
             IAP.StoreProducts = new List<IAPProduct> { new IAPProduct { productId = Bundle.identifier + "." + iap.Key, price = "4.99", currencyCode = "USD", displayPrice = "$4.99" } };
             try
             {
@@ -39,7 +35,6 @@ namespace FlatArmy.Tests
             finally
             {
                 IAP.StoreProducts = null;
-                SGCenter.instance.iapSettings.products.Remove(iap.Key);
             }
         }
     }

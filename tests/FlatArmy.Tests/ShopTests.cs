@@ -1,26 +1,23 @@
-// The shop through Main: a chest bought with gold, an in-app purchase the store leaves unpaid, the free chest.
+// The shop through Main: a chest bought with gold, an in-app purchase the store leaves unpaid, free gold for a video, the free chest.
 using System;
 using System.Linq;
-using System.Xml;
 using DalriVex.FlatArmy;
+using FlatArmy.Host;
 using UnityEngine;
-using UnityEngine.UI;
+using UnityEngine.Advertisements;
 using Xunit;
 
 namespace FlatArmy.Tests
 {
     public class ShopTests
     {
-        static PopupShopWindow Popup()
+        // The first scene's billing object, and the hangar scene's panels as the host makes them.
+        static void Hangar()
         {
-            var popup = new GameObject("PopupShopWindow").AddComponent<PopupShopWindow>();
-            popup.header = new GameObject().AddComponent<Text>();
-            popup.icon = new GameObject().AddComponent<Image>();
-            popup.description = new GameObject().AddComponent<Text>();
-            popup.price = new GameObject().AddComponent<Text>();
-            popup.goldIcon = new GameObject();
+            new GameObject("SGIAP").AddComponent<DalriVex.Center.SGIAP>();
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            Program.HangarScene();
             Game.Frames(2);
-            return popup;
         }
 
         // Everything a reward can add to: items, parts and both currencies.
@@ -41,7 +38,7 @@ namespace FlatArmy.Tests
         public void ChestBoughtWithGold()
         {
             using var game = Game.Registered("Shop1");
-            Popup();
+            Hangar();
             var chest = StuffManager.Instance.Sales.First(o => o.ItemType == PurchaseType.Chest && o.Currency == CurrencyEnum.Gold);
             SetGold(chest.Price - 1);
             Game.Click("open_shop_item_window", chest);
@@ -61,8 +58,7 @@ namespace FlatArmy.Tests
         public void UnpaidInAppPurchaseGivesNoGold()
         {
             using var game = Game.Registered("Shop2");
-            new GameObject("SGIAP").AddComponent<DalriVex.Center.SGIAP>(); // the first scene's billing object
-            Popup();
+            Hangar();
             var iap = StuffManager.Instance.IAPs.First(o => o.Type == IAPType.GoldChest);
             int gold = CharacterData.Instance.GetCurrency(CurrencyEnum.Gold);
             Game.Click("open_shop_item_window", iap);
@@ -72,36 +68,41 @@ namespace FlatArmy.Tests
             Assert.True(Main.Instance.Data.GetBool(ButtonControl.GetEnabledKey("buy_item")));
         }
 
-        static GameObject Card()
+        [Fact]
+        public void FinishedVideoGivesFreeGold()
         {
-            var card = new GameObject("card");
-            card.SetActive(false);
-            card.AddComponent<CanvasGroup>();
-            card.AddComponent<RewardCard>().mainIcon = new GameObject().AddComponent<Image>();
-            return card;
+            using var game = Game.Registered("Shop4");
+            Hangar();
+            Game.Click("shop");
+            Game.Click("shop_open_tab", 3);
+            int gold = CharacterData.Instance.GetCurrency(CurrencyEnum.Gold);
+            Assert.True(Program.Press("free_gold", 0)); // no video ready: a notice only
+            Assert.Equal(gold, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+            Advertisement.TestVideoReady = true;
+            Advertisement.TestShowResult = ShowResult.Finished;
+            try
+            {
+                Program.Press("free_gold", 0);
+            }
+            finally
+            {
+                Advertisement.TestVideoReady = false;
+                Advertisement.TestShowResult = ShowResult.Skipped;
+            }
+            Assert.Equal(gold + ServerSettings.GoldForVideo, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
         }
 
         [Fact]
         public void FreeChestGivesARewardOncePerInterval()
         {
             using var game = Game.Registered("Shop3");
-            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             CharacterData.Instance.WheelLastDate = DateTime.Now - ServerSettings.FreeChestInterval - TimeSpan.FromMinutes(1);
-            var go = new GameObject("FreeChest");
-            go.SetActive(false);
-            var control = go.AddComponent<FreeChestControl>();
-            control.chest = new GameObject("chest").AddComponent<Button>();
-            control.chest.gameObject.AddComponent<Animator>();
-            control.itemCardPrefab = Card();
-            control.currencyCardPrefab = Card();
-            control.particles = new GameObject();
-            go.SetActive(true);
-            Game.Frames(2);
+            Hangar();
             Assert.True(Main.Instance.Data.GetBool(ButtonControl.GetEnabledKey("free_chest_button")));
 
             int before = Owned();
             Game.Click("free_chest_button");
-            control.chest.onClick.Invoke();
+            Program.Press("chest", 0);
             Game.Frames(60);
             Assert.True(Owned() > before);
             Assert.False(Main.Instance.Data.GetBool(ButtonControl.GetEnabledKey("free_chest_button")));

@@ -26,7 +26,8 @@ namespace DalriVex.Center
         {
             // The store's licence key is not part of the code; purchases stay unverified without it.
             public string androidPublicKey = string.Empty;
-            public List<string> products = new List<string>();
+            // The store's product names (stuff.xml's iap product_id), each sold as Bundle.identifier + "." + name.
+            public List<string> products = new List<string> { "gold_100", "gold_550", "gold_1200", "ultrakillgpstarterpack", "ultrakillgpassault" };
         }
 
         public class CenterSettings

@@ -1,0 +1,69 @@
+// The hangar scene's options panel as the engine would load it: OptionsControl's templates, the sticks selector,
+// the tutorial toggles, the server slider, the legal text panel and the autoplay tool.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DalriVex.FlatArmy;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace FlatArmy.Host
+{
+    public static class OptionsScene
+    {
+        public static OptionsControl Create()
+        {
+            var root = new GameObject("options_panel");
+            root.SetActive(false); // Awake runs once the fields are set, as when the scene loads
+            var options = root.AddComponent<OptionsControl>();
+            options.localePrefab = Child(new GameObject("locale").AddComponent<ButtonControl>(), root);
+            Child(new GameObject("icon").AddComponent<Image>(), options.localePrefab.gameObject);
+            options.LocalItems = Enum.GetValues(typeof(Options.LanguageEnum)).Cast<Options.LanguageEnum>()
+                .Select(o => new OptionsControl.LocaleItem { Language = o }).ToList();
+            options.tabs = new List<Toggle> { Child(new GameObject("tab").AddComponent<Toggle>(), root) };
+            options.inputPrefab = Child(new GameObject("input").AddComponent<InputField>().gameObject.AddComponent<CustomInputField>(), root);
+            options.inputPrefab.LabelText = Child(new GameObject("label").AddComponent<Text>(), options.inputPrefab.gameObject);
+            Child(new GameObject("sticks").AddComponent<ListItemSelector>(), root).dataName = "sticks_type_selector";
+            foreach (var name in new[] { "tutorial_craft_toggle", "tutorial_perks_toggle", "panel" })
+                Child(new GameObject(name).AddComponent<OptionsWidget>(), root).dataName = name;
+            var server = Child(new GameObject("server_select").AddComponent<Slider>(), root);
+            server.gameObject.AddComponent<ServerSelect>();
+            server.gameObject.AddComponent<OptionsWidget>().dataName = "server_select";
+            root.AddComponent(typeof(Main).Assembly.GetType("DalriVex.FlatArmy.TestingBalance"));
+            root.SetActive(true);
+            return options;
+        }
+
+        static T Child<T>(T child, GameObject parent) where T : Component
+        {
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+    }
+
+    // The scene's widgets that the game has no class for: a toggle its name's click flips, the server slider
+    // a click drags to its end, the legal text panel that shows its lines.
+    public class OptionsWidget : BaseBindableBehaviour
+    {
+        public string dataName;
+
+        private void Start()
+        {
+            var slider = GetComponent<Slider>();
+            if (slider != null)
+                BindEvent(dataName, () => { slider.value = 1; slider.value = 0; });
+            else if (dataName == "panel")
+                BindChangeField(dataName, ShowText);
+            else
+                BindEvent(dataName, () => Model.Set(dataName, !Model.GetBool(dataName)));
+        }
+
+        private void ShowText()
+        {
+            var panel = (PanelEnum)Model.GetInt(dataName);
+            if (panel == PanelEnum.TermsOfUse || panel == PanelEnum.PrivacyPolicy)
+                foreach (var line in panel == PanelEnum.TermsOfUse ? StuffManager.Instance.TermsOfUse : StuffManager.Instance.PrivacyPolicy)
+                    Debug.Log("[" + panel + "] " + line);
+        }
+    }
+}
