@@ -252,14 +252,15 @@ namespace ExitGames.Client.Photon.Chat
             }
         }
 
-        // Friends already online report their status right away.
+        // The friends of the request that are online report their status right away, whether added before or not.
         public bool AddFriends(string[] friendsToAdd)
         {
             if (!CanChat || friendsToAdd == null)
             {
                 return false;
             }
-            foreach (string friend in friendsToAdd.Where(f => friends.Add(f) && statuses.ContainsKey(f)))
+            friends.UnionWith(friendsToAdd);
+            foreach (string friend in friendsToAdd.Where(f => statuses.ContainsKey(f)))
             {
                 string user = friend;
                 KeyValuePair<int, object> status = statuses[friend];

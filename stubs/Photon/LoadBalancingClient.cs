@@ -70,6 +70,9 @@ namespace ExitGames.Client.Photon.LoadBalancing
             this.client = client;
         }
 
+        // Test hook: milliseconds the cloud's answers take on top of the frames (a slow network); none by default.
+        public static int TestLatency;
+
         internal bool Connected { get; set; }
         public int RoundTripTime { get; private set; }
         public int RoundTripTimeVariance { get; private set; }
@@ -109,7 +112,10 @@ namespace ExitGames.Client.Photon.LoadBalancing
         private const byte JoinGameCode = 226;
         private const byte GetRegionsCode = 220;
 
-        private readonly Queue<KeyValuePair<Action, long>> incoming = new Queue<KeyValuePair<Action, long>>();
+        // What arrives from the server, with the time it was sent and the service call from which it is in.
+        private readonly Queue<Tuple<Action, long, int>> incoming = new Queue<Tuple<Action, long, int>>();
+        private int serviceCount;
+        private long lastPing;
         private ClientState state;
 
         public Action<ClientState> OnStateChangeAction;
@@ -319,14 +325,22 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
         public virtual void Service(float delta)
         {
-            for (int count = incoming.Count; count > 0; count--)
+            serviceCount++;
+            // The library pings the server every half second while connected, so the round trip time keeps up to date.
+            long now = Stopwatch.GetTimestamp();
+            if (loadBalancingPeer.Connected && now - lastPing > Stopwatch.Frequency / 2)
             {
-                KeyValuePair<Action, long> item = incoming.Dequeue();
-                if (item.Value != 0)
+                lastPing = now;
+                Enqueue(() => { }, now);
+            }
+            while (incoming.Count > 0 && incoming.Peek().Item3 <= serviceCount && (now - incoming.Peek().Item2) * 1000 >= LoadBalancingPeer.TestLatency * Stopwatch.Frequency)
+            {
+                Tuple<Action, long, int> item = incoming.Dequeue();
+                if (item.Item2 != 0)
                 {
-                    loadBalancingPeer.Sample(item.Value);
+                    loadBalancingPeer.Sample(item.Item2);
                 }
-                item.Key();
+                item.Item1();
             }
             if (loadBalancingPeer.Connected && State == ClientState.JoinedLobby)
             {
@@ -338,9 +352,10 @@ namespace ExitGames.Client.Photon.LoadBalancing
             }
         }
 
+        // The way there and back takes a frame each: an answer is handled by the second service call after the request.
         internal void Enqueue(Action action, long sentTimestamp)
         {
-            incoming.Enqueue(new KeyValuePair<Action, long>(action, sentTimestamp));
+            incoming.Enqueue(Tuple.Create(action, sentTimestamp, serviceCount + 2));
         }
 
         private void Respond(OperationResponse response)

@@ -1,0 +1,149 @@
+// Online play against the in-process Photon cloud and chat: matchmaking, joining a room by name, a squad of friends
+// (the test plays the other players with plain clients, and is the invited friend's chat listener).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Xml.Linq;
+using DalriVex.FlatArmy;
+using ExitGames.Client.Photon;
+using ExitGames.Client.Photon.Chat;
+using ExitGames.Client.Photon.LoadBalancing;
+using Facebook.Unity;
+using Xunit;
+
+namespace FlatArmy.Tests
+{
+    public class OnlineTests : IDisposable, IChatClientListener
+    {
+        readonly List<LoadBalancingClient> others = new List<LoadBalancingClient>();
+        readonly List<PrivateMessage> received = new List<PrivateMessage>();
+        ChatClient friendChat;
+
+        // Another player's client in the lobby, or in a room made as RoomSettings makes one.
+        LoadBalancingClient Other(string nick, string room = null, int level = 0, bool open = true)
+        {
+            var other = new LoadBalancingClient { NickName = nick };
+            others.Add(other);
+            other.ConnectToRegionMaster("eu");
+            Assert.True(Pump(() => other.State == ClientState.JoinedLobby));
+            var props = new Hashtable { { "GameType", (int)GameRoom.GameTypeEnum.Deathmatch }, { "MapKey", "acid_cave" }, { "Opened", true },
+                { "EndTime", DateTime.UtcNow.AddSeconds(Options.LevelDuration - 40).Ticks }, { "Level", level }, { "Elo", (float)CharacterData.Instance.Rating.Elo } };
+            if (room != null)
+                other.OpCreateRoom(room, new RoomOptions { IsOpen = open, MaxPlayers = 8, CustomRoomProperties = props, CustomRoomPropertiesForLobby = props.Keys.Cast<string>().ToArray() }, TypedLobby.Default);
+            Assert.True(Pump(() => room == null || other.CurrentRoom != null));
+            return other;
+        }
+
+        bool Pump(Func<bool> done) => Game.Pump(() => { others.ForEach(o => o.Service(0.02f)); friendChat?.Service(); return done(); });
+        bool Ready() => Pump(() => Main.Instance.Data.Get<OnlineClientStatusEnum>("online_status") == OnlineClientStatusEnum.Ready);
+
+        // A registered player in the hangar, online and ready, with Deathmatch on acid_cave picked; the combat scene brings its cameras.
+        Game Online(string nick)
+        {
+            var game = Game.Registered(nick);
+            Main.Instance.Data.Set("selected_online_status", CombatModeEnum.Online);
+            Main.Instance.Data.Set("mission_gametype", StuffManager.Instance.GameTypes.First(t => t.Type == GameRoom.GameTypeEnum.Deathmatch));
+            Main.Instance.Data.Set("current_selected_map", StuffManager.Instance.Maps.First(m => m.Key == "acid_cave"));
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                if (scene.buildIndex != 3)
+                    return;
+                new UnityEngine.GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<UnityEngine.Camera>().gameObject.AddComponent<UnityEngine.AudioListener>();
+                new UnityEngine.GameObject("Camera").AddComponent<CombatCamera>();
+            };
+            Assert.True(Ready());
+            return game;
+        }
+
+        [Fact]
+        public void PlayOnlineJoinsASuitableRoomWhoseNextMasterFillsItWithBots()
+        {
+            using var game = Online("Online1");
+            Other("Host1", "strong-room", CharacterData.Instance.Level + 3);
+            var host = Other("Host2", "dm-room", CharacterData.Instance.Level);
+            Game.Click("play");
+            Assert.True(Game.WaitState("CombatState"));
+            var client = Main.Instance.PhotonClient;
+            Assert.True(Pump(() => client.CurrentRoom?.Name == "dm-room" && host.CurrentRoom.PlayerCount == 2));
+            Assert.False(client.LocalPlayer.IsMasterClient);
+            host.OpLeaveRoom();
+            Assert.True(Pump(() => client.LocalPlayer.IsMasterClient && client.CurrentRoom.Players.Values.OfType<CombatBot>().Any()));
+            // A slow network: 10 s over the ping limit, then 10 s of warning, and the client drops with a box saying so.
+            Assert.True(Pump(() => Main.Instance.Data.GetBool(ButtonControl.GetEnabledKey("respawn_btn"))));
+            Game.Click("respawn_btn");
+            LoadBalancingPeer.TestLatency = 1000;
+            Assert.True(Pump(() => client.loadBalancingPeer.RoundTripTime > 220));
+            Game.Frames(210, 0.1f);
+            Assert.True(Pump(() => Main.Instance.Data.GetString("current_messagebox_id") == "fatal" && client.State == ClientState.Disconnected));
+            Game.Click("messagebox_button_press");
+            Assert.True(Game.WaitState("HangarState"));
+        }
+
+        [Fact]
+        public void JoinCustomRoomRefusesAMissingLockedOrUnevenRoomAndJoinsAnEvenOne()
+        {
+            using var game = Online("Online2");
+            CharacterData.Instance.Level = 5;
+            var hosts = new[] { Other("HostL", "locked", 5, false), Other("HostW", "weak", 7), Other("HostS", "strong", 3), Other("HostF", "friend", 5) };
+            foreach (var name in new[] { "nowhere", "locked", "weak", "strong", "friend" })
+            {
+                Assert.True(Pump(() => Main.Instance.PhotonClient.RoomInfoList.Count == 4));
+                Game.Click("join_custom_room", name);
+                if (name == "friend")
+                    break;
+                Assert.True(Pump(() => Game.State == "HangarState" && Main.Instance.Data.GetString("current_messagebox_id") == "notify"));
+                Game.Click("messagebox_button_press");
+                Assert.True(Ready());
+            }
+            Assert.True(Pump(() => Game.State == "CombatState" && hosts[3].CurrentRoom.PlayerCount == 2 && Main.Instance.PhotonClient.CurrentRoom?.Name == "friend"));
+            Assert.All(hosts.Take(3), host => Assert.Equal(1, host.CurrentRoom.PlayerCount));
+        }
+
+        [Fact]
+        public void ASquadOfFacebookFriendsSetUpOverTheChatStartsInTheMastersRoom()
+        {
+            using var game = Online("Squad1");
+            // The friend: an account on the game server with a Facebook id, online in the chat.
+            var account = Post(game, "register", "nickname", "Squad2");
+            Post(game, "attach_facebook", "uid", (string)account.Element("id"), "pwd", (string)account.Element("password"), "facebook_id", "fb2");
+            (friendChat = new ChatClient(this)).Connect("chat", "1", new AuthenticationValues { UserId = "Squad2" });
+            var other = Other("Squad2");
+            FB.User = new Dictionary<string, object> { { "id", "fb1" }, { "name", "First" },
+                { "friends", new Dictionary<string, object> { { "data", new List<object> { new Dictionary<string, object> { { "id", "fb2" }, { "name", "Second" } } } } } } };
+            Game.Click("facebook_in_friends_btn");
+            Assert.True(Pump(() => Main.Instance.Chat.Friends.Any(f => f.Nickname == "Squad2" && f.Status == ChatUserStatusEnum.Online)));
+            Main.Instance.Data.Set("selected_online_status", CombatModeEnum.Friends);
+            Game.Click("play");
+            Assert.Equal("SquadSetupState", Game.State);
+            var info = Main.Instance.Data.Get<SquadGameInfo>("squad_setup_game_info");
+            // SquadManager's invite button on the friend's row.
+            Game.Click("squad_setup_invite_player", new SquadPlayerInfo { Nickname = "Squad2", Level = Main.Instance.Chat.Friends[0].Level, Status = SquadPlayerStatusEnum.Offline });
+            Assert.True(Pump(() => received.Any(m => m.Type == PrivateMessage.TypeEnum.InviteToSquad && ((SquadGameInfo)m.Message).ChannelName == info.ChannelName)));
+            // The friend accepts (SquadSetupState as a member) and then is ready.
+            friendChat.Subscribe(new[] { info.ChannelName });
+            foreach (var status in new[] { SquadPlayerStatusEnum.Online, SquadPlayerStatusEnum.Ready })
+                friendChat.PublishMessage(info.ChannelName, new SquadPlayerInfo { Nickname = "Squad2", Status = status });
+            Assert.True(Pump(() => info.Players.Count == 2 && info.Players.All(p => p.Status == SquadPlayerStatusEnum.Ready)));
+            Game.Click("squad_setup_play_button");
+            Assert.Equal("CombatState", Game.State);
+            Assert.True(Pump(() => received.Any(m => m.Type == PrivateMessage.TypeEnum.StartGame) && other.RoomInfoList.ContainsKey(info.ChannelName)));
+            other.OpJoinRoom(info.ChannelName);
+            Assert.True(Pump(() => other.CurrentRoom != null && Main.Instance.PhotonClient.CurrentRoom?.Name == info.ChannelName && Main.Instance.PhotonClient.CurrentRoom.PlayerCount >= 2));
+            Assert.True(Main.Instance.PhotonClient.LocalPlayer.IsMasterClient);
+        }
+
+        static XElement Post(Game game, string method, params string[] fields) => XElement.Parse(new HttpClient().PostAsync(game.Server.Prefix + method,
+            new FormUrlEncodedContent(Enumerable.Range(0, fields.Length / 2).ToDictionary(i => fields[2 * i], i => fields[2 * i + 1]))).Result.Content.ReadAsStringAsync().Result);
+
+        public void OnConnected() => friendChat.SetOnlineStatus(ChatUserStatus.Online);
+        public void OnPrivateMessage(string sender, object message, string channelName) => received.Add((PrivateMessage)message);
+        public void OnDisconnected() { }
+        public void OnChatStateChange(ChatState state) { }
+        public void OnGetMessages(string channelName, string[] senders, object[] messages) { }
+        public void OnSubscribed(string[] channels, bool[] results) { }
+        public void OnUnsubscribed(string[] channels) { }
+        public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { }
+        public void Dispose() { LoadBalancingPeer.TestLatency = 0; others.ForEach(o => o.Disconnect()); friendChat?.Disconnect(); }
+    }
+}
