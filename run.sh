@@ -7,6 +7,8 @@ dotnet build FlatArmy.sln -v q -nologo >/dev/null
 PORT=${FLATARMY_PORT:-5123}
 DATA=${1:-$PWD/.playerdata}
 mkdir -p "$DATA"
+# The support mail (InGameLog's reports) goes to the server stand-in's mail sink, kept in $DATA/server/mail.
+export FLATARMY_SMTP="smtp://127.0.0.1:$((PORT + 1))"
 dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "http://127.0.0.1:$PORT/" "$DATA/server" &
 SERVER=$!
 trap 'kill $SERVER 2>/dev/null' EXIT

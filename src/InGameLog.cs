@@ -213,16 +213,19 @@ namespace DalriVex.FlatArmy
             mail.From = new MailAddress("bot@mail.example");
             mail.To.Add("support@mail.example");
             // Setting the reply address to the player's email lets support answer them directly.
-            mail.ReplyTo = new MailAddress(playerEmail);
+            if (!string.IsNullOrEmpty(playerEmail))
+                mail.ReplyTo = new MailAddress(playerEmail);
             mail.Attachments.Add(attachment);
 
             mail.Subject = subject;
             mail.Body = message;
 
-            var client = new SmtpClient("smtp.gmail.com");
+            // The mail server comes from FLATARMY_SMTP (e.g. smtp://127.0.0.1:2525), else the local one.
+            var server = new Uri(Environment.GetEnvironmentVariable("FLATARMY_SMTP") ?? "smtp://127.0.0.1:25");
+            var client = new SmtpClient(server.Host, server.Port);
             client.Credentials = new System.Net.NetworkCredential("bot@mail.example", "SMTP_PASSWORD");
             client.DeliveryMethod = SmtpDeliveryMethod.Network;
-            client.EnableSsl = true;
+            client.EnableSsl = !server.IsLoopback;
             client.UseDefaultCredentials = false;
             // The send runs asynchronously, so this method returns before delivery and any send
             // error is not seen here.

@@ -28,9 +28,16 @@ namespace DalriVex.FlatArmy
         public static void SetLanguage(LanguageEnum language, Action<string> callback)
         {
             Language = language;
-            Localization.Reload(language.ToString());
-            if (callback != null)
-                callback(Localization.CurrentLanguage);
+            // The texts come from the server again; without an answer the last loaded locales serve.
+            WebClient.GetLocalizations(node =>
+            {
+                if (node != null)
+                    Localization.Load(language.ToString(), node);
+                else
+                    Localization.Reload(language.ToString());
+                if (callback != null)
+                    callback(Localization.CurrentLanguage);
+            });
         }
 
         public static bool IsServerTest { get { return GetBool("server_test", false); } set { SetBool("server_test", value); } }

@@ -128,7 +128,7 @@ namespace DalriVex.FlatArmy
 		}
 
 		/// <summary>
-		/// Debug: replaces the whole armory with weapon ids 0 to 63 and armor ids 0 to 62, then
+		/// Debug: replaces the whole armory with one item of each weapon and armor of the stuff, then
 		/// rebuilds and saves.
 		/// </summary>
 		private void GetAllItems()
@@ -136,14 +136,14 @@ namespace DalriVex.FlatArmy
 			CharacterData.Instance.ArmoryInfo.Weapons.Clear();
 			CharacterData.Instance.ArmoryInfo.Armors.Clear();
 
-			for (int i = 0; i < 64; i++)
+			for (int i = 0; i < StuffManager.Instance.Weapons.Count; i++)
 			{
-				CharacterData.Instance.ArmoryInfo.Weapons.Add(WeaponItem.Create(i));
+				CharacterData.Instance.ArmoryInfo.Weapons.Add(WeaponItem.Create(StuffManager.Instance.Weapons[i].StuffId));
 			}
 
-			for (int i = 0; i < 63; i++)
+			for (int i = 0; i < StuffManager.Instance.Armors.Count; i++)
 			{
-				CharacterData.Instance.ArmoryInfo.Armors.Add(ArmorItem.Create(i));
+				CharacterData.Instance.ArmoryInfo.Armors.Add(ArmorItem.Create(StuffManager.Instance.Armors[i].StuffId));
 			}
 
 			Main.Send("rebuild_armory", null);

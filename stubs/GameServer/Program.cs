@@ -11,7 +11,12 @@ namespace FlatArmy.GameServer
             string prefix = args.Length > 0 ? args[0] : "5123";
             if (!prefix.StartsWith("http"))
                 prefix = "http://127.0.0.1:" + prefix + "/";
-            using (var server = Server.Start(prefix, args.Length > 1 ? args[1] : "server-data", args.Length > 2 ? args[2] : null))
+            string store = args.Length > 1 ? args[1] : "server-data";
+            // FLATARMY_SMTP (smtp://127.0.0.1:port) also starts the mail sink there; mails are kept in <accounts folder>/mail.
+            string smtp = Environment.GetEnvironmentVariable("FLATARMY_SMTP");
+            if (!string.IsNullOrEmpty(smtp))
+                Console.WriteLine("MailSink ready on " + MailSink.Start(new Uri(smtp).Port, System.IO.Path.Combine(store, "mail")).Url);
+            using (var server = Server.Start(prefix, store, args.Length > 2 ? args[2] : null))
             {
                 Console.WriteLine("GameServer ready on " + server.Prefix);
                 Thread.Sleep(Timeout.Infinite);

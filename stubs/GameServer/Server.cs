@@ -57,6 +57,14 @@ namespace FlatArmy.GameServer
 
         void Handle(HttpListenerContext ctx)
         {
+            // The promo banners' images (GET promo/<file>).
+            string image = Path.Combine(dataDir, "promo", Path.GetFileName(ctx.Request.Url.AbsolutePath));
+            if (ctx.Request.Url.AbsolutePath.StartsWith("/promo/") && File.Exists(image))
+            {
+                ctx.Response.ContentType = "image/png";
+                ctx.Response.Close(File.ReadAllBytes(image), false);
+                return;
+            }
             int code = 200;
             string body;
             try
@@ -211,7 +219,10 @@ namespace FlatArmy.GameServer
             if (method != "start" && method != "check")
                 return null;
             var taken = user.Elements("campaign").Where(o => (string)o.Attribute("result") == "1").Select(o => (string)o.Attribute("id")).ToList();
-            var offers = XElement.Load(Path.Combine(dataDir, "promo.xml")).Elements("offer").Where(o => !taken.Contains((string)o.Attribute("id")));
+            var offers = XElement.Load(Path.Combine(dataDir, "promo.xml")).Elements("offer").Where(o => !taken.Contains((string)o.Attribute("id"))).ToList();
+            // Image paths of the data file are served by this server: the client gets them as full URLs.
+            foreach (var a in offers.Attributes().Where(o => o.Name.LocalName.EndsWith("_image") && !o.Value.Contains("://")))
+                a.Value = Prefix + a.Value;
             return new XElement("response", new XElement("offers", offers), new XElement("rewards"), new XElement("my_reward", new XAttribute("amount", 0), new XAttribute("icon", string.Empty))).ToString();
         }
 
@@ -237,7 +248,10 @@ namespace FlatArmy.GameServer
         {
             for (int i = 0; i < pairs.Length; i += 2)
                 account.SetElementValue((string)pairs[i], Convert.ToString(pairs[i + 1] ?? string.Empty, CultureInfo.InvariantCulture));
-            File.WriteAllText(Path.Combine(storeDir, (string)account.Element("uid") + ".xml"), account.ToString());
+            // Written aside, then moved in place: a reader never sees half a file.
+            string path = Path.Combine(storeDir, (string)account.Element("uid") + ".xml");
+            File.WriteAllText(path + ".new", account.ToString());
+            File.Move(path + ".new", path, true);
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stands in for DalriVex.Center's SGStoreGameServices (play-games sign-in, achievements, scores, cloud saves):
-// not signed in unless a test sets SignInAllowed; achievements and scores are logged; snapshots are files
-// under persistentDataPath/snapshots.
+// not signed in unless a test sets SignInAllowed; achievements and scores are logged; snapshots (read and
+// written only while signed in) are files under persistentDataPath/snapshots.
 using System;
 using System.IO;
 using UnityEngine;
@@ -56,13 +56,15 @@ namespace DalriVex.Center
 
         public static void SaveSnapshot(string name, byte[] data)
         {
+            if (!IsConnected)
+                return;
             Directory.CreateDirectory(Path.GetDirectoryName(SnapshotPath(name)));
             File.WriteAllBytes(SnapshotPath(name), data);
         }
 
         public static void LoadSnapshot(string name)
         {
-            var snapshot = File.Exists(SnapshotPath(name)) ? new Snapshot(File.ReadAllBytes(SnapshotPath(name))) : null;
+            var snapshot = IsConnected && File.Exists(SnapshotPath(name)) ? new Snapshot(File.ReadAllBytes(SnapshotPath(name))) : null;
             if (OnLoadSnapshotResult != null)
                 OnLoadSnapshotResult(snapshot);
         }

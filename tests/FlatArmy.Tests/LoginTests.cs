@@ -1,4 +1,4 @@
-// A returning player's login through Main: the save back in the hangar, a save conflict, an outdated client, pushes.
+// A returning player's login through Main: the save back in the hangar, a save conflict, an outdated client, pushes, a cloud restore.
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -127,6 +127,27 @@ namespace FlatArmy.Tests
             SGNotification.Receive(push);
             Assert.True(Game.WaitState("HangarState"));
             Assert.Equal(500, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+        }
+
+        [Fact]
+        public void SignedInCloudCredentialsRestoreALegacyAccount()
+        {
+            using var game = Game.Register("Login6");
+            string file = Path.Combine(game.Folder, "server", Options.Credentials.Uid + ".xml");
+            Assert.True(Game.Pump(() => (string)XElement.Load(file).Element("data") != "")); // the registration's upload landed
+            var account = XElement.Load(file);
+            account.SetElementValue("data", ""); // an account of the old game: no save, its legacy data instead
+            account.Add(XElement.Parse("<legacy><nickname>Login6</nickname><level>3</level><exp>0</exp><perk_points>6</perk_points><created>2015-01-01</created><support_id/><facebook_id/><max_elo>90</max_elo><wheel>2015-01-01</wheel><warnings>0</warnings><elo>90</elo><profile/><currencies><c id='2'>250</c></currencies><perks/><weapons><w stuff_item_id='106' level='3'/></weapons><armors><a stuff_item_id='401' level='3'/></armors><inventory/></legacy>"));
+            account.Save(file);
+            SGStoreGameServices.SignInAllowed = true;
+            SGStoreGameServices.Authenticate(false);
+            CharacterData.Manager.UploadCredentials(); // as RegisterWindow does: the cloud keeps the credentials, the device forgets them
+            PlayerPrefs.DeleteAll();
+            game.Start();
+            Assert.True(Game.Pump(() => Main.Instance.Data.Get(MessageBox.Fields.CurrentId) as string == "create_or_restore_account"));
+            Game.Click("messagebox_closed", "create_or_restore_account", 1);
+            Assert.True(Game.WaitState("HangarState"));
+            Assert.Equal(250, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
         }
     }
 }
