@@ -30,7 +30,7 @@ namespace DalriVex.FlatArmy
         /// </summary>
         public static DamageTypeEnum[] GetWeaponTypes()
         {
-            return new[] { DamageTypeEnum.Rifle, DamageTypeEnum.Shotgun, DamageTypeEnum.Sniper, DamageTypeEnum.Launcher, DamageTypeEnum.Melee, DamageTypeEnum.HandGrenade };
+            return new[] { DamageTypeEnum.Rifle, DamageTypeEnum.Shotgun, DamageTypeEnum.Sniper, DamageTypeEnum.Launcher, DamageTypeEnum.Melee };
         }
 
         public static bool IsExplosiveDamageType(DamageTypeEnum type)

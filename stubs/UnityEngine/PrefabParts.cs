@@ -53,7 +53,7 @@ namespace UnityEngine
             return true;
         }
 
-        // A saved prefab has no null references: each one left empty gets a blank child object, lists and curves an empty one.
+        // A saved prefab has no null references: each one left empty gets a blank child object, lists and curves an empty one, a mesh a blank one.
         internal static void Fill(GameObject root, int depth = 0)
         {
             foreach (Component c in root.GetComponentsInChildren<Component>(true))
@@ -83,6 +83,8 @@ namespace UnityEngine
                             f.SetValue(c, Activator.CreateInstance(ft));
                         else if (ft == typeof(AnimationCurve))
                             f.SetValue(c, new AnimationCurve());
+                        else if (ft == typeof(Mesh))
+                            f.SetValue(c, new Mesh());
                     }
                 }
             }
