@@ -144,7 +144,7 @@ namespace UnityEngine
             List<Collider> solid = new List<Collider>();
             foreach (Collider c in Colliders())
             {
-                if (c != self && !c.isTrigger && (body == null || c.attachedRigidbody != body) && Gap(self, c, Vector3.zero) > 0f)
+                if (c != self && !c.isTrigger && (body == null || c.attachedRigidbody != body) && Gap(self, c, Vector3.zero) >= 0f)
                     solid.Add(c);
             }
             Vector3 moved = Vector3.zero;
@@ -177,7 +177,7 @@ namespace UnityEngine
         {
             foreach (Collider c in solid)
             {
-                if (Gap(self, c, shift) <= 0f)
+                if (Gap(self, c, shift) < 0f)
                     return true;
             }
             return false;
