@@ -27,24 +27,7 @@ namespace FlatArmy.Host
             }) { IsBackground = true };
             input.Start();
 
-            // Each scene the game loads has its main camera with the audio listener; scene 1 has the registration window.
-            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
-            {
-                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AudioListener>();
-                if (scene.buildIndex == 1)
-                    RegisterWindowScene();
-                if (scene.buildIndex == 2)
-                    CraftAndPerkScene();
-                if (scene.buildIndex == 2)
-                    HangarScene();
-                if (scene.buildIndex == 2)
-                    OptionsScene.Create();
-                if (scene.buildIndex == 3)
-                    CombatScene();
-            };
-            var main = new GameObject("Main").AddComponent<DalriVex.FlatArmy.Main>();
-            // The first scene's billing and promo objects, kept with Main across scenes.
-            Child(new GameObject("SGCenter"), main).AddComponent<DalriVex.Center.SGIAP>().gameObject.AddComponent<DalriVex.Center.SGPromo>();
+            Start();
             const float frame = 1f / 60f;
             while (true)
             {
@@ -110,6 +93,29 @@ namespace FlatArmy.Host
                 EngineLoop.RunFrame(frame);
                 Thread.Sleep((int)(frame * 1000));
             }
+        }
+
+        // The first scene: Main with its billing and promo objects, kept across scenes; each scene the game loads then gets
+        // its main camera with the audio listener and the objects it holds (1 registration, 2 hangar, 3 combat).
+        public static DalriVex.FlatArmy.Main Start()
+        {
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AudioListener>();
+                if (scene.buildIndex == 1)
+                    RegisterWindowScene();
+                if (scene.buildIndex == 2)
+                {
+                    CraftAndPerkScene();
+                    HangarScene();
+                    OptionsScene.Create();
+                }
+                if (scene.buildIndex == 3)
+                    CombatScene();
+            };
+            var main = new GameObject("Main").AddComponent<DalriVex.FlatArmy.Main>();
+            Child(new GameObject("SGCenter"), main).AddComponent<DalriVex.Center.SGIAP>().gameObject.AddComponent<DalriVex.Center.SGPromo>();
+            return main;
         }
 
         // The registration scene's window: the nickname field and the register button.

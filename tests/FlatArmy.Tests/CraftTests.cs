@@ -13,8 +13,6 @@ namespace FlatArmy.Tests
 
         static CharacterData Hangar()
         {
-            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-            Program.CraftAndPerkScene();
             Main.Instance.Data.EventManager.AddEvent("messagebox_show", e => box = ((MessageContent)e.Args[0]).Id);
             Game.Frames(3);
             return CharacterData.Instance;

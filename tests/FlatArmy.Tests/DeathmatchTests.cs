@@ -10,7 +10,7 @@ namespace FlatArmy.Tests
 {
     public class DeathmatchTests
     {
-        // From the hangar into a short offline Deathmatch (the combat scene's cameras made as the scene holds them).
+        // From the hangar into a short offline Deathmatch.
         public static GameRoom StartRound()
         {
             Options.IsShortRound = true;
@@ -20,8 +20,6 @@ namespace FlatArmy.Tests
             data.Set("current_selected_map", StuffManager.Instance.Maps.First(m => m.Key == "canyon"));
             Game.Click("play");
             Assert.True(Game.WaitState("CombatState"));
-            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AudioListener>();
-            FlatArmy.Host.Program.CombatScene();
             Assert.True(Game.Pump(() => data.GetBool(ButtonControl.GetEnabledKey("respawn_btn"))));
             return Main.Instance.PhotonClient.CurrentRoom;
         }

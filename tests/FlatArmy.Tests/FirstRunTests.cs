@@ -3,7 +3,6 @@ using System.Linq;
 using DalriVex;
 using DalriVex.FlatArmy;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -11,23 +10,6 @@ namespace FlatArmy.Tests
 {
     public class FirstRunTests
     {
-        // What the scenes hold: a main camera each, and scene 1 the registration window.
-        static void Scenes()
-        {
-            SceneManager.sceneLoaded += (scene, mode) =>
-            {
-                new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AudioListener>();
-                if (scene.buildIndex != 1)
-                    return;
-                var window = new GameObject("register_window").AddComponent<RegisterWindow>();
-                window.progressBar = new GameObject().AddComponent<Image>();
-                window.nickname = new GameObject().AddComponent<InputField>().gameObject.AddComponent<InputFieldControl>();
-                window.nickname.dataName = "nick_name_to_register";
-                window.registerButton = new GameObject().AddComponent<ButtonControl>();
-                window.registerButton.dataName = "register";
-            };
-        }
-
         // A click on the index-th shown button of the message box.
         static void Press(int index)
         {
@@ -49,7 +31,6 @@ namespace FlatArmy.Tests
         public void SkipTutorialThenRegister()
         {
             using var game = new Game();
-            Scenes();
             Assert.True(Game.WaitState("TutorialCombatState"));
             Assert.True(Game.Pump(() => Main.Instance.PhotonClient.CurrentRoom != null));
             Game.Click("open_exit_window");
@@ -71,7 +52,6 @@ namespace FlatArmy.Tests
             Assert.Equal("Al i'ce", CharacterData.Instance.Nickname);
 
             game.Start();
-            Scenes();
             Assert.True(Game.WaitState("HangarState"));
             Assert.Equal("Al i'ce", CharacterData.Instance.Nickname);
         }

@@ -41,7 +41,7 @@ namespace FlatArmy.Tests
         {
             Reset();
             Application.persistentDataPath = Path.Combine(Folder, "client");
-            new GameObject("Main").AddComponent<Main>();
+            FlatArmy.Host.Program.Start();
         }
 
         // Registers a player as RegisterWindow does: credentials saved, the save uploaded.
@@ -128,6 +128,8 @@ namespace FlatArmy.Tests
             typeof(StuffManager).GetProperty("Instance").SetValue(null, null);
             // A new process starts without InGameLog's "already created" flag (else the second Main is destroyed).
             typeof(InGameLog).GetField("created", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            // Nor does it hold a stick an earlier game's input left pushed (the player would walk and shoot on his own).
+            typeof(InGameInputControl).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new InGameInputControl());
             // A fresh process has no handlers left on static events (a HangarState of an earlier game would stay subscribed).
             foreach (var type in typeof(Main).Assembly.GetTypes().Concat(typeof(DalriVex.Center.SGStoreGameServices).Assembly.GetTypes().Where(t => t.Namespace == "DalriVex.Center")))
                 foreach (var ev in type.GetEvents(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))

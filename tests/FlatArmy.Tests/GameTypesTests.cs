@@ -8,7 +8,7 @@ namespace FlatArmy.Tests
 {
     public class GameTypesTests
     {
-        // A short offline round on acid_cave from the hangar (the combat scene's cameras made as the scene holds them), the local player respawned.
+        // A short offline round on acid_cave from the hangar, the local player respawned.
         static Game StartRound(GameRoom.GameTypeEnum type, bool bots = true)
         {
             var game = Game.Registered("Modes" + (int)type);
@@ -20,8 +20,6 @@ namespace FlatArmy.Tests
             data.Set("current_selected_map", StuffManager.Instance.Maps.First(m => m.Key == "acid_cave"));
             Game.Click("play");
             Assert.True(Game.WaitState("CombatState"));
-            new UnityEngine.GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<UnityEngine.Camera>().gameObject.AddComponent<UnityEngine.AudioListener>();
-            new UnityEngine.GameObject("Camera").AddComponent<CombatCamera>();
             Assert.True(Game.Pump(() => data.GetBool(ButtonControl.GetEnabledKey("respawn_btn"))));
             Game.Click("respawn_btn");
             Assert.True(Game.Pump(() => Local.Alive));
@@ -105,7 +103,8 @@ namespace FlatArmy.Tests
         [Fact]
         public void CollectScoresEachPlayerTheBonusesHePicksUp()
         {
-            using var game = StartRound(GameRoom.GameTypeEnum.Collect);
+            // Alone on the map, so that no bot picks the bonus first.
+            using var game = StartRound(GameRoom.GameTypeEnum.Collect, false);
             Game.Frames(20, 0.05f);
             // Five seconds on the round's clock: a collect bonus appears on a bonus point; the player is there on the next frame.
             Room.EndTime -= TimeSpan.FromSeconds(5);

@@ -1,6 +1,5 @@
 // The hangar through Main: equipping, upgrading and salvaging an item of a registered player.
 using DalriVex.FlatArmy;
-using FlatArmy.Host;
 using UnityEngine;
 using Xunit;
 
@@ -8,15 +7,6 @@ namespace FlatArmy.Tests
 {
     public class HangarTests
     {
-        // The first scene's billing object, and the hangar scene (the armory panel's item info, the model on its pedestal) as the host makes it.
-        static void Armory()
-        {
-            new GameObject("SGIAP").AddComponent<DalriVex.Center.SGIAP>();
-            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-            Program.HangarScene();
-            Game.Frames(3);
-        }
-
         static WeaponItem SecondWeapon()
         {
             var armory = CharacterData.Instance.ArmoryInfo;
@@ -35,7 +25,6 @@ namespace FlatArmy.Tests
         public void EquipPutsTheItemInItsSlot()
         {
             using var game = Game.Registered("Hangar1");
-            Armory();
             Game.Click("armory");
             Assert.Equal((int)PanelEnum.Armory, Main.Instance.Data.GetInt("panel"));
             var weapon = SecondWeapon();
@@ -49,7 +38,6 @@ namespace FlatArmy.Tests
         public void UpgradeSpendsTagsAndIsRefusedWhenShort()
         {
             using var game = Game.Registered("Hangar2");
-            Armory();
             var weapon = CharacterData.Instance.ArmoryInfo.Weapons[0];
             Main.Instance.Data.Set("current_selected_item", weapon);
             var data = CharacterData.Instance;
@@ -71,7 +59,6 @@ namespace FlatArmy.Tests
         public void SalvageRemovesTheItemAndGivesTags()
         {
             using var game = Game.Registered("Hangar3");
-            Armory();
             var data = CharacterData.Instance;
             var weapon = SecondWeapon();
             Main.Instance.Data.Set("current_selected_item", weapon);

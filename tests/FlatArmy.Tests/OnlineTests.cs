@@ -38,20 +38,13 @@ namespace FlatArmy.Tests
         bool Pump(Func<bool> done) => Game.Pump(() => { others.ForEach(o => o.Service(0.02f)); friendChat?.Service(); return done(); });
         bool Ready() => Pump(() => Main.Instance.Data.Get<OnlineClientStatusEnum>("online_status") == OnlineClientStatusEnum.Ready);
 
-        // A registered player in the hangar, online and ready, with Deathmatch on acid_cave picked; the combat scene brings its cameras.
+        // A registered player in the hangar, online and ready, with Deathmatch on acid_cave picked.
         Game Online(string nick)
         {
             var game = Game.Registered(nick);
             Main.Instance.Data.Set("selected_online_status", CombatModeEnum.Online);
             Main.Instance.Data.Set("mission_gametype", StuffManager.Instance.GameTypes.First(t => t.Type == GameRoom.GameTypeEnum.Deathmatch));
             Main.Instance.Data.Set("current_selected_map", StuffManager.Instance.Maps.First(m => m.Key == "acid_cave"));
-            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
-            {
-                if (scene.buildIndex != 3)
-                    return;
-                new UnityEngine.GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<UnityEngine.Camera>().gameObject.AddComponent<UnityEngine.AudioListener>();
-                new UnityEngine.GameObject("Camera").AddComponent<CombatCamera>();
-            };
             Assert.True(Ready());
             return game;
         }

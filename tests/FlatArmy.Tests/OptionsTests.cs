@@ -14,13 +14,6 @@ namespace FlatArmy.Tests
 {
     public class OptionsTests
     {
-        // The options panel as the hangar scene holds it (the host makes the same).
-        static void Panel()
-        {
-            FlatArmy.Host.OptionsScene.Create();
-            Game.Frames(2);
-        }
-
         static InputField Input(string label)
         {
             return Object.FindObjectsOfType<CustomInputField>().First(o => o.LabelText.text == label).Input;
@@ -30,7 +23,6 @@ namespace FlatArmy.Tests
         public void LanguageChangeReloadsTheTexts()
         {
             using var game = Game.Registered("Options1");
-            Panel();
             Assert.Equal("Connect", L._("connect"));
             Game.Click("locale_Russian");
             Assert.True(Game.Pump(() => Main.Instance.Data.Get(MessageBox.Fields.CurrentId) as string == "change_language"));
@@ -48,7 +40,6 @@ namespace FlatArmy.Tests
         public void DebugInputsSetValues()
         {
             using var game = Game.Registered("Options2");
-            Panel();
             Input("gold").text = "500";
             Input("level").text = "7";
             Input("level").text = "77";
@@ -70,7 +61,6 @@ namespace FlatArmy.Tests
             var friend = XElement.Load(file);
             friend.SetElementValue("facebook_id", "fb-2");
             friend.Save(file);
-            Panel();
             Assert.False(FacebookManager.IsLoggedIn);
             var friends = new Dictionary<string, object> { { "data", new List<object> { new Dictionary<string, object> { { "id", "fb-2" }, { "name", "Ann" } } } } };
             FB.User = new Dictionary<string, object> { { "id", "fb-1" }, { "name", "Bob" }, { "email", "bob@mail.example" }, { "friends", friends } };

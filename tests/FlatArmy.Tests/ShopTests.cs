@@ -11,15 +11,6 @@ namespace FlatArmy.Tests
 {
     public class ShopTests
     {
-        // The first scene's billing object, and the hangar scene's panels as the host makes them.
-        static void Hangar()
-        {
-            new GameObject("SGIAP").AddComponent<DalriVex.Center.SGIAP>();
-            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-            Program.HangarScene();
-            Game.Frames(2);
-        }
-
         // Everything a reward can add to: items, parts and both currencies.
         static int Owned()
         {
@@ -38,7 +29,6 @@ namespace FlatArmy.Tests
         public void ChestBoughtWithGold()
         {
             using var game = Game.Registered("Shop1");
-            Hangar();
             var chest = StuffManager.Instance.Sales.First(o => o.ItemType == PurchaseType.Chest && o.Currency == CurrencyEnum.Gold);
             SetGold(chest.Price - 1);
             Game.Click("open_shop_item_window", chest);
@@ -58,7 +48,6 @@ namespace FlatArmy.Tests
         public void UnpaidInAppPurchaseGivesNoGold()
         {
             using var game = Game.Registered("Shop2");
-            Hangar();
             var iap = StuffManager.Instance.IAPs.First(o => o.Type == IAPType.GoldChest);
             int gold = CharacterData.Instance.GetCurrency(CurrencyEnum.Gold);
             Game.Click("open_shop_item_window", iap);
@@ -72,7 +61,6 @@ namespace FlatArmy.Tests
         public void FinishedVideoGivesFreeGold()
         {
             using var game = Game.Registered("Shop4");
-            Hangar();
             Game.Click("shop");
             Game.Click("shop_open_tab", 3);
             int gold = CharacterData.Instance.GetCurrency(CurrencyEnum.Gold);
@@ -97,7 +85,6 @@ namespace FlatArmy.Tests
         {
             using var game = Game.Registered("Shop3");
             CharacterData.Instance.WheelLastDate = DateTime.Now - ServerSettings.FreeChestInterval - TimeSpan.FromMinutes(1);
-            Hangar();
             Assert.True(Main.Instance.Data.GetBool(ButtonControl.GetEnabledKey("free_chest_button")));
 
             int before = Owned();
