@@ -53,6 +53,15 @@ namespace FlatArmy.Host
                         DalriVex.FlatArmy.Main.Instance.Data.Set(words[1], int.Parse(words[2]));
                         continue;
                     }
+                    // "item weapons N" / "item armors N" is a click on the armory list's button of the N-th owned item, as its AddAction does.
+                    if (words[0] == "item" && words.Length == 3)
+                    {
+                        var armory = CharacterData.Instance.ArmoryInfo;
+                        object item = words[1] == "armors" ? (object)armory.Armors[int.Parse(words[2])] : armory.Weapons[int.Parse(words[2])];
+                        DalriVex.FlatArmy.Main.Instance.Data.Set("current_selected_item", item);
+                        DalriVex.FlatArmy.Main.Send("current_selected_item", null, item);
+                        continue;
+                    }
                     // "stick Moving 1 0" pushes a touch stick (Moving, Shooting, Grenade, Melee) to x y; "stick Moving" lets it go.
                     if (words[0] == "stick" && words.Length > 1)
                     {
