@@ -21,7 +21,7 @@ namespace FlatArmy.Tests
         ChatClient friendChat;
 
         // Another player's client in the lobby, or in a room made as RoomSettings makes one.
-        LoadBalancingClient Other(string nick, string room = null, int level = 0, bool open = true)
+        internal LoadBalancingClient Other(string nick, string room = null, int level = 0, bool open = true)
         {
             var other = new LoadBalancingClient { NickName = nick };
             others.Add(other);
@@ -35,11 +35,11 @@ namespace FlatArmy.Tests
             return other;
         }
 
-        bool Pump(Func<bool> done) => Game.Pump(() => { others.ForEach(o => o.Service(0.02f)); friendChat?.Service(); return done(); });
+        internal bool Pump(Func<bool> done) => Game.Pump(() => { others.ForEach(o => o.Service(0.02f)); friendChat?.Service(); return done(); });
         bool Ready() => Pump(() => Main.Instance.Data.Get<OnlineClientStatusEnum>("online_status") == OnlineClientStatusEnum.Ready);
 
         // A registered player in the hangar, online and ready, with Deathmatch on acid_cave picked.
-        Game Online(string nick)
+        internal Game Online(string nick)
         {
             var game = Game.Registered(nick);
             Main.Instance.Data.Set("selected_online_status", CombatModeEnum.Online);
@@ -126,7 +126,7 @@ namespace FlatArmy.Tests
             Assert.True(Main.Instance.PhotonClient.LocalPlayer.IsMasterClient);
         }
 
-        static XElement Post(Game game, string method, params string[] fields) => XElement.Parse(new HttpClient().PostAsync(game.Server.Prefix + method,
+        internal static XElement Post(Game game, string method, params string[] fields) => XElement.Parse(new HttpClient().PostAsync(game.Server.Prefix + method,
             new FormUrlEncodedContent(Enumerable.Range(0, fields.Length / 2).ToDictionary(i => fields[2 * i], i => fields[2 * i + 1]))).Result.Content.ReadAsStringAsync().Result);
 
         public void OnConnected() => friendChat.SetOnlineStatus(ChatUserStatus.Online);

@@ -71,6 +71,49 @@ namespace FlatArmy.Tests
             Assert.Equal(1, CharacterData.Instance.Profile.games);
         }
 
+        [Fact]
+        public void AnOnlineWinGivesEloAndItsHumanPlayerCanBeReportedButNotItsBots()
+        {
+            using var online = new OnlineTests();
+            using var game = online.Online("Reporter1");
+            var me = CharacterData.Instance;
+            me.Rating.Elo = 480; // a win takes the player to the next division and its reward
+            int tags = me.GetCurrency(CurrencyEnum.Tags);
+            OnlineTests.Post(game, "register", "nickname", "Reported1");
+            var other = online.Other("Reported1");
+            Game.Click("play");
+            Assert.True(Game.WaitState("CombatState"));
+            Assert.True(online.Pump(() => Main.Instance.PhotonClient.CurrentRoom != null && other.RoomInfoList.ContainsKey(Main.Instance.PhotonClient.CurrentRoom.Name)));
+            var room = Main.Instance.PhotonClient.CurrentRoom;
+            other.OpJoinRoom(room.Name);
+            Assert.True(online.Pump(() => other.CurrentRoom != null && room.Players.Count == 4 && room.Players.Values.OfType<CombatBot>().Count() == 2));
+            room.GameLocalPlayer.IncScore();
+            room.EndTime = DateTime.UtcNow;
+            Assert.True(Game.WaitState("RewardState"));
+
+            // First place: the Elo gained and the new division's reward, in the save on the server.
+            var stats = Main.Instance.Data.Get<EndGameStat>("update_end_game_stats");
+            Assert.True(stats.localPlayer.eloChange > 0 && stats.newElo == 480 + stats.localPlayer.eloChange && stats.newElo == me.Rating.Elo);
+            var reward = Main.Instance.Data.Get<EloRewardContent>("elo_reward_window_data");
+            Assert.True(reward.Tags > 0 && me.GetCurrency(CurrencyEnum.Tags) == tags + reward.Tags);
+            var server = Path.Combine(game.Folder, "server");
+            Assert.True(online.Pump(() => (float)XElement.Load(Path.Combine(server, Options.Credentials.Uid + ".xml")).Element("elo") == stats.newElo));
+
+            // ask_report -> yes on the bot's card and the human's: only the human's report reaches the server.
+            var cards = UnityEngine.Object.FindObjectsOfType<EndGamePlayerCard>();
+            foreach (var card in new[] { cards.First(c => c.isBot), cards.Single(c => c.nickname.text == "Reported1") })
+            {
+                card.reportButton.onClick.Invoke();
+                Assert.True(Game.Pump(() => Main.Instance.Data.GetString("current_messagebox_id") == "ask_report"));
+                Game.Frames(2);
+                Main.Send("messagebox_button_press", UnityEngine.Object.FindObjectsOfType<ButtonControl>().First(b => b.isActiveAndEnabled && b.localizationKey == "yes"));
+                Assert.True(Game.Pump(() => !card.reportButton.interactable));
+            }
+            string report = "Reported1:" + Options.Credentials.Uid + "@" + Main.Instance.Data.GetString("last_game_room");
+            Assert.True(online.Pump(() => Directory.GetFiles(server, "*.xml").Select(XElement.Load)
+                .SelectMany(a => a.Elements("report").Select(r => (string)a.Element("nickname") + ":" + r.Value)).SequenceEqual(new[] { report })));
+        }
+
         static int Amount(List<IRewardItem> rewards, CurrencyEnum type)
         {
             return rewards.OfType<CurrencyItem>().Where(c => c.CurrencyType == type).Sum(c => c.Amount);
