@@ -217,6 +217,8 @@ namespace FlatArmy.Host
 
         static string Show(object value)
         {
+            if (value is WeaponItem)
+                return ((WeaponItem)value).StuffWeapon.Key; // a picked weapon by its key
             if (!(value is System.Collections.IEnumerable) || value is string)
                 return Convert.ToString(value);
             return "[" + string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>().Select(o => o is AccountInfo ? ((AccountInfo)o).Place + ". " + ((AccountInfo)o).Nickname : Convert.ToString(o))) + "]";
@@ -284,6 +286,13 @@ namespace FlatArmy.Host
                 .Select(t => new KillBannerControl.EventInfo { type = t, image = picture, size = 100 }).ToList();
             Fill(Child(new GameObject("killer_info"), hud.transform).AddComponent<CanvasGroup>().gameObject.AddComponent<KillerInfoController>());
             hud.SetActive(true);
+
+            // The death screen's weapon list (its two tabs, guns and melee); each row's button is named by the weapon's key ("rifle1 0"), the tabs "toggleMain 0" and "toggleSecondary 0".
+            var list = new GameObject("weapon_list").AddComponent<RectTransform>().gameObject.AddComponent<WeaponSelectControl>();
+            var row = Child(new GameObject("weapon_row"), list).AddComponent<UnityEngine.UI.Button>().gameObject;
+            Child(new GameObject("card"), row.transform);
+            var rowButton = Fill(row.AddComponent<EquipListButton>(), "bg", new System.Collections.Generic.List<UnityEngine.UI.Image> { row.AddComponent<UnityEngine.UI.Image>() });
+            Fill(list, "prefab", rowButton);
         }
     }
 }

@@ -51,6 +51,12 @@ namespace FlatArmy.Tests
             var room = StartRound();
             Assert.True(room.ElapsedTime <= Options.LevelDuration && Options.LevelDuration == 60);
             Assert.Equal(4, room.Players.Count);
+            // The death screen's weapon list: a typed click on another owned gun, then the respawn carries it.
+            var armory = CharacterData.Instance.ArmoryInfo;
+            var gun = armory.Weapons.First(w => w.StuffWeapon.Slot == WeaponSlotEnum.Primary && w != armory.GetEquippedWeapon(WeaponSlotEnum.Primary));
+            Assert.True(FlatArmy.Host.Program.Press(gun.StuffWeapon.Key, 0));
+            Game.Click("respawn_btn");
+            Assert.Same(gun, room.GameLocalPlayer.Weapons[WeaponSlotEnum.Primary].Item);
 
             // Deaths seen (a live player going down); each kill scores its killer one point.
             var alive = new Dictionary<int, bool>();
