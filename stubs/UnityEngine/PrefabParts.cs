@@ -14,8 +14,20 @@ namespace UnityEngine
             int slash = line.LastIndexOf('/');
             if (slash < 0)
                 return false;
+            Transform t = Path(root, line.Substring(0, slash));
+            string name = line.Substring(slash + 1);
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(x => x != null);
+            if (type == null)
+                throw new InvalidOperationException("Prefab line " + line + ": no component type " + name);
+            t.gameObject.AddComponent(type);
+            return true;
+        }
+
+        // The (nested) child named by a path, made if missing.
+        static Transform Path(GameObject root, string path)
+        {
             Transform t = root.transform;
-            foreach (string part in line.Substring(0, slash).Split('/'))
+            foreach (string part in path.Split('/'))
             {
                 Transform next = t.Find(part);
                 if (next == null)
@@ -25,32 +37,60 @@ namespace UnityEngine
                 }
                 t = next;
             }
-            string name = line.Substring(slash + 1);
-            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(x => x != null);
-            if (type == null)
-                throw new InvalidOperationException("Prefab line " + line + ": no component type " + name);
-            t.gameObject.AddComponent(type);
-            return true;
+            return t;
         }
 
-        // A line "name=value" is a saved value: "layer=8" the root's layer, "BulletId=1" a field of one of its components.
+        // A line "name=value" is a saved value: "layer=8" the root's layer, "BulletId=1" a field of one of its components;
+        // "child/path/isTrigger=true" one of a child's (a field or property, "localPosition=1,0,0"), "zone.size=8,6,2" a struct field's member.
         internal static bool SetValue(GameObject root, string line)
         {
             int eq = line.IndexOf('=');
             if (eq < 0)
                 return false;
             string name = line.Substring(0, eq), value = line.Substring(eq + 1);
-            if (name == "layer")
-                root.layer = int.Parse(value);
+            int slash = name.LastIndexOf('/');
+            GameObject go = slash < 0 ? root : Path(root, name.Substring(0, slash)).gameObject;
+            string[] members = name.Substring(slash + 1).Split('.');
+            if (members[0] == "layer")
+                go.layer = int.Parse(value);
             else
             {
-                Component c = root.GetComponents<Component>().FirstOrDefault(x => x.GetType().GetField(name) != null);
+                Component c = go.GetComponents<Component>().FirstOrDefault(x => Member(x, members[0]) != null);
                 if (c == null)
                     throw new InvalidOperationException("Prefab line " + line + ": no component has the field");
-                FieldInfo f = c.GetType().GetField(name);
-                f.SetValue(c, Convert.ChangeType(value, f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                Set(c, members, 0, value);
             }
             return true;
+        }
+
+        static MemberInfo Member(object owner, string name)
+        {
+            return (MemberInfo)owner.GetType().GetField(name) ?? owner.GetType().GetProperty(name);
+        }
+
+        // Sets owner's member path[i] (through the members of a struct after it); returns owner (a struct comes back boxed).
+        static object Set(object owner, string[] path, int i, string value)
+        {
+            MemberInfo m = Member(owner, path[i]);
+            FieldInfo f = m as FieldInfo;
+            PropertyInfo p = m as PropertyInfo;
+            Type type = f != null ? f.FieldType : p.PropertyType;
+            object v = i + 1 < path.Length ? Set(f != null ? f.GetValue(owner) : p.GetValue(owner), path, i + 1, value) : Parse(value, type);
+            if (f != null)
+                f.SetValue(owner, v);
+            else
+                p.SetValue(owner, v);
+            return owner;
+        }
+
+        // A vector is saved as "x,y,z"; other values as plain text.
+        static object Parse(string value, Type type)
+        {
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            if (type != typeof(Vector3))
+                return Convert.ChangeType(value, type, inv);
+            float[] xyz = value.Split(',').Select(x => float.Parse(x, inv)).ToArray();
+            return new Vector3(xyz[0], xyz[1], xyz[2]);
         }
 
         // A saved prefab has no null references: each one left empty gets a blank child object, lists and curves an empty one, a mesh a blank one.

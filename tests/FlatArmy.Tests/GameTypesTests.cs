@@ -136,5 +136,21 @@ namespace FlatArmy.Tests
             Game.Frames(5, 0.05f);
             Assert.Equal(3, Local.Grenades);
         }
+
+        [Fact]
+        public void AcidRainsOnTheZoneOnceTheButtonIsHeldThreeSeconds()
+        {
+            using var game = StartRound(GameRoom.GameTypeEnum.Deathmatch, false);
+            var cave = (AcidCave)Level.Instance;
+            var button = new UnityEngine.Vector2(cave.button.transform.position.x, 0);
+            var zone = new UnityEngine.Vector2(cave.damageZone.center.x, 0);
+            float hitPoints = Local.Health + Local.Armor;
+            Stand(button, 40);
+            Stand(zone, 20);
+            Assert.Equal(hitPoints, Local.Health + Local.Armor);
+            Stand(button, 80);
+            Stand(zone, 40);
+            Assert.True(Local.Health + Local.Armor < hitPoints);
+        }
     }
 }
