@@ -92,7 +92,7 @@ namespace FlatArmy.Host
                             .Where(b => b.dataName == words[0] && b.isActiveAndEnabled).ElementAtOrDefault((int)arguments[0]) : null;
                         if (button != null && !button.interactable)
                             continue; // a disabled button sends nothing
-                        if (DalriVex.FlatArmy.Main.Instance.Data.Get(ButtonControl.GetEnabledKey(words[0])) is bool && !DalriVex.FlatArmy.Main.Instance.Data.GetBool(ButtonControl.GetEnabledKey(words[0])))
+                        if (Equals(DalriVex.FlatArmy.Main.Instance.Data.Get(ButtonControl.GetEnabledKey(words[0])), false))
                             continue; // nor one the game greys out (respawn_btn before its countdown ends)
                         DalriVex.FlatArmy.Main.Send(words[0], button, button != null ? new object[0] : arguments);
                     }

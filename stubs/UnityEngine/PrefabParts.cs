@@ -8,26 +8,27 @@ namespace UnityEngine
 {
     static class PrefabParts
     {
-        // A line "child/path/Type.Name" puts that component on the named (nested) child.
-        internal static bool AddChild(GameObject root, string line)
+        // A line "Type.Name" puts that component on the prefab, "child/path/Type.Name" on the named (nested) child.
+        internal static void AddComponent(GameObject root, string line)
         {
-            int slash = line.LastIndexOf('/');
-            if (slash < 0)
-                return false;
-            Transform t = Path(root, line.Substring(0, slash));
-            string name = line.Substring(slash + 1);
+            string name;
+            GameObject go = Owner(root, line, out name);
             Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(x => x != null);
             if (type == null)
                 throw new InvalidOperationException("Prefab line " + line + ": no component type " + name);
-            t.gameObject.AddComponent(type);
-            return true;
+            if (go.GetComponent(type) == null)
+                go.AddComponent(type);
         }
 
-        // The (nested) child named by a path, made if missing.
-        static Transform Path(GameObject root, string path)
+        // The object a line speaks of: the prefab, or its (nested) child named by the path before the last '/', made if missing.
+        static GameObject Owner(GameObject root, string line, out string last)
         {
+            int slash = line.LastIndexOf('/');
+            last = line.Substring(slash + 1);
             Transform t = root.transform;
-            foreach (string part in path.Split('/'))
+            if (slash < 0)
+                return root;
+            foreach (string part in line.Substring(0, slash).Split('/'))
             {
                 Transform next = t.Find(part);
                 if (next == null)
@@ -37,7 +38,7 @@ namespace UnityEngine
                 }
                 t = next;
             }
-            return t;
+            return t.gameObject;
         }
 
         // A line "name=value" is a saved value: "layer=8" the root's layer, "BulletId=1" a field of one of its components;
@@ -47,10 +48,9 @@ namespace UnityEngine
             int eq = line.IndexOf('=');
             if (eq < 0)
                 return false;
-            string name = line.Substring(0, eq), value = line.Substring(eq + 1);
-            int slash = name.LastIndexOf('/');
-            GameObject go = slash < 0 ? root : Path(root, name.Substring(0, slash)).gameObject;
-            string[] members = name.Substring(slash + 1).Split('.');
+            string name, value = line.Substring(eq + 1);
+            GameObject go = Owner(root, line.Substring(0, eq), out name);
+            string[] members = name.Split('.');
             if (members[0] == "layer")
                 go.layer = int.Parse(value);
             else

@@ -74,13 +74,8 @@ namespace UnityEngine
                 foreach (string line in File.ReadAllLines(file))
                 {
                     string name = line.Trim();
-                    if (name.Length == 0 || PrefabParts.SetValue(go, name) || PrefabParts.AddChild(go, name))
-                        continue;
-                    Type t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(x => x != null);
-                    if (t == null)
-                        throw new InvalidOperationException("Prefab " + file + ": no component type " + name);
-                    if (go.GetComponent(t) == null)
-                        go.AddComponent(t);
+                    if (name.Length > 0 && !PrefabParts.SetValue(go, name))
+                        PrefabParts.AddComponent(go, name);
                 }
                 PrefabParts.Fill(go);
                 return go;

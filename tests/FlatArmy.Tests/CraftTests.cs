@@ -18,11 +18,6 @@ namespace FlatArmy.Tests
             return CharacterData.Instance;
         }
 
-        static void SetCurrency(CurrencyEnum type, int value)
-        {
-            CharacterData.Instance.ChangeCurrency(type, value - CharacterData.Instance.GetCurrency(type));
-        }
-
         static int Part(InventoryItem.InventoryItemTypeEnum type, int subtype)
         {
             return CharacterData.Instance.GetInventoryItemsAmount(new InventoryItem(Rarity.Common, type, subtype));
@@ -41,7 +36,7 @@ namespace FlatArmy.Tests
             Game.Click("craft");
 
             // The common armor card lacks its two armor parts: buying them asks for more gold than there is.
-            SetCurrency(CurrencyEnum.Gold, 2 * ServerSettings.PartPrices[Rarity.Common] - 1);
+            Game.SetCurrency(CurrencyEnum.Gold, 2 * ServerSettings.PartPrices[Rarity.Common] - 1);
             Game.Click("do_craft");
             Assert.Equal("buy_parts", box);
             Game.Click("messagebox_closed", "buy_parts", (int)MessageBoxResult.YES);
@@ -51,14 +46,14 @@ namespace FlatArmy.Tests
 
             // The common weapon card has all its parts; one tag short is refused.
             Assert.True(Program.Press("craft_card", 1));
-            SetCurrency(CurrencyEnum.Tags, price - 1);
+            Game.SetCurrency(CurrencyEnum.Tags, price - 1);
             Game.Click("do_craft");
             Assert.Equal("isnt_enough_tags", box);
             Assert.Equal(weapons, data.ArmoryInfo.Weapons.Count);
             Assert.Equal(price - 1, data.GetCurrency(CurrencyEnum.Tags));
             Assert.Equal(1, Part(InventoryItem.InventoryItemTypeEnum.CommonPart, 0));
 
-            SetCurrency(CurrencyEnum.Tags, price);
+            Game.SetCurrency(CurrencyEnum.Tags, price);
             object reward = null;
             Main.Instance.Data.EventManager.AddEvent("show_reward_window", e => reward = e.Args[0]);
             Game.Click("do_craft");
@@ -94,7 +89,7 @@ namespace FlatArmy.Tests
             Assert.Equal(0, data.GetPerkLevel(locked.PerkType));
             Assert.Equal(6 - first.MaxPerkLevel, data.PerkPoints);
 
-            SetCurrency(CurrencyEnum.Gold, ServerSettings.PerkResetPrice - 1);
+            Game.SetCurrency(CurrencyEnum.Gold, ServerSettings.PerkResetPrice - 1);
             Game.Click("reset_perks");
             Game.Click("messagebox_closed", "perks_reset", (int)MessageBoxResult.YES);
             Assert.Equal("isnt_enough_gold", box);
@@ -102,7 +97,7 @@ namespace FlatArmy.Tests
             Assert.Equal(6 - first.MaxPerkLevel, data.PerkPoints);
             Assert.Equal(ServerSettings.PerkResetPrice - 1, data.GetCurrency(CurrencyEnum.Gold));
 
-            SetCurrency(CurrencyEnum.Gold, ServerSettings.PerkResetPrice);
+            Game.SetCurrency(CurrencyEnum.Gold, ServerSettings.PerkResetPrice);
             Game.Click("reset_perks");
             Game.Click("messagebox_closed", "perks_reset", (int)MessageBoxResult.YES);
             Assert.Equal(0, data.GetPerkLevel(first.PerkType));

@@ -10,14 +10,14 @@ namespace FlatArmy.Tests
 {
     public class DeathmatchTests
     {
-        // From the hangar into a short offline Deathmatch.
-        public static GameRoom StartRound()
+        // From the hangar into a short offline round (a Deathmatch unless another game type is given).
+        public static GameRoom StartRound(GameRoom.GameTypeEnum type = GameRoom.GameTypeEnum.Deathmatch, string map = "canyon")
         {
             Options.IsShortRound = true;
             var data = Main.Instance.Data;
             data.Set("selected_online_status", CombatModeEnum.Offline);
-            data.Set("mission_gametype", StuffManager.Instance.GameTypes.First(t => t.Type == GameRoom.GameTypeEnum.Deathmatch));
-            data.Set("current_selected_map", StuffManager.Instance.Maps.First(m => m.Key == "canyon"));
+            data.Set("mission_gametype", StuffManager.Instance.GameTypes.First(t => t.Type == type));
+            data.Set("current_selected_map", StuffManager.Instance.Maps.First(m => m.Key == map));
             Game.Click("play");
             Assert.True(Game.WaitState("CombatState"));
             Assert.True(Game.Pump(() => data.GetBool(ButtonControl.GetEnabledKey("respawn_btn"))));

@@ -58,7 +58,7 @@ namespace FlatArmy.Tests
             CharacterData.MakeTutorialData();
             CharacterData.Instance.SetRegistrationsData(nick, answer["id"].InnerText);
             if (gold >= 0)
-                CharacterData.Instance.ChangeCurrency(CurrencyEnum.Gold, gold - CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+                SetCurrency(CurrencyEnum.Gold, gold);
             CharacterData.Manager.NeedSave(true);
             Frames(200);
             return game;
@@ -86,6 +86,11 @@ namespace FlatArmy.Tests
             CharacterData.Instance.TutorialNeedRegistration = false;
             Main.Instance.Data.Set("selected_online_status", mode);
             return CharacterData.Instance;
+        }
+
+        public static void SetCurrency(CurrencyEnum type, int value)
+        {
+            CharacterData.Instance.ChangeCurrency(type, value - CharacterData.Instance.GetCurrency(type));
         }
 
         public static string State

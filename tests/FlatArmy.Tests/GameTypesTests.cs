@@ -12,15 +12,8 @@ namespace FlatArmy.Tests
         static Game StartRound(GameRoom.GameTypeEnum type, bool bots = true)
         {
             var game = Game.Registered("Modes" + (int)type);
-            Options.IsShortRound = true;
             Options.DisableBotSpawn = !bots;
-            var data = Main.Instance.Data;
-            data.Set("selected_online_status", CombatModeEnum.Offline);
-            data.Set("mission_gametype", StuffManager.Instance.GameTypes.First(t => t.Type == type));
-            data.Set("current_selected_map", StuffManager.Instance.Maps.First(m => m.Key == "acid_cave"));
-            Game.Click("play");
-            Assert.True(Game.WaitState("CombatState"));
-            Assert.True(Game.Pump(() => data.GetBool(ButtonControl.GetEnabledKey("respawn_btn"))));
+            DeathmatchTests.StartRound(type, "acid_cave");
             Game.Click("respawn_btn");
             Assert.True(Game.Pump(() => Local.Alive));
             return game;

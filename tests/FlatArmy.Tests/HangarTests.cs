@@ -41,7 +41,7 @@ namespace FlatArmy.Tests
             var weapon = CharacterData.Instance.ArmoryInfo.Weapons[0];
             Main.Instance.Data.Set("current_selected_item", weapon);
             var data = CharacterData.Instance;
-            data.ChangeCurrency(CurrencyEnum.Tags, weapon.UpgradePrice - 1 - data.GetCurrency(CurrencyEnum.Tags));
+            Game.SetCurrency(CurrencyEnum.Tags, weapon.UpgradePrice - 1);
             string box = null;
             Main.Instance.Data.EventManager.AddEvent("messagebox_show", e => box = ((MessageContent)e.Args[0]).Id);
             Game.Click("upgrade_item");

@@ -37,7 +37,7 @@ namespace FlatArmy.Tests
 
             // Three chests opened with the keys, each reward given; the gold for an extra key is short.
             var window = UnityEngine.Object.FindObjectsOfType<RewardsWindow>().Single();
-            me.ChangeCurrency(CurrencyEnum.Gold, -me.GetCurrency(CurrencyEnum.Gold));
+            Game.SetCurrency(CurrencyEnum.Gold, 0);
             int gold = me.GetCurrency(CurrencyEnum.Gold), tags = me.GetCurrency(CurrencyEnum.Tags);
             for (int i = 0; i < 3; i++)
             {

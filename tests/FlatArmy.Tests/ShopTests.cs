@@ -20,23 +20,18 @@ namespace FlatArmy.Tests
                 + data.GetCurrency(CurrencyEnum.Gold) + data.GetCurrency(CurrencyEnum.Tags);
         }
 
-        static void SetGold(int gold)
-        {
-            CharacterData.Instance.ChangeCurrency(CurrencyEnum.Gold, gold - CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
-        }
-
         [Fact]
         public void ChestBoughtWithGold()
         {
             using var game = Game.Registered("Shop1");
             var chest = StuffManager.Instance.Sales.First(o => o.ItemType == PurchaseType.Chest && o.Currency == CurrencyEnum.Gold);
-            SetGold(chest.Price - 1);
+            Game.SetCurrency(CurrencyEnum.Gold, chest.Price - 1);
             Game.Click("open_shop_item_window", chest);
             Game.Click("buy_item");
             Assert.Equal(chest.Price - 1, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
 
             int items = CharacterData.Instance.ArmoryInfo.Weapons.Count + CharacterData.Instance.ArmoryInfo.Armors.Count;
-            SetGold(chest.Price);
+            Game.SetCurrency(CurrencyEnum.Gold, chest.Price);
             Game.Click("buy_item");
             Game.Frames(5);
             Assert.Equal(0, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
