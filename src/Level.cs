@@ -30,18 +30,6 @@ namespace DalriVex.FlatArmy
         {
             LevelMapInfo = map;
             respawnPoints = map.WayPoints.Where(wp => wp.IsRespawnPoint).Select(wp => wp.Position).ToArray();
-            // A placeholder level has no art: its floor is a box on the Level layer under each edge between ground points, its top
-            // a unit below them, where a character's capsule (centred on its position) ends.
-            foreach (Node a in map.WayPoints.Where(wp => wp.isGround))
-            {
-                foreach (Node b in a.Edges.Where(e => e.isGround && e.Id > a.Id))
-                {
-                    var floor = new GameObject("ground") { layer = (int)LayerEnum.Level };
-                    floor.transform.SetParent(transform, false);
-                    floor.transform.localPosition = (Vector3)((a.Position + b.Position) / 2) + Vector3.down * 1.5f;
-                    floor.AddComponent<BoxCollider>().size = new Vector3(Mathf.Abs(a.Position.x - b.Position.x) + 1, 1, 2);
-                }
-            }
         }
 
         public virtual void Service()
