@@ -66,4 +66,22 @@ namespace FlatArmy.Host
                     Debug.Log("[" + panel + "] " + line);
         }
     }
+
+    // A hangar panel's content, shown while the game's "panel" field names that panel.
+    public class PanelContent : BaseBindableBehaviour
+    {
+        public PanelEnum panel;
+        public GameObject content;
+
+        private void Start()
+        {
+            BindChangeField("panel", Show);
+            Show();
+        }
+
+        private void Show()
+        {
+            content.SetActive(Model.Get<PanelEnum>("panel") == panel);
+        }
+    }
 }

@@ -40,70 +40,94 @@ namespace FlatArmy.Host
                     if (words[0] == "quit")
                         return;
                     Debug.Log("> " + line);
-                    // "? name..." prints those Data fields (what the scene's widgets show), or "shown" for a shown object of that name.
-                    if (words[0] == "?")
-                    {
-                        foreach (var name in words.Skip(1))
-                            Debug.Log("? " + name + " = " + Show(DalriVex.FlatArmy.Main.Instance.Data.Get(name) ?? (UnityEngine.Object.FindObjectsOfType<GameObject>().Any(g => g.name == name) ? "shown" : null)));
-                        continue;
-                    }
-                    // "set name N" is a scene widget storing a number: "set selected_online_status 1" is the hangar's offline tab.
-                    if (words[0] == "set" && words.Length == 3)
-                    {
-                        DalriVex.FlatArmy.Main.Instance.Data.Set(words[1], int.Parse(words[2]));
-                        continue;
-                    }
-                    // "item weapons N" / "item armors N" is a click on the armory list's button of the N-th owned item, as its AddAction does.
-                    if (words[0] == "item" && words.Length == 3)
-                    {
-                        var armory = CharacterData.Instance.ArmoryInfo;
-                        object item = words[1] == "armors" ? (object)armory.Armors[int.Parse(words[2])] : armory.Weapons[int.Parse(words[2])];
-                        DalriVex.FlatArmy.Main.Instance.Data.Set("current_selected_item", item);
-                        DalriVex.FlatArmy.Main.Send("current_selected_item", null, item);
-                        continue;
-                    }
-                    // "stick Moving 1 0" pushes a touch stick (Moving, Shooting, Grenade, Melee) to x y; "stick Moving" lets it go.
-                    if (words[0] == "stick" && words.Length > 1)
-                    {
-                        Stick(words);
-                        continue;
-                    }
-                    // "field text..." types the text into the shown input field of that name.
-                    var field = UnityEngine.Object.FindObjectsOfType<InputFieldControl>().FirstOrDefault(f => f.dataName == words[0]);
-                    if (field != null)
-                    {
-                        field.InputFieldConponent.text = line.Trim().Substring(words[0].Length).Trim();
-                        continue;
-                    }
-                    // "label text" types into the options' debug input of that label (spaces typed as '_': "max_elo 900").
-                    var debugInput = UnityEngine.Object.FindObjectsOfType<CustomInputField>().FirstOrDefault(f => f.isActiveAndEnabled && f.LabelText.text.Replace(' ', '_') == words[0]);
-                    if (debugInput != null)
-                    {
-                        debugInput.Input.text = line.Trim().Substring(words[0].Length).Trim();
-                        continue;
-                    }
-                    object[] arguments = words.Skip(1).Select(w => { int i; return int.TryParse(w, out i) ? (object)i : w; }).ToArray();
                     try
                     {
-                        if (arguments.Length == 1 && arguments[0] is int && Press(words[0], (int)arguments[0]))
-                            continue;
-                        // "name N" with N-th shown button of that name (a message box's row) is a click on that button.
-                        var button = arguments.Length == 1 && arguments[0] is int ? UnityEngine.Object.FindObjectsOfType<ButtonControl>()
-                            .Where(b => b.dataName == words[0] && b.isActiveAndEnabled).ElementAtOrDefault((int)arguments[0]) : null;
-                        if (button != null && !button.interactable)
-                            continue; // a disabled button sends nothing
-                        if (Equals(DalriVex.FlatArmy.Main.Instance.Data.Get(ButtonControl.GetEnabledKey(words[0])), false))
-                            continue; // nor one the game greys out (respawn_btn before its countdown ends)
-                        DalriVex.FlatArmy.Main.Send(words[0], button, button != null ? new object[0] : arguments);
+                        Line(line, words);
                     }
                     catch (Exception ex)
                     {
-                        Debug.LogException(ex);
+                        Debug.LogException(ex); // a typed mistake is logged and the game goes on
                     }
                 }
                 EngineLoop.RunFrame(frame);
                 Thread.Sleep((int)(frame * 1000));
             }
+        }
+
+        // A typed line: what a touch on the scene's widgets would do.
+        public static void Line(string line, string[] words)
+        {
+            var data = DalriVex.FlatArmy.Main.Instance.Data;
+            // "? name..." prints those Data fields (what the scene's widgets show), or "shown" for a shown object of that name.
+            if (words[0] == "?")
+            {
+                foreach (var name in words.Skip(1))
+                    Debug.Log("? " + name + " = " + Show(data.Get(name) ?? (UnityEngine.Object.FindObjectsOfType<GameObject>().Any(g => g.name == name) ? "shown" : null)));
+                return;
+            }
+            // A shown message box covers the screen: only its buttons are pressed.
+            if (data.Get(MessageBox.Fields.CurrentId) != null && words[0] != "messagebox_button_press")
+                return;
+            // "set name N" is a scene widget storing a number: "set selected_online_status 1" is the hangar's offline tab.
+            if (words[0] == "set" && words.Length == 3)
+            {
+                data.Set(words[1], int.Parse(words[2]));
+                return;
+            }
+            // "item weapons N" / "item armors N" is a click on the armory list's button of the N-th owned item, as its AddAction does.
+            if (words[0] == "item" && words.Length == 3)
+            {
+                var armory = CharacterData.Instance.ArmoryInfo;
+                object item = words[1] == "armors" ? (object)armory.Armors[int.Parse(words[2])] : armory.Weapons[int.Parse(words[2])];
+                data.Set("current_selected_item", item);
+                DalriVex.FlatArmy.Main.Send("current_selected_item", null, item);
+                return;
+            }
+            // "stick Moving 1 0" pushes a touch stick (Moving, Shooting, Grenade, Melee) to x y; "stick Moving" lets it go.
+            if (words[0] == "stick" && words.Length > 1)
+            {
+                Stick(words);
+                return;
+            }
+            // "field text..." types the text into the shown input field of that name.
+            string text = line.Trim().Substring(words[0].Length).Trim();
+            var field = UnityEngine.Object.FindObjectsOfType<InputFieldControl>().FirstOrDefault(f => f.dataName == words[0]);
+            if (field != null)
+            {
+                field.InputFieldConponent.text = text;
+                return;
+            }
+            // "label text" types into the options' debug input of that label (spaces typed as '_': "max_elo 900").
+            var debugInput = UnityEngine.Object.FindObjectsOfType<CustomInputField>().FirstOrDefault(f => f.isActiveAndEnabled && f.LabelText.text.Replace(' ', '_') == words[0]);
+            if (debugInput != null)
+            {
+                debugInput.Input.text = text;
+                return;
+            }
+            // "join_custom_room name": the missions panel's room-name field hands its text (empty when nothing is typed).
+            if (words[0] == "join_custom_room")
+            {
+                DalriVex.FlatArmy.Main.Send(words[0], null, text);
+                return;
+            }
+            object[] arguments = words.Skip(1).Select(w => { int i; return int.TryParse(w, out i) ? (object)i : w; }).ToArray();
+            int index = arguments.Length == 1 && arguments[0] is int ? (int)arguments[0] : -1;
+            if (index >= 0 && Press(words[0], index))
+                return;
+            // A button the game hides or greys out sends nothing (stats_exit_button while keys remain, respawn_btn before its countdown ends).
+            if (Equals(data.Get(ButtonControl.GetVisibleKey(words[0])), false) || Equals(data.Get(ButtonControl.GetEnabledKey(words[0])), false))
+                return;
+            // The scene's buttons of that name: "name N" clicks the N-th shown one (a message box's row), a bare name the first;
+            // a hidden or disabled one sends nothing.
+            var buttons = Resources.FindObjectsOfTypeAll<ButtonControl>().Where(b => b.dataName == words[0]).ToList();
+            if (buttons.Count > 0)
+            {
+                var button = buttons.Where(b => b.isActiveAndEnabled).ElementAtOrDefault(Math.Max(index, 0));
+                if (button != null && button.interactable)
+                    DalriVex.FlatArmy.Main.Send(words[0], button);
+                return;
+            }
+            DalriVex.FlatArmy.Main.Send(words[0], null, arguments);
         }
 
         // The first scene: Main with its billing and promo objects, kept across scenes; each scene the game loads then gets
@@ -132,12 +156,15 @@ namespace FlatArmy.Host
         // The registration scene's window: the nickname field and the register button.
         public static RegisterWindow RegisterWindowScene()
         {
-            var window = new GameObject("register_window").AddComponent<RegisterWindow>();
-            window.progressBar = new GameObject("progress").AddComponent<UnityEngine.UI.Image>();
-            window.nickname = new GameObject("nickname").AddComponent<UnityEngine.UI.InputField>().gameObject.AddComponent<InputFieldControl>();
+            var root = new GameObject("register_window");
+            root.SetActive(false); // its widgets bind once their names are set, as when the scene loads
+            var window = root.AddComponent<RegisterWindow>();
+            window.progressBar = Child(new GameObject("progress"), window).AddComponent<UnityEngine.UI.Image>();
+            window.nickname = Child(new GameObject("nickname"), window).AddComponent<UnityEngine.UI.InputField>().gameObject.AddComponent<InputFieldControl>();
             window.nickname.dataName = "nick_name_to_register";
-            window.registerButton = new GameObject("register").AddComponent<ButtonControl>();
+            window.registerButton = Child(new GameObject("register"), window).AddComponent<ButtonControl>();
             window.registerButton.dataName = "register";
+            root.SetActive(true);
             return window;
         }
 
@@ -191,13 +218,20 @@ namespace FlatArmy.Host
             shop.itemPrefab = Fill(Child(new GameObject("shop_item"), shop).AddComponent<UnityEngine.UI.Button>().gameObject.AddComponent<ShopListItem>());
             shop.tabPrefab = Fill(Child(new GameObject("tab"), shop).AddComponent<TabInfo>());
             Fill(shop);
-            Fill(Child(new GameObject("popup_shop_window"), scene.transform).AddComponent<PopupShopWindow>());
+            // The item window, shown while the game's show_popup_window_state is on, with its buy button.
+            var popup = Fill(Child(new GameObject("popup_shop_window"), scene.transform).AddComponent<PopupShopWindow>());
+            popup.gameObject.AddComponent<UIControl>().dataName = "show_popup_window_state";
+            Child(new GameObject("buy_item"), popup).AddComponent<ButtonControl>().dataName = "buy_item";
 
+            // The free chest panel: its chest is shown while the game's panel is the free chest.
             var chest = Child(new GameObject("free_chest"), scene.transform).AddComponent<FreeChestControl>();
             chest.chest = Child(new GameObject("chest"), chest).AddComponent<Animator>().gameObject.AddComponent<UnityEngine.UI.Button>();
             chest.itemCardPrefab = Card("item_card", chest);
             chest.currencyCardPrefab = Card("currency_card", chest);
             Fill(chest);
+            var panel = chest.gameObject.AddComponent<PanelContent>();
+            panel.panel = PanelEnum.FreeChest;
+            panel.content = chest.chest.gameObject;
 
             var reward = Child(new GameObject("reward_window"), scene.transform).AddComponent<Canvas>().gameObject.AddComponent<RewardWindow>();
             Fill(Fill(Child(new GameObject("common"), reward).AddComponent<RewardWindowInfo>()).itemInfo);
@@ -262,20 +296,26 @@ namespace FlatArmy.Host
         public static void CombatScene()
         {
             new GameObject("Camera").AddComponent<CombatCamera>();
-            var stats = Fill(new GameObject("end_game_stats").AddComponent<EndGameStatsWindow>());
+            var windows = new GameObject("windows");
+            windows.SetActive(false); // their buttons bind once their names are set, as when the scene loads
+            var stats = Fill(Child(new GameObject("end_game_stats"), windows.transform).AddComponent<EndGameStatsWindow>());
             Fill(stats.playerCard.AddComponent<EndGamePlayerCard>());
-            var rewards = Fill(new GameObject("rewards_window").AddComponent<RewardsWindow>());
+            var rewards = Fill(Child(new GameObject("rewards_window"), windows.transform).AddComponent<RewardsWindow>());
             rewards.chestPrefab.name = "chest";
             rewards.chestPrefab.AddComponent<UnityEngine.UI.Button>().gameObject.AddComponent<Animator>();
             rewards.keysLeft.dataName = "keys_left_state";
             rewards.moreKeys.dataName = "more_keys_state";
             rewards.watchVideoButton.dataName = "key_for_ads";
             rewards.buyKeyButton.dataName = "key_for_gold";
+            // The video and gold buttons belong to the "more keys" part, shown once the keys are spent.
+            foreach (var part in new Component[] { rewards.watchVideoButton, rewards.buyKeyButton, rewards.orLabel.transform })
+                part.transform.SetParent(rewards.moreKeys.transform, false);
             foreach (var card in new[] { rewards.currencyCardPrefab, rewards.itemCardPrefab })
                 Fill(card.AddComponent<RewardCard>()).gameObject.AddComponent<CanvasGroup>();
             // The templates the windows copy are hidden.
             foreach (var template in new[] { stats.playerCard, rewards.keyPrefab, rewards.currencyCardPrefab, rewards.itemCardPrefab })
                 template.SetActive(false);
+            windows.SetActive(true);
 
             // The HUD: the round's timer, the kill banners (a picture per streak and per event) and the killer's info.
             var hud = new GameObject("hud");

@@ -113,6 +113,12 @@ namespace UnityEngine
             return result.ToArray();
         }
 
+        // The scene's objects of a type, shown or hidden (assets left out).
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            return EngineLoop.AllObjects().SelectMany(go => go.components.OfType<T>()).ToArray();
+        }
+
         public static T GetBuiltinResource<T>(string path) where T : Object
         {
             return (T)GetBuiltinResource(typeof(T), path);

@@ -122,7 +122,7 @@ namespace FlatArmy.Tests
             Main.Instance.PhotonClient.SendBonusSpawn(GameRoom.BonusTypeEnum.Berserk, Local.Position);
             Game.Frames(5, 0.05f);
             Assert.True(Local.BodyEffects.HasFlag(BodyEffectEnum.Berserk) && Local.GlobalDamageMod >= 2);
-            Assert.Empty(Room.Bonuses.Where(b => b != null));
+            Assert.DoesNotContain(Room.Bonuses, b => b != null && b.bonusType == GameRoom.BonusTypeEnum.Berserk); // the map spawns its own bonuses too
             Assert.True(bar.Obj.activeSelf);
             Assert.InRange(bar.Value, 19f, 20f);
             Main.Instance.PhotonClient.SendBonusSpawn(GameRoom.BonusTypeEnum.Grenades, Local.Position);
