@@ -1,5 +1,5 @@
 // The hangar scene's options panel as the engine would load it: OptionsControl's templates, the sticks selector,
-// the tutorial toggles, the server slider, the legal text panel and the autoplay tool.
+// the tutorial, sound and short-round toggles, the server slider, the legal text panel and the autoplay tool.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,12 +26,24 @@ namespace FlatArmy.Host
             Child(new GameObject("sticks").AddComponent<ListItemSelector>(), root).dataName = "sticks_type_selector";
             foreach (var name in new[] { "tutorial_craft_toggle", "tutorial_perks_toggle", "panel" })
                 Child(new GameObject(name).AddComponent<OptionsWidget>(), root).dataName = name;
+            // The toggles of the settings the game reads: the music, the sound effects, the 60 s round.
+            Setting(root, "sound_music", Options.SoundMusic, v => Options.SoundMusic = v);
+            Setting(root, "sound_effects", Options.SoundEffects, v => Options.SoundEffects = v);
+            Setting(root, "short_round", Options.IsShortRound, v => Options.IsShortRound = v);
             var server = Child(new GameObject("server_select").AddComponent<Slider>(), root);
             server.gameObject.AddComponent<ServerSelect>();
             server.gameObject.AddComponent<OptionsWidget>().dataName = "server_select";
             root.AddComponent(typeof(Main).Assembly.GetType("DalriVex.FlatArmy.TestingBalance"));
             root.SetActive(true);
             return options;
+        }
+
+        static void Setting(GameObject root, string name, bool value, Action<bool> setting)
+        {
+            var toggle = Child(new GameObject(name).AddComponent<OptionsWidget>(), root);
+            toggle.dataName = name;
+            toggle.setting = setting;
+            Main.Instance.Data.Set(name, value);
         }
 
         static T Child<T>(T child, GameObject parent) where T : Component
@@ -46,6 +58,7 @@ namespace FlatArmy.Host
     public class OptionsWidget : BaseBindableBehaviour
     {
         public string dataName;
+        public Action<bool> setting; // a setting's toggle hands its value on
 
         private void Start()
         {
@@ -56,6 +69,8 @@ namespace FlatArmy.Host
                 BindChangeField(dataName, ShowText);
             else
                 BindEvent(dataName, () => Model.Set(dataName, !Model.GetBool(dataName)));
+            if (setting != null)
+                BindChangeField(dataName, () => setting(Model.GetBool(dataName)));
         }
 
         private void ShowText()
@@ -82,6 +97,29 @@ namespace FlatArmy.Host
         private void Show()
         {
             content.SetActive(Model.Get<PanelEnum>("panel") == panel);
+        }
+    }
+
+    // A touch stick as StickerButtonControl shows it: hidden or disabled by the game, it lets go with no direction.
+    public class StickWidget : BaseBindableBehaviour
+    {
+        public StickerType type;
+
+        public static bool Shown(StickerType type)
+        {
+            return Main.Instance.Data.Get<bool>(StickerButtonControl.GetEnabledDataname(type), true) && Main.Instance.Data.Get<bool>(StickerButtonControl.GetVisibleDataname(type), true);
+        }
+
+        private void Start()
+        {
+            BindChangeField(StickerButtonControl.GetEnabledDataname(type), Release);
+            BindChangeField(StickerButtonControl.GetVisibleDataname(type), Release);
+        }
+
+        private void Release()
+        {
+            if (!Shown(type))
+                InGameInputControl.Instance.SetStick(type, Vector2.zero, false);
         }
     }
 }

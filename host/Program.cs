@@ -58,11 +58,12 @@ namespace FlatArmy.Host
         public static void Line(string line, string[] words)
         {
             var data = DalriVex.FlatArmy.Main.Instance.Data;
-            // "? name..." prints those Data fields (what the scene's widgets show), or "shown" for a shown object of that name.
+            // "? name..." prints those Data fields (what the scene's widgets show), or where the shown objects of that name
+            // or component type are ("? LocalPlayer", "? MapPickupBonus", "? flag").
             if (words[0] == "?")
             {
                 foreach (var name in words.Skip(1))
-                    Debug.Log("? " + name + " = " + Show(data.Get(name) ?? (UnityEngine.Object.FindObjectsOfType<GameObject>().Any(g => g.name == name) ? "shown" : null)));
+                    Debug.Log("? " + name + " = " + Show(data.Get(name) ?? Where(name)));
                 return;
             }
             // A shown message box covers the screen: only its buttons are pressed.
@@ -186,6 +187,7 @@ namespace FlatArmy.Host
             var craft = new GameObject("craft_panel").AddComponent<CraftControl>();
             craft.cardPrefab = Child(Fill(new GameObject("craft_card").AddComponent<CraftListCard>()).gameObject, craft);
             craft.cardPrefab.GetComponent<CraftListCard>().toggle.name = "craft_card";
+            craft.cardPrefab.GetComponent<CraftListCard>().toggle.group = craft.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
             craft.partCardPrefab = Child(Fill(new GameObject("part_card").AddComponent<CraftPartCard>()).gameObject, craft);
             craft.weaponIcons = craft.armorIcons = Enumerable.Range(0, 3).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
             Fill(craft);
@@ -238,6 +240,14 @@ namespace FlatArmy.Host
             var beauty = Fill(Child(new GameObject("beauty"), reward).AddComponent<BeautyRewardWindowInfo>());
             Fill(beauty.itemInfo);
             beauty.effects = new System.Collections.Generic.List<GameObject> { Child(new GameObject("effect"), beauty) };
+
+            // The missions panel's game type and map selectors: "mission_gametype_next", "current_selected_map_next".
+            foreach (var name in new[] { "mission_gametype", "current_selected_map" })
+            {
+                var selector = Child(new GameObject(name), scene.transform).AddComponent<ListItemSelector>();
+                selector.dataName = name;
+                selector.label = Child(new GameObject("label"), selector).AddComponent<UnityEngine.UI.Text>();
+            }
             scene.SetActive(true);
         }
 
@@ -251,10 +261,23 @@ namespace FlatArmy.Host
             return card;
         }
 
+        // Where the shown objects of that name or component type are; "LocalPlayer" is the local player's avatar.
+        static string Where(string name)
+        {
+            var client = DalriVex.FlatArmy.Main.Instance.PhotonClient;
+            var local = name == "LocalPlayer" && client != null && client.LocalPlayer != null ? client.LocalPlayer.GameObject : null;
+            var shown = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g == local || g.name == name || g.GetComponents<Component>().Any(c => c.GetType().Name == name)).ToList();
+            return shown.Count == 0 ? null : "shown at " + string.Join(", ", shown.Select(g => g.transform.position));
+        }
+
         static string Show(object value)
         {
             if (value is WeaponItem)
                 return ((WeaponItem)value).StuffWeapon.Key; // a picked weapon by its key
+            if (value is GameTypeInfo)
+                return ((GameTypeInfo)value).Type.ToString();
+            if (value is Map)
+                return ((Map)value).Key;
             if (!(value is System.Collections.IEnumerable) || value is string)
                 return Convert.ToString(value);
             return "[" + string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>().Select(o => o is AccountInfo ? ((AccountInfo)o).Place + ". " + ((AccountInfo)o).Nickname : Convert.ToString(o))) + "]";
@@ -283,19 +306,31 @@ namespace FlatArmy.Host
             return owner;
         }
 
-        // What InGameInputControl's touch sticks would set: a push to x y, or a release (a flick fires on release).
+        // What InGameInputControl's touch sticks would set: a push to x y, or a release (a flick fires on release);
+        // a stick the game hides or disables takes no touch.
         static void Stick(string[] words)
         {
             var type = (StickerType)Enum.Parse(typeof(StickerType), words[1]);
+            if (!StickWidget.Shown(type))
+                return;
             bool push = words.Length > 3;
             var dir = push ? new Vector2(float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture), float.Parse(words[3], System.Globalization.CultureInfo.InvariantCulture)) : InGameInputControl.Instance.Vectors[type];
+            // The stick's guide lets only its way through: rightward for the forward grenade guide, downward for the down moving guide.
+            var guide = DalriVex.FlatArmy.Main.Instance.Data.Get<GuideDirectionEnum>(StickerButtonControl.GetGuideDataname(type), GuideDirectionEnum.None);
+            if (type == StickerType.Grenade && guide == GuideDirectionEnum.Forward)
+                dir = new Vector2(Mathf.Max(dir.x, 0), 0);
+            if (type == StickerType.Moving && guide == GuideDirectionEnum.Down)
+                dir = new Vector2(0, Mathf.Min(dir.y, 0));
             InGameInputControl.Instance.SetStick(type, dir, push);
         }
 
-        // The combat scene's camera, HUD and end-of-game windows: the stats and the rewards, whose chests' buttons are named "chest".
+        // The combat scene's camera, sticks, HUD and end-of-game windows: the stats and the rewards, whose chests' buttons are named "chest".
         public static void CombatScene()
         {
             new GameObject("Camera").AddComponent<CombatCamera>();
+            foreach (StickerType type in Enum.GetValues(typeof(StickerType)))
+                if (type != StickerType.None)
+                    new GameObject("stick_" + type).AddComponent<StickWidget>().type = type;
             var windows = new GameObject("windows");
             windows.SetActive(false); // their buttons bind once their names are set, as when the scene loads
             var stats = Fill(Child(new GameObject("end_game_stats"), windows.transform).AddComponent<EndGameStatsWindow>());

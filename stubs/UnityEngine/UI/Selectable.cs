@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI selectables (Selectable, Button, Toggle, Slider, InputField): state and events, driven by pointer calls.
+// Stand-in for UnityEngine.UI selectables (Selectable, Button, Toggle and its group, Slider, InputField): state and events, driven by pointer calls.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -200,6 +200,7 @@ namespace UnityEngine.UI
         bool on;
 
         public ToggleEvent onValueChanged = new ToggleEvent();
+        public ToggleGroup group;
 
         public bool isOn
         {
@@ -209,9 +210,18 @@ namespace UnityEngine.UI
                 if (on == value)
                     return;
                 on = value;
+                // One toggle of a group is on at a time: turning one on turns the group's other shown ones off.
+                if (value && group != null)
+                    foreach (Toggle other in Object.FindObjectsOfType<Toggle>())
+                        if (other != this && other.group == group)
+                            other.isOn = false;
                 onValueChanged.Invoke(value);
             }
         }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
     }
 
     public class Slider : Selectable
