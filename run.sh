@@ -9,11 +9,15 @@ DATA=${1:-$PWD/.playerdata}
 mkdir -p "$DATA"
 # The support mail (InGameLog's reports) goes to the server stand-in's mail sink, kept in $DATA/server/mail.
 export FLATARMY_SMTP="smtp://127.0.0.1:$((PORT + 1))"
-dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "http://127.0.0.1:$PORT/" "$DATA/server" &
+# The server prints "GameServer ready" once it listens; nothing connects before (HttpListener.Start fails on a
+# connection that comes while it starts), and the game starts only then.
+: > "$DATA/server.log"
+dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "http://127.0.0.1:$PORT/" "$DATA/server" >> "$DATA/server.log" &
 SERVER=$!
 trap 'kill $SERVER 2>/dev/null' EXIT
-for i in $(seq 50); do
-    (exec 3<>/dev/tcp/127.0.0.1/$PORT) 2>/dev/null && break
-    sleep 0.2
+until grep -q "GameServer ready" "$DATA/server.log"; do
+    kill -0 $SERVER 2>/dev/null || { echo "run.sh: the game server stand-in died (see above)" >&2; exit 1; }
+    sleep 0.1
 done
+cat "$DATA/server.log"
 FLATARMY_SERVER="http://127.0.0.1:$PORT/" FLATARMY_DATA="$DATA/client" dotnet host/bin/Debug/net10.0/Host.dll
