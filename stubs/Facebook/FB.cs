@@ -1,5 +1,6 @@
 // Stands in for the Facebook SDK for Unity (Facebook.Unity): nobody is logged in and a login is cancelled,
-// unless a test sets FB.User (then a login succeeds and "/me" answers from that user).
+// unless a test sets FB.User or the FLATARMY_FACEBOOK_USER setting names a user (then a login succeeds and
+// "/me" answers from that user).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,6 +51,8 @@ namespace Facebook.Unity
         // Test hook: the account a login signs in to ("id", "name", "email", "friends"...); null: logins are cancelled.
         public static IDictionary<string, object> User;
 
+        static IDictionary<string, object> signedIn;
+
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get; private set; }
 
@@ -66,7 +69,8 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
-            IsLoggedIn = User != null;
+            signedIn = User ?? SettingUser();
+            IsLoggedIn = signedIn != null;
             var data = new Dictionary<string, object>();
             if (!IsLoggedIn)
                 data["cancelled"] = true;
@@ -93,10 +97,20 @@ namespace Facebook.Unity
                 var fields = new List<string> { "id" };
                 foreach (var arg in parts.Skip(1).SelectMany(p => p.Split('&')).Where(a => a.StartsWith("fields=")))
                     fields.AddRange(arg.Substring(7).Split(','));
-                result = new Result(null, User.Where(p => fields.Contains(p.Key)).ToDictionary(p => p.Key, p => p.Value));
+                result = new Result(null, signedIn.Where(p => fields.Contains(p.Key)).ToDictionary(p => p.Key, p => p.Value));
             }
             if (callback != null)
                 callback(result);
+        }
+
+        // The setting FLATARMY_FACEBOOK_USER, "id,name,friend-id,..." (a friend is named by its id); unset: nobody.
+        static IDictionary<string, object> SettingUser()
+        {
+            var parts = (Environment.GetEnvironmentVariable("FLATARMY_FACEBOOK_USER") ?? string.Empty).Split(',');
+            if (parts.Length < 2)
+                return null;
+            var friends = parts.Skip(2).Select(id => (object)new Dictionary<string, object> { { "id", id }, { "name", id } }).ToList();
+            return new Dictionary<string, object> { { "id", parts[0] }, { "name", parts[1] }, { "friends", new Dictionary<string, object> { { "data", friends } } } };
         }
 
         public static class Mobile
