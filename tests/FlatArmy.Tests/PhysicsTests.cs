@@ -57,7 +57,9 @@ namespace FlatArmy.Tests
                 rifle.FireSounds = new[] { Resources.Load<AudioClip>("Sounds/rifle") };
                 var stuff = StuffManager.Instance.Weapons.First(w => w.DamageType == DamageTypeEnum.Rifle);
                 var weapon = new PlayerWeaponInstance { Item = new WeaponItem(stuff.StuffId, 1, 0.5f, 0.5f, 0.5f, 0), Info = rifle };
-                rifle.Shoot(bot.Position + new Vector2(-4, 0.5f), Vector2.right, client.LocalPlayer, weapon, 1f);
+                // From 4 units towards the level's middle (its ends are walls).
+                float side = Mathf.Sign(bot.Position.x);
+                rifle.Shoot(bot.Position + new Vector2(-4 * side, 0.5f), Vector2.right * side, client.LocalPlayer, weapon, 1f);
                 CombatTests.Tick(0.5f);
 
                 Assert.True(bot.HitPoints < hitPoints);
