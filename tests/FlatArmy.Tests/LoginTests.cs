@@ -136,8 +136,8 @@ namespace FlatArmy.Tests
             string file = Path.Combine(game.Folder, "server", Options.Credentials.Uid + ".xml");
             Assert.True(Game.Pump(() => (string)XElement.Load(file).Element("data") != "")); // the registration's upload landed
             var account = XElement.Load(file);
-            account.SetElementValue("data", ""); // an account of the old game: no save, its legacy data instead
-            account.Add(XElement.Parse("<legacy><nickname>Login6</nickname><level>3</level><exp>0</exp><perk_points>6</perk_points><created>2015-01-01</created><support_id/><facebook_id/><max_elo>90</max_elo><wheel>2015-01-01</wheel><warnings>0</warnings><elo>90</elo><profile/><currencies><c id='2'>250</c></currencies><perks/><weapons><w stuff_item_id='106' level='3'/></weapons><armors><a stuff_item_id='401' level='3'/></armors><inventory/></legacy>"));
+            account.SetElementValue("data", ""); // an account of the old game: no save, its legacy data instead (a gun and a knife: every player holds a primary gun)
+            account.Add(XElement.Parse("<legacy><nickname>Login6</nickname><level>3</level><exp>0</exp><perk_points>6</perk_points><created>2015-01-01</created><support_id/><facebook_id/><max_elo>90</max_elo><wheel>2015-01-01</wheel><warnings>0</warnings><elo>90</elo><profile/><currencies><c id='2'>250</c></currencies><perks/><weapons><w stuff_item_id='10' level='3'/><w stuff_item_id='106' level='3'/></weapons><armors><a stuff_item_id='401' level='3'/></armors><inventory/></legacy>"));
             account.Save(file);
             SGStoreGameServices.SignInAllowed = true;
             SGStoreGameServices.Authenticate(false);
@@ -148,6 +148,8 @@ namespace FlatArmy.Tests
             Game.Click("messagebox_closed", "create_or_restore_account", 1);
             Assert.True(Game.WaitState("HangarState"));
             Assert.Equal(250, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+            Assert.True(Game.Pump(() => Main.Instance.Data.Get("is_weapon_and_armor_loaded") != null));
+            Assert.True(Main.Instance.Data.GetBool("is_weapon_and_armor_loaded")); // the hangar's model holds the restored items
         }
     }
 }
