@@ -145,5 +145,29 @@ namespace FlatArmy.Tests
             Stand(zone, 40);
             Assert.True(Local.Health + Local.Armor < hitPoints);
         }
+
+        [Fact]
+        public void AGrenadeAtTheCanyonsCliffLetsItsStoneRollAndHurt()
+        {
+            using var game = Game.Registered("Modes9");
+            Options.DisableBotSpawn = true;
+            CharacterData.Instance.Level = 2; // canyon opens at level 2
+            DeathmatchTests.StartRound(GameRoom.GameTypeEnum.Deathmatch, "canyon");
+            Game.Click("respawn_btn");
+            Assert.True(Game.Pump(() => Local.Alive));
+            var stone = Level.Instance.transform.Find("cliff/stone").GetComponent<UnityEngine.Rigidbody>();
+            // From the left end, a throw up at the stone's shoulder under the cliff (the stick flicks on release); then a step to its right.
+            Stand(new UnityEngine.Vector2(-8, 0), 20);
+            var throwAt = new UnityEngine.Vector2(1, 2);
+            InGameInputControl.Instance.SetStick(StickerType.Grenade, throwAt, true);
+            Game.Frames(1, 0.05f);
+            InGameInputControl.Instance.SetStick(StickerType.Grenade, throwAt, false);
+            Stand(new UnityEngine.Vector2(2, 0));
+            float hitPoints = Local.Health + Local.Armor;
+            Assert.True(stone.isKinematic);
+            Assert.True(Game.Pump(() => Local.Health + Local.Armor < hitPoints, 10));
+            Assert.False(stone.isKinematic);
+            Assert.InRange(stone.transform.position.x, -1f, 2f); // rolled to the player, who stops it
+        }
     }
 }
