@@ -147,6 +147,7 @@ namespace FlatArmy.Host
                 }
                 if (scene.buildIndex == 3)
                     CombatScene();
+                SquadScene.Create(scene.buildIndex);
             };
             var main = new GameObject("Main").AddComponent<DalriVex.FlatArmy.Main>();
             Child(new GameObject("SGCenter"), main).AddComponent<DalriVex.Center.SGIAP>().gameObject.AddComponent<DalriVex.Center.SGPromo>();
@@ -260,14 +261,14 @@ namespace FlatArmy.Host
             return "[" + string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>().Select(o => o is AccountInfo ? ((AccountInfo)o).Place + ". " + ((AccountInfo)o).Nickname : Convert.ToString(o))) + "]";
         }
 
-        static GameObject Child(GameObject child, Component parent)
+        internal static GameObject Child(GameObject child, Component parent)
         {
             child.transform.SetParent(parent.transform, false);
             return child;
         }
 
         // Sets each empty serialized field of an engine component or object type to a blank child holding one.
-        static T Fill<T>(T owner, string name = null, object value = null) where T : Component
+        internal static T Fill<T>(T owner, string name = null, object value = null) where T : Component
         {
             foreach (var f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {

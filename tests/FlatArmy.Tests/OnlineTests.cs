@@ -110,8 +110,9 @@ namespace FlatArmy.Tests
             Game.Click("play");
             Assert.Equal("SquadSetupState", Game.State);
             var info = Main.Instance.Data.Get<SquadGameInfo>("squad_setup_game_info");
-            // SquadManager's invite button on the friend's row.
-            Game.Click("squad_setup_invite_player", new SquadPlayerInfo { Nickname = "Squad2", Level = Main.Instance.Chat.Friends[0].Level, Status = SquadPlayerStatusEnum.Offline });
+            // SquadManager's add-player button opens the friends window; the online friend's row invites him.
+            foreach (var button in new[] { "add_player", "invite" })
+                Assert.True(Pump(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Any(b => b.name == button)) && FlatArmy.Host.Program.Press(button, 0));
             Assert.True(Pump(() => received.Any(m => m.Type == PrivateMessage.TypeEnum.InviteToSquad && ((SquadGameInfo)m.Message).ChannelName == info.ChannelName)));
             // The friend accepts (SquadSetupState as a member) and then is ready.
             friendChat.Subscribe(new[] { info.ChannelName });
@@ -124,6 +125,23 @@ namespace FlatArmy.Tests
             other.OpJoinRoom(info.ChannelName);
             Assert.True(Pump(() => other.CurrentRoom != null && Main.Instance.PhotonClient.CurrentRoom?.Name == info.ChannelName && Main.Instance.PhotonClient.CurrentRoom.PlayerCount >= 2));
             Assert.True(Main.Instance.PhotonClient.LocalPlayer.IsMasterClient);
+        }
+
+        [Fact]
+        public void AFriendsInviteAsksInABoxAndAYesJoinsHisSquad()
+        {
+            using var game = Game.Registered("Squad3");
+            (friendChat = new ChatClient(this)).Connect("chat", "1", new AuthenticationValues { UserId = "Squad4" });
+            FB.User = new Dictionary<string, object> { { "id", "fb3" }, { "name", "Third" } };
+            Game.Click("facebook_in_friends_btn");
+            Assert.True(Pump(() => Main.Instance.Chat.IsConnected && friendChat.CanChat));
+            var info = new SquadGameInfo { GameType = GameRoom.GameTypeEnum.Deathmatch, MapKey = "acid_cave", Master = "Squad4", ChannelName = "squad4" };
+            info.Players.Add(new SquadPlayerInfo { Nickname = "Squad4", Status = SquadPlayerStatusEnum.Ready });
+            friendChat.SendPrivateMessage("Squad3", new PrivateMessage { Type = PrivateMessage.TypeEnum.InviteToSquad, Message = info });
+            // SquadManager's question box; its yes joins the squad as a member.
+            Assert.True(Pump(() => Main.Instance.Data.GetString("current_messagebox_id") == "invite_question"));
+            Main.Send("messagebox_button_press", UnityEngine.Object.FindObjectsOfType<ButtonControl>().First(b => b.isActiveAndEnabled && b.localizationKey == "yes"));
+            Assert.True(Game.WaitState("SquadSetupState"));
         }
 
         internal static XElement Post(Game game, string method, params string[] fields) => XElement.Parse(new HttpClient().PostAsync(game.Server.Prefix + method,
