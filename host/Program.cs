@@ -68,6 +68,8 @@ namespace FlatArmy.Host
                         Stick(words);
                         continue;
                     }
+                    if (Device.Type(words))
+                        continue; // a touch, a pause, a push (host/Device.cs)
                     // "field text..." types the text into the shown input field of that name.
                     var field = UnityEngine.Object.FindObjectsOfType<InputFieldControl>().FirstOrDefault(f => f.dataName == words[0]);
                     if (field != null)
@@ -113,6 +115,7 @@ namespace FlatArmy.Host
             UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
             {
                 new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AudioListener>();
+                Device.Scene(scene.buildIndex);
                 if (scene.buildIndex == 1)
                     RegisterWindowScene();
                 if (scene.buildIndex == 2)

@@ -1,5 +1,5 @@
 // Stands in for DalriVex.Center's SGNotification (push and local notifications): no push service, so no ids
-// arrive and OnNotificationReceived is raised only by a test's own Receive call; schedules are logged.
+// arrive and OnNotificationReceived is raised only by a Receive call (a test's, or the host's typed push); schedules are logged.
 using System;
 using UnityEngine;
 
@@ -9,7 +9,7 @@ namespace DalriVex.Center
     {
         public static event Action<OSNotification> OnNotificationReceived;
 
-        // Test hook: delivers a push as the service would; like the engine's message call, a handler's exception is logged.
+        // Test and host hook: delivers a push as the service would; like the engine's message call, a handler's exception is logged.
         public static void Receive(OSNotification notification)
         {
             try

@@ -233,6 +233,8 @@ namespace UnityEngine
                 Vector2 size = sizeDelta;
                 if (parent is RectTransform p)
                     size += Vector2.Scale(anchorMax - anchorMin, p.rect.size);
+                else if (GetComponent<Canvas>() is Canvas c && c.renderMode == RenderMode.ScreenSpaceOverlay)
+                    size = new Vector2(Screen.width, Screen.height) / c.scaleFactor; // a root overlay canvas covers the screen
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
         }

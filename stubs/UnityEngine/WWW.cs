@@ -102,9 +102,13 @@ namespace UnityEngine
             get { return done ? new UTF8Encoding(false).GetString(data).TrimStart('\uFEFF') : ""; }
         }
 
-        // Images are art: the texture stays a blank placeholder.
+        // Images are art: the texture stays a blank placeholder, resized to the image (a PNG's header) as the engine does.
         public void LoadImageIntoTexture(Texture2D tex)
         {
+            if (data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G')
+                return;
+            tex.width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+            tex.height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
         }
 
         public static string EscapeURL(string s)
