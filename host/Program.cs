@@ -66,6 +66,8 @@ namespace FlatArmy.Host
                     Debug.Log("? " + name + " = " + Show(data.Get(name) ?? Where(name)));
                 return;
             }
+            if (Device.Type(words))
+                return; // a touch, a pause, a push (host/Device.cs)
             // A shown message box covers the screen: only its buttons are pressed.
             if (data.Get(MessageBox.Fields.CurrentId) != null && words[0] != "messagebox_button_press")
                 return;
@@ -138,6 +140,7 @@ namespace FlatArmy.Host
             UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
             {
                 new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AudioListener>();
+                Device.Scene(scene.buildIndex);
                 if (scene.buildIndex == 1)
                     RegisterWindowScene();
                 if (scene.buildIndex == 2)
