@@ -114,7 +114,7 @@ namespace FlatArmy.Host
                 return;
             }
             object[] arguments = words.Skip(1).Select(w => { int i; return int.TryParse(w, out i) ? (object)i : w; }).ToArray();
-            int index = arguments.Length == 1 && arguments[0] is int ? (int)arguments[0] : -1;
+            int index = arguments.Length == 1 && arguments[0] is int ? (int)arguments[0] : arguments.Length == 0 ? 0 : -1;
             if (index >= 0 && Press(words[0], index))
                 return;
             // A button the game hides or greys out sends nothing (stats_exit_button while keys remain, respawn_btn before its countdown ends).
@@ -173,7 +173,7 @@ namespace FlatArmy.Host
             return window;
         }
 
-        // "name N" clicks the N-th shown UI button or toggle of that name (a perk card, a craft card), if interactable;
+        // "name N" clicks the N-th shown UI button or toggle of that name (a perk card, a craft card; a bare name the first), if interactable;
         // a name's spaces are typed as '_' (a shop item "100 gold" is "100_gold 0").
         public static bool Press(string name, int index)
         {
