@@ -193,7 +193,7 @@ namespace FlatArmy.Host
             craft.cardPrefab.GetComponent<CraftListCard>().toggle.name = "craft_card";
             craft.cardPrefab.GetComponent<CraftListCard>().toggle.group = craft.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
             craft.partCardPrefab = Child(Fill(new GameObject("part_card").AddComponent<CraftPartCard>()).gameObject, craft);
-            craft.weaponIcons = craft.armorIcons = Enumerable.Range(0, 3).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+            craft.weaponIcons = craft.armorIcons = Enumerable.Range(0, 3).Select(i => Blank()).ToArray();
             Fill(craft);
 
             // A perk card: inactive until its fields are set, with its "content" child and a level bar holding its fill image.
@@ -287,6 +287,12 @@ namespace FlatArmy.Host
             return "[" + string.Join(", ", ((System.Collections.IEnumerable)value).Cast<object>().Select(o => o is AccountInfo ? ((AccountInfo)o).Place + ". " + ((AccountInfo)o).Nickname : Convert.ToString(o))) + "]";
         }
 
+        // Missing art: a blank picture.
+        internal static Sprite Blank()
+        {
+            return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        }
+
         internal static GameObject Child(GameObject child, Component parent)
         {
             child.transform.SetParent(parent.transform, false);
@@ -361,7 +367,7 @@ namespace FlatArmy.Host
             hud.SetActive(false);
             Fill(Child(new GameObject("timer"), hud.transform).AddComponent<GameTimer>());
             var banner = Fill(Child(new GameObject("kill_banner"), hud.transform).AddComponent<KillBannerControl>());
-            var picture = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            var picture = Blank();
             banner.killStreakEvents = Enumerable.Range(1, 9).Select(i => new KillBannerControl.EventInfo { image = picture, size = 100 }).ToList();
             banner.specialEvents = Enum.GetValues(typeof(KillBannerControl.CombatEventEnum)).Cast<KillBannerControl.CombatEventEnum>()
                 .Select(t => new KillBannerControl.EventInfo { type = t, image = picture, size = 100 }).ToList();

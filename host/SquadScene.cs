@@ -29,7 +29,7 @@ namespace FlatArmy.Host
             root.SetActive(false); // Awake runs once the fields are set, as when the scene loads
             var panel = Program.Child(new GameObject("squad_setup"), root.transform);
             var players = Program.Child(new GameObject("players"), panel.transform);
-            var statuses = Enum.GetValues(typeof(SquadPlayerStatusEnum)).Cast<object>().Select(s => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+            var statuses = Enum.GetValues(typeof(SquadPlayerStatusEnum)).Cast<object>().Select(s => Program.Blank()).ToArray();
             var line = Program.Fill(Program.Child(new GameObject("player_line"), players.transform).AddComponent<SquadPlayerLine>(), "statuses", statuses);
             var empty = Program.Fill(Program.Child(new GameObject("add_player_line"), players.transform).AddComponent<SquadEmptyLine>());
             Field(empty, "btn").name = "add_player";
@@ -73,7 +73,7 @@ namespace FlatArmy.Host
             card.AddComponent<RectTransform>();
             card.AddComponent<CanvasGroup>();
             var row = Program.Fill(card.AddComponent<LeaderboardCard>());
-            row.DeadIcon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            row.DeadIcon = Program.Blank();
             var board = root.AddComponent<LeaderboardView>();
             board.playerCardPrefab = row;
             root.AddComponent<LeaderboardRows>();
