@@ -78,12 +78,27 @@ namespace FlatArmy.Host
     }
 
     // Shows the local and the server save it is handed ("show_account_selector_window": local, server, title, and the
-    // two buttons' texts); its two buttons, "select_account_btn 0" and "select_account_btn 1", send that save.
+    // two buttons' texts); its two buttons, "select_account_btn 0" and "select_account_btn 1", shown only then, send that save.
     public class AccountSelectorWindow : BaseBindableBehaviour
     {
+        private readonly CharacterData[] saves = new CharacterData[2];
+
         private void Awake()
         {
             BindEvent("show_account_selector_window", Show);
+            for (int i = 0; i < 2; i++)
+            {
+                int index = i;
+                var button = new GameObject("select_account_btn").AddComponent<UnityEngine.UI.Button>();
+                button.transform.SetParent(transform, false);
+                button.gameObject.SetActive(false);
+                button.onClick.AddListener(() =>
+                {
+                    foreach (Transform child in transform)
+                        child.gameObject.SetActive(false);
+                    Main.Send("select_account_btn", this, saves[index]);
+                });
+            }
         }
 
         private void Show(DalriVex.FSM.ZEventArgs e)
@@ -91,17 +106,10 @@ namespace FlatArmy.Host
             Debug.Log("[account_selector_window] " + e.Args[2]);
             for (int i = 0; i < 2; i++)
             {
-                var save = (CharacterData)e.Args[i];
+                var save = saves[i] = (CharacterData)e.Args[i];
                 Debug.LogFormat("[account_selector_window] select_account_btn {0}: {1}: {2}, level {3}, {4} gold, device {5}",
                     i, e.Args[3 + i], save.Nickname, save.Level, save.GetCurrency(CurrencyEnum.Gold), save.DeviceName);
-                var button = new GameObject("select_account_btn").AddComponent<UnityEngine.UI.Button>();
-                button.transform.SetParent(transform, false);
-                button.onClick.AddListener(() =>
-                {
-                    foreach (Transform child in transform)
-                        Destroy(child.gameObject);
-                    Main.Send("select_account_btn", this, save);
-                });
+                transform.GetChild(i).gameObject.SetActive(true);
             }
         }
     }

@@ -1,5 +1,5 @@
 // The hangar scene's options panel as the engine would load it: OptionsControl's templates, the sticks selector,
-// the tutorial, sound and short-round toggles, the server slider, the legal text panel and the autoplay tool.
+// the tutorial (the game's Checkbox), sound and short-round toggles, the server slider, the legal text panel and the autoplay tool.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,15 +24,19 @@ namespace FlatArmy.Host
             options.inputPrefab = Child(new GameObject("input").AddComponent<InputField>().gameObject.AddComponent<CustomInputField>(), root);
             options.inputPrefab.LabelText = Child(new GameObject("label").AddComponent<Text>(), options.inputPrefab.gameObject);
             Child(new GameObject("sticks").AddComponent<ListItemSelector>(), root).dataName = "sticks_type_selector";
-            foreach (var name in new[] { "tutorial_craft_toggle", "tutorial_perks_toggle", "panel" })
-                Child(new GameObject(name).AddComponent<OptionsWidget>(), root).dataName = name;
+            Child(new GameObject("panel").AddComponent<OptionsWidget>(), root).dataName = "panel";
+            // The tutorials' toggles: the game's Checkbox on a toggle, bound to the field OptionsControl keeps.
+            foreach (var name in new[] { "tutorial_craft_toggle", "tutorial_perks_toggle" })
+            {
+                var box = Child(new GameObject(name).AddComponent<Toggle>(), root).gameObject.AddComponent<Checkbox>();
+                box.dataname = name;
+                box.TargetToggle = box.GetComponent<Toggle>();
+            }
             // The toggles of the settings the game reads: the music, the sound effects, the 60 s round.
             Setting(root, "sound_music", Options.SoundMusic, v => Options.SoundMusic = v);
             Setting(root, "sound_effects", Options.SoundEffects, v => Options.SoundEffects = v);
             Setting(root, "short_round", Options.IsShortRound, v => Options.IsShortRound = v);
-            var server = Child(new GameObject("server_select").AddComponent<Slider>(), root);
-            server.gameObject.AddComponent<ServerSelect>();
-            server.gameObject.AddComponent<OptionsWidget>().dataName = "server_select";
+            Child(new GameObject("server_select").AddComponent<Slider>(), root).gameObject.AddComponent<ServerSelect>();
             root.AddComponent(typeof(Main).Assembly.GetType("DalriVex.FlatArmy.TestingBalance"));
             root.SetActive(true);
             return options;
@@ -53,8 +57,7 @@ namespace FlatArmy.Host
         }
     }
 
-    // The scene's widgets that the game has no class for: a toggle its name's click flips, the server slider
-    // a click drags to its end, the legal text panel that shows its lines.
+    // The scene's widgets that the game has no class for: a toggle its name's click flips, the legal text panel that shows its lines.
     public class OptionsWidget : BaseBindableBehaviour
     {
         public string dataName;
@@ -62,10 +65,7 @@ namespace FlatArmy.Host
 
         private void Start()
         {
-            var slider = GetComponent<Slider>();
-            if (slider != null)
-                BindEvent(dataName, () => { slider.value = 1; slider.value = 0; });
-            else if (dataName == "panel")
+            if (dataName == "panel")
                 BindChangeField(dataName, ShowText);
             else
                 BindEvent(dataName, () => Model.Set(dataName, !Model.GetBool(dataName)));
@@ -82,21 +82,23 @@ namespace FlatArmy.Host
         }
     }
 
-    // A hangar panel's content, shown while the game's "panel" field names that panel.
+    // A hangar panel's content, shown while the game's "panel" field names that panel, or while another field passes the test.
     public class PanelContent : BaseBindableBehaviour
     {
         public PanelEnum panel;
         public GameObject content;
+        public string field = "panel";
+        public Func<object, bool> shows;
 
         private void Start()
         {
-            BindChangeField("panel", Show);
+            BindChangeField(field, Show);
             Show();
         }
 
         private void Show()
         {
-            content.SetActive(Model.Get<PanelEnum>("panel") == panel);
+            content.SetActive(shows == null ? Model.Get<PanelEnum>(field) == panel : shows(Model.Get(field)));
         }
     }
 

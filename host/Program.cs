@@ -71,10 +71,12 @@ namespace FlatArmy.Host
             // A shown message box covers the screen: only its buttons are pressed.
             if (data.Get(MessageBox.Fields.CurrentId) != null && words[0] != "messagebox_button_press")
                 return;
-            // "set name N" is a scene widget storing a number: "set selected_online_status 1" is the hangar's offline tab.
+            // "set name N" is a scene button storing its own number: the menu's panel buttons ("set panel 6" the options)
+            // and the hangar's online tabs ("set selected_online_status 1" the offline one); no other field.
             if (words[0] == "set" && words.Length == 3)
             {
-                data.Set(words[1], int.Parse(words[2]));
+                if (words[1] == "panel" || words[1] == "selected_online_status")
+                    data.Set(words[1], int.Parse(words[2]));
                 return;
             }
             // "item weapons N" / "item armors N" is a click on the armory list's button of the N-th owned item, as its AddAction does.
@@ -173,26 +175,39 @@ namespace FlatArmy.Host
             return window;
         }
 
-        // "name N" clicks the N-th shown UI button or toggle of that name (a perk card, a craft card; a bare name the first), if interactable;
-        // a name's spaces are typed as '_' (a shop item "100 gold" is "100_gold 0").
+        // "name N" clicks the N-th shown UI button, toggle or slider of that name (a perk card, a craft card; a bare name the first), if
+        // interactable: a toggle of a group turns on, another flips, a slider is dragged to its end and let go. A name's spaces are typed
+        // as '_' (a shop item "100 gold" is "100_gold 0"). True where the scene has a widget of that name, shown or not.
         public static bool Press(string name, int index)
         {
-            var target = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Selectable>().Where(s => s.name.Replace(' ', '_').Replace("(Clone)", "") == name && !(s is ButtonControl)).ElementAtOrDefault(index);
-            if (target is UnityEngine.UI.Button && target.interactable)
+            var all = Resources.FindObjectsOfTypeAll<UnityEngine.UI.Selectable>().Where(s => s.name.Replace(' ', '_').Replace("(Clone)", "") == name && !(s is ButtonControl)).ToList();
+            var target = all.Where(s => s.isActiveAndEnabled).ElementAtOrDefault(index);
+            if (target == null || !target.interactable)
+                return all.Count > 0;
+            if (target is UnityEngine.UI.Button)
                 ((UnityEngine.UI.Button)target).onClick.Invoke();
-            if (target is UnityEngine.UI.Toggle && target.interactable)
-                ((UnityEngine.UI.Toggle)target).isOn = true;
-            return target != null;
+            var toggle = target as UnityEngine.UI.Toggle;
+            if (toggle != null)
+                toggle.isOn = toggle.group != null || !toggle.isOn;
+            var slider = target as UnityEngine.UI.Slider;
+            if (slider != null)
+            {
+                slider.value = 1;
+                slider.value = 0;
+            }
+            return true;
         }
 
-        // The hangar scene's craft and perk panels; their cards' toggles and buttons are named "craft_card" and "perk".
+        // The hangar scene's craft and perk panels; their cards' toggles and buttons are named "craft_card" and "perk". The cards and
+        // the buttons are on a part that only the panel's own screen shows.
         public static void CraftAndPerkScene()
         {
             var craft = new GameObject("craft_panel").AddComponent<CraftControl>();
-            craft.cardPrefab = Child(Fill(new GameObject("craft_card").AddComponent<CraftListCard>()).gameObject, craft);
+            var part = Part(craft, PanelEnum.Craft, CraftControl.CraftButton);
+            craft.cardPrefab = Child(Fill(new GameObject("craft_card").AddComponent<CraftListCard>()).gameObject, part.transform);
             craft.cardPrefab.GetComponent<CraftListCard>().toggle.name = "craft_card";
             craft.cardPrefab.GetComponent<CraftListCard>().toggle.group = craft.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
-            craft.partCardPrefab = Child(Fill(new GameObject("part_card").AddComponent<CraftPartCard>()).gameObject, craft);
+            craft.partCardPrefab = Child(Fill(new GameObject("part_card").AddComponent<CraftPartCard>()).gameObject, part.transform);
             craft.weaponIcons = craft.armorIcons = Enumerable.Range(0, 3).Select(i => Blank()).ToArray();
             Fill(craft);
 
@@ -207,7 +222,29 @@ namespace FlatArmy.Host
             ((Component)typeof(PerkCard).GetField("button", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(perk)).name = "perk";
             card.SetActive(true);
             var perks = Fill(new GameObject("perks_panel").AddComponent<PerkControl>(), "perkPrefab", perk);
-            Child(card, perks);
+            Child(card, Part(perks, PanelEnum.Perks, "apply_perks", "revert_perks", "reset_perks").transform);
+        }
+
+        // A hangar panel's part that the panel's screen shows (while the game's "panel" names it), with its buttons of those names;
+        // the panel's control stays on in the whole hangar, as its bindings do.
+        static GameObject Part(Component panel, PanelEnum screen, params string[] buttons)
+        {
+            return Part(panel, "panel", value => value != null && Convert.ToInt32(value) == (int)screen, buttons);
+        }
+
+        // A part shown while the game's field passes the test, with its buttons of those names.
+        static GameObject Part(Component owner, string field, Func<object, bool> shows, params string[] buttons)
+        {
+            var part = Child(new GameObject("content"), owner);
+            part.SetActive(false); // its buttons bind once their names are set
+            foreach (var name in buttons)
+                Child(new GameObject(name), part.transform).AddComponent<ButtonControl>().dataName = name;
+            var content = owner.gameObject.AddComponent<PanelContent>();
+            content.field = field;
+            content.shows = shows;
+            content.content = part;
+            part.SetActive(true); // until the first frame: the control's Start builds its cards there
+            return part;
         }
 
         // The hangar scene's panels: the armory's item info and model, the shop with its item popup, the free chest, the reward window.
@@ -215,7 +252,11 @@ namespace FlatArmy.Host
         {
             var scene = new GameObject("hangar_panels");
             scene.SetActive(false); // their Awake runs once the fields are set, as when the scene loads
-            Fill(Fill(Child(new GameObject("equip_item_info"), scene.transform).AddComponent<EquipItemInfoControl>()).rowInfo);
+            var info = Fill(Child(new GameObject("equip_item_info"), scene.transform).AddComponent<EquipItemInfoControl>());
+            Fill(info.rowInfo);
+            // The item info's buttons, on the armory's screen while an item is picked; the upgrade button while it is below its maximum.
+            var picked = Part(Part(info, PanelEnum.Armory).transform, "current_selected_item", item => item != null, "salvage_item");
+            Part(picked.transform, "maximum_upgrade_button_state", max => !Equals(max, true), "upgrade_item");
             var model = Child(new GameObject("CharacterModel"), scene.transform);
             Child(new GameObject("base"), Child(new GameObject("pedestal"), model.transform).transform);
             model.AddComponent(typeof(DalriVex.FlatArmy.Main).Assembly.GetType("DalriVex.FlatArmy.CharacterModelController"));
@@ -324,7 +365,8 @@ namespace FlatArmy.Host
             if (!StickWidget.Shown(type))
                 return;
             bool push = words.Length > 3;
-            var dir = push ? new Vector2(float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture), float.Parse(words[3], System.Globalization.CultureInfo.InvariantCulture)) : InGameInputControl.Instance.Vectors[type];
+            // A touch pushes a stick at most to its rim (length 1), as StickerButtonControl keeps it.
+            var dir = push ? Vector2.ClampMagnitude(new Vector2(float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture), float.Parse(words[3], System.Globalization.CultureInfo.InvariantCulture)), 1) : InGameInputControl.Instance.Vectors[type];
             // The stick's guide lets only its way through: rightward for the forward grenade guide, downward for the down moving guide.
             var guide = DalriVex.FlatArmy.Main.Instance.Data.Get<GuideDirectionEnum>(StickerButtonControl.GetGuideDataname(type), GuideDirectionEnum.None);
             if (type == StickerType.Grenade && guide == GuideDirectionEnum.Forward)
@@ -372,6 +414,9 @@ namespace FlatArmy.Host
             banner.specialEvents = Enum.GetValues(typeof(KillBannerControl.CombatEventEnum)).Cast<KillBannerControl.CombatEventEnum>()
                 .Select(t => new KillBannerControl.EventInfo { type = t, image = picture, size = 100 }).ToList();
             Fill(Child(new GameObject("killer_info"), hud.transform).AddComponent<CanvasGroup>().gameObject.AddComponent<KillerInfoController>());
+            // The Conquest panel: the teams' scores and a mark per flag, shown while the game's conquest_panel_state is on.
+            var conquest = Fill(Child(new GameObject("conquest_panel"), hud.transform).AddComponent<ConquestManager>());
+            conquest.marks = Enumerable.Range(0, 3).Select(i => Child(new GameObject("mark"), conquest.content.transform).AddComponent<UnityEngine.UI.Image>()).ToArray();
             hud.SetActive(true);
 
             // The death screen's weapon list (its two tabs, guns and melee); each row's button is named by the weapon's key ("rifle1 0"), the tabs "toggleMain 0" and "toggleSecondary 0".
@@ -380,6 +425,11 @@ namespace FlatArmy.Host
             Child(new GameObject("card"), row.transform);
             var rowButton = Fill(row.AddComponent<EquipListButton>(), "bg", new System.Collections.Generic.List<UnityEngine.UI.Image> { row.AddComponent<UnityEngine.UI.Image>() });
             Fill(list, "prefab", rowButton);
+            // The tabs are on the list's part that weapon_select_panel_state shows (the death screen), as its rows are.
+            var tabs = Child(new GameObject("tabs"), list);
+            foreach (var tab in new[] { "toggleMain", "toggleSecondary", "separator" })
+                list.transform.Find(tab).SetParent(tabs.transform, false);
+            tabs.AddComponent<UIControl>().dataName = "weapon_select_panel_state";
         }
     }
 }

@@ -75,6 +75,7 @@ namespace FlatArmy.Tests
             var data = Hangar();
             var first = StuffManager.Instance.Perks.OrderBy(p => p.RequiredLevel).First();
             var locked = StuffManager.Instance.Perks.First(p => p.RequiredLevel > 3);
+            Main.Instance.Data.Set("panel", (int)PanelEnum.Perks); // the menu's perks button
 
             Program.Press("perk", 0);
             Game.Click("revert_perks");

@@ -72,11 +72,7 @@ namespace FlatArmy.Tests
         {
             // Alone on the map, so that no enemy disputes the flag.
             using var game = StartRound(GameRoom.GameTypeEnum.Conquest, false);
-            var hud = new UnityEngine.GameObject("ConquestPanel").AddComponent<ConquestManager>();
-            hud.content = new UnityEngine.GameObject("content");
-            hud.redScore = new UnityEngine.GameObject("red").AddComponent<UnityEngine.UI.Text>();
-            hud.blueScore = new UnityEngine.GameObject("blue").AddComponent<UnityEngine.UI.Text>();
-            hud.marks = new[] { new UnityEngine.GameObject("mark").AddComponent<UnityEngine.UI.Image>() };
+            var hud = Assert.Single(UnityEngine.Object.FindObjectsOfType<ConquestManager>()); // the combat scene's panel
             Game.Frames(20, 0.05f);
             var room = (ConquestRoom)Room;
             var flag = Assert.Single(room.Flags);
@@ -91,6 +87,11 @@ namespace FlatArmy.Tests
             var stat = EndRound();
             Assert.Equal(room.ScoreTeam[Local.Team], stat.teamScore[Local.Team]);
             Assert.All(stat.players, p => Assert.Equal(stat.teamScore[p.team], p.realScore));
+            // Back in the hangar the panel is gone with its scene; the next round of another type doesn't show it.
+            Game.Click("reward_exit_button");
+            Assert.True(Game.WaitState("HangarState"));
+            Game.Frames(3);
+            Assert.False(Main.Instance.Data.GetBool("conquest_panel_state"));
         }
 
         [Fact]

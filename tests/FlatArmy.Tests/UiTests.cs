@@ -53,5 +53,34 @@ namespace FlatArmy.Tests
             button.OnPointerUp(inside);
             Assert.Equal((int)PanelEnum.Armory, Panel);
         }
+
+        static void Line(string line)
+        {
+            FlatArmy.Host.Program.Line(line, line.Split(' '));
+        }
+
+        [Fact]
+        public void TypedLinesReachOnlyTheShownWidgets()
+        {
+            using var game = Game.Registered("UiLines1");
+            var data = CharacterData.Instance;
+            Game.SetCurrency(CurrencyEnum.Tags, 5000);
+            // The main screen shows no account selector, craft or armory item buttons; no button stores another's field.
+            foreach (var line in new[] { "select_account_btn 1", "do_craft", "upgrade_item", "set btn_respawn_btn_enabled 1" })
+                Line(line);
+            Assert.Same(data, CharacterData.Instance);
+            Assert.Equal(5000, data.GetCurrency(CurrencyEnum.Tags));
+            Assert.Null(Main.Instance.Data.Get(ButtonControl.GetEnabledKey("respawn_btn")));
+
+            // The options: the tutorial's checkbox writes the profile; the server slider dragged to its end switches and reloads.
+            Line("set panel " + (int)PanelEnum.Options);
+            Assert.Equal((int)PanelEnum.Options, Panel);
+            bool craftTutorial = data.TutorialCompleteCraft;
+            Line("tutorial_craft_toggle");
+            Assert.NotEqual(craftTutorial, data.TutorialCompleteCraft);
+            Line("server_select");
+            Assert.True(Options.IsServerTest);
+            Assert.Equal("LoadDataState", Game.State);
+        }
     }
 }
