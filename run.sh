@@ -1,5 +1,6 @@
 #!/usr/bin/env bash
-# Starts the game server stand-in on a loopback port, then the host; stops the server when the host ends.
+# Starts the game server stand-in (with the Photon cloud) on a loopback port, then the host; stops the server when the host ends.
+# A second player's run.sh on the same FLATARMY_PORT uses the server already running there.
 # Usage: ./run.sh [data-folder]   (a fresh folder is a new player; default: ./.playerdata)
 set -e
 cd "$(dirname "$0")"
@@ -9,15 +10,22 @@ DATA=${1:-$PWD/.playerdata}
 mkdir -p "$DATA"
 # The support mail (InGameLog's reports) goes to the server stand-in's mail sink, kept in $DATA/server/mail.
 export FLATARMY_SMTP="smtp://127.0.0.1:$((PORT + 1))"
-# The server prints "GameServer ready" once it listens; nothing connects before (HttpListener.Start fails on a
-# connection that comes while it starts), and the game starts only then.
-: > "$DATA/server.log"
-dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "http://127.0.0.1:$PORT/" "$DATA/server" >> "$DATA/server.log" &
-SERVER=$!
-trap 'kill $SERVER 2>/dev/null' EXIT
-until grep -q "GameServer ready" "$DATA/server.log"; do
-    kill -0 $SERVER 2>/dev/null || { echo "run.sh: the game server stand-in died (see above)" >&2; exit 1; }
-    sleep 0.1
-done
-cat "$DATA/server.log"
+# The Photon cloud and chat server stand-in runs in the game server's process; every game on the machine reaches it there.
+export FLATARMY_PHOTON="127.0.0.1:$((PORT + 2))"
+if (exec 3<>"/dev/tcp/127.0.0.1/$PORT") 2>/dev/null; then
+    # Another player's run.sh already serves this port: this game shares its server, mail sink and cloud (and stops with it).
+    echo "run.sh: using the game server already running on port $PORT"
+else
+    # The server prints "GameServer ready" once it listens; nothing connects before (HttpListener.Start fails on a
+    # connection that comes while it starts), and the game starts only then.
+    : > "$DATA/server.log"
+    dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "http://127.0.0.1:$PORT/" "$DATA/server" >> "$DATA/server.log" &
+    SERVER=$!
+    trap 'kill $SERVER 2>/dev/null' EXIT
+    until grep -q "GameServer ready" "$DATA/server.log"; do
+        kill -0 $SERVER 2>/dev/null || { echo "run.sh: the game server stand-in died (see above)" >&2; exit 1; }
+        sleep 0.1
+    done
+    cat "$DATA/server.log"
+fi
 FLATARMY_SERVER="http://127.0.0.1:$PORT/" FLATARMY_DATA="$DATA/client" dotnet host/bin/Debug/net10.0/Host.dll

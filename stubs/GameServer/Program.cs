@@ -16,6 +16,10 @@ namespace FlatArmy.GameServer
             string smtp = Environment.GetEnvironmentVariable("FLATARMY_SMTP");
             if (!string.IsNullOrEmpty(smtp))
                 Console.WriteLine("MailSink ready on " + MailSink.Start(new Uri(smtp).Port, System.IO.Path.Combine(store, "mail")).Url);
+            // FLATARMY_PHOTON (127.0.0.1:port) also starts the Photon cloud and chat server stand-in there, for every game on the machine.
+            string photon = Environment.GetEnvironmentVariable("FLATARMY_PHOTON");
+            if (!string.IsNullOrEmpty(photon))
+                Console.WriteLine("PhotonCloud ready on " + ExitGames.Client.Photon.LoadBalancing.PhotonCloud.Start(int.Parse(photon.Split(':')[1])).Address);
             using (var server = Server.Start(prefix, store, args.Length > 2 ? args[2] : null))
             {
                 Console.WriteLine("GameServer ready on " + server.Prefix);

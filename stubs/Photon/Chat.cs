@@ -1,4 +1,4 @@
-// Stand-in for the Photon Chat client (ExitGames.Client.Photon.Chat) and, in-process, the chat server it talks to.
+// Stand-in for the Photon Chat client (ExitGames.Client.Photon.Chat); the chat server it talks to is in the cloud (PhotonCloud.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,15 +51,10 @@ namespace ExitGames.Client.Photon.Chat
 
     public class ChatClient
     {
-        // The chat server: connected users, channel members, statuses.
-        private static readonly Dictionary<string, ChatClient> users = new Dictionary<string, ChatClient>();
-        private static readonly Dictionary<string, HashSet<ChatClient>> channels = new Dictionary<string, HashSet<ChatClient>>();
-        private static readonly Dictionary<string, KeyValuePair<int, object>> statuses = new Dictionary<string, KeyValuePair<int, object>>();
-
         private readonly IChatClientListener listener;
         private readonly Queue<Action> incoming = new Queue<Action>();
-        private readonly HashSet<string> friends = new HashSet<string>();
         private readonly Dictionary<string, ChatChannel> publicChannels = new Dictionary<string, ChatChannel>();
+        private CloudConnection connection;
 
         public ChatClient(IChatClientListener listener, ConnectionProtocol protocol = ConnectionProtocol.Udp)
         {
@@ -76,7 +71,10 @@ namespace ExitGames.Client.Photon.Chat
 
         private void Post(Action action)
         {
-            incoming.Enqueue(action);
+            lock (incoming)
+            {
+                incoming.Enqueue(action);
+            }
         }
 
         private void SetState(ChatState state)
@@ -96,7 +94,17 @@ namespace ExitGames.Client.Photon.Chat
             });
         }
 
-        // A user id the server doesn't get is made up by it.
+        private bool Send(params object[] request)
+        {
+            if (!CanChat)
+            {
+                return false;
+            }
+            connection.Send(request);
+            return true;
+        }
+
+        // A user id the server doesn't get is made up by it; a second connection under the same id drops the first.
         public bool Connect(string appId, string appVersion, AuthenticationValues authValues)
         {
             if (State == ChatState.ConnectingToFrontEnd || CanChat)
@@ -104,14 +112,15 @@ namespace ExitGames.Client.Photon.Chat
                 return false;
             }
             UserId = authValues != null && !string.IsNullOrEmpty(authValues.UserId) ? authValues.UserId : Guid.NewGuid().ToString();
-            ChatClient previous;
-            if (users.TryGetValue(UserId, out previous))
-            {
-                previous.Disconnect();
-            }
-            users[UserId] = this;
+            CloudConnection opened = null;
+            opened = connection = CloudConnection.Open(message => Received(opened, message));
             State = ChatState.ConnectingToFrontEnd;
-            SetState(ChatState.ConnectedToFrontEnd);
+            if (connection == null)
+            {
+                SetState(ChatState.Disconnected);
+                return true;
+            }
+            connection.Send("chat", 0L, UserId);
             return true;
         }
 
@@ -121,26 +130,72 @@ namespace ExitGames.Client.Photon.Chat
             {
                 return;
             }
-            users.Remove(UserId);
-            foreach (HashSet<ChatClient> members in channels.Values)
-            {
-                members.Remove(this);
-            }
-            if (statuses.ContainsKey(UserId))
-            {
-                statuses.Remove(UserId);
-                NotifyStatus(ChatUserStatus.Offline, null);
-            }
+            connection.Close();
+            connection = null;
             State = ChatState.Disconnected;
             SetState(ChatState.Disconnected);
         }
 
+        private void Received(CloudConnection from, object[] message)
+        {
+            Post(() =>
+            {
+                string kind = message == null ? "kicked" : (string) message[0];
+                if (connection != from)
+                {
+                    return;
+                }
+                string[] names = message != null && message.Length > 2 ? message[2] as string[] : null;
+                ChatChannel channel;
+                switch (kind)
+                {
+                    case "connected":
+                        SetState(ChatState.ConnectedToFrontEnd);
+                        break;
+                    case "kicked":
+                        Disconnect();
+                        break;
+                    case "subscribed":
+                        foreach (string name in names.Where(n => !publicChannels.ContainsKey(n)))
+                        {
+                            publicChannels[name] = new ChatChannel(name);
+                        }
+                        listener.OnSubscribed(names, names.Select(n => true).ToArray());
+                        break;
+                    case "unsubscribed":
+                        foreach (string name in names)
+                        {
+                            publicChannels.Remove(name);
+                        }
+                        listener.OnUnsubscribed(names);
+                        break;
+                    case "message":
+                        if (publicChannels.TryGetValue((string) message[2], out channel))
+                        {
+                            channel.Senders.Add((string) message[3]);
+                            channel.Messages.Add(message[4]);
+                        }
+                        listener.OnGetMessages((string) message[2], new[] { (string) message[3] }, new[] { message[4] });
+                        break;
+                    case "private":
+                        listener.OnPrivateMessage((string) message[2], message[3], (string) message[4]);
+                        break;
+                    case "status":
+                        listener.OnStatusUpdate((string) message[2], (int) message[3], message[4] != null, message[4]);
+                        break;
+                }
+            });
+        }
+
         public void Service()
         {
-            for (int count = incoming.Count; count > 0; count--)
+            List<Action> actions;
+            lock (incoming)
             {
-                incoming.Dequeue()();
+                actions = incoming.ToList();
+                incoming.Clear();
             }
+            actions.ForEach(a => a());
         }
 
         public bool TryGetChannel(string channelName, out ChatChannel channel)
@@ -150,133 +205,38 @@ namespace ExitGames.Client.Photon.Chat
 
         public bool Subscribe(string[] channelNames)
         {
-            if (!CanChat || channelNames == null)
-            {
-                return false;
-            }
-            foreach (string name in channelNames)
-            {
-                if (!channels.ContainsKey(name))
-                {
-                    channels[name] = new HashSet<ChatClient>();
-                }
-                channels[name].Add(this);
-            }
-            Post(() =>
-            {
-                foreach (string name in channelNames.Where(n => !publicChannels.ContainsKey(n)))
-                {
-                    publicChannels[name] = new ChatChannel(name);
-                }
-                listener.OnSubscribed(channelNames, channelNames.Select(n => true).ToArray());
-            });
-            return true;
+            return channelNames != null && Send("subscribe", 0L, channelNames);
         }
 
         public bool Unsubscribe(string[] channelNames)
         {
-            if (!CanChat || channelNames == null)
-            {
-                return false;
-            }
-            foreach (string name in channelNames.Where(n => channels.ContainsKey(n)))
-            {
-                channels[name].Remove(this);
-            }
-            Post(() =>
-            {
-                foreach (string name in channelNames)
-                {
-                    publicChannels.Remove(name);
-                }
-                listener.OnUnsubscribed(channelNames);
-            });
-            return true;
+            return channelNames != null && Send("unsubscribe", 0L, channelNames);
         }
 
         public bool PublishMessage(string channelName, object message)
         {
-            HashSet<ChatClient> members;
-            if (!CanChat || !channels.TryGetValue(channelName, out members) || !members.Contains(this))
-            {
-                return false;
-            }
-            string sender = UserId;
-            foreach (ChatClient member in members)
-            {
-                ChatClient receiver = member;
-                receiver.Post(() =>
-                {
-                    ChatChannel channel;
-                    if (receiver.publicChannels.TryGetValue(channelName, out channel))
-                    {
-                        channel.Senders.Add(sender);
-                        channel.Messages.Add(message);
-                    }
-                    receiver.listener.OnGetMessages(channelName, new[] { sender }, new[] { message });
-                });
-            }
-            return true;
+            return Send("publish", 0L, channelName, message);
         }
 
         public bool SendPrivateMessage(string target, object message)
         {
-            ChatClient receiver;
-            if (!CanChat || !users.TryGetValue(target, out receiver))
-            {
-                return false;
-            }
-            string sender = UserId;
-            receiver.Post(() => receiver.listener.OnPrivateMessage(sender, message, sender + ":" + target));
-            return true;
+            return Send("private", 0L, target, message);
         }
 
         public bool SetOnlineStatus(int status, object message = null)
         {
-            if (!CanChat)
-            {
-                return false;
-            }
-            statuses[UserId] = new KeyValuePair<int, object>(status, message);
-            NotifyStatus(status, message);
-            return true;
-        }
-
-        private void NotifyStatus(int status, object message)
-        {
-            string user = UserId;
-            foreach (ChatClient watcher in users.Values.Where(u => u.friends.Contains(user)))
-            {
-                ChatClient receiver = watcher;
-                receiver.Post(() => receiver.listener.OnStatusUpdate(user, status, message != null, message));
-            }
+            return Send("status", 0L, status, message);
         }
 
         // The friends of the request that are online report their status right away, whether added before or not.
         public bool AddFriends(string[] friendsToAdd)
         {
-            if (!CanChat || friendsToAdd == null)
-            {
-                return false;
-            }
-            friends.UnionWith(friendsToAdd);
-            foreach (string friend in friendsToAdd.Where(f => statuses.ContainsKey(f)))
-            {
-                string user = friend;
-                KeyValuePair<int, object> status = statuses[friend];
-                Post(() => listener.OnStatusUpdate(user, status.Key, status.Value != null, status.Value));
-            }
-            return true;
+            return friendsToAdd != null && Send("friends", 0L, friendsToAdd);
         }
 
         public bool RemoveFriends(string[] friendsToRemove)
         {
-            if (!CanChat || friendsToRemove == null)
-            {
-                return false;
-            }
-            friends.ExceptWith(friendsToRemove);
-            return true;
+            return friendsToRemove != null && Send("unfriend", 0L, friendsToRemove);
         }
     }
 }

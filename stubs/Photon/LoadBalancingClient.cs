@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 
 namespace ExitGames.Client.Photon.LoadBalancing
 {
@@ -83,7 +84,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             {
                 return false;
             }
-            PhotonCloud.RaiseEvent(client, eventCode, customEventContent, raiseEventOptions ?? new RaiseEventOptions());
+            client.Send("raise", eventCode, customEventContent, (byte) (raiseEventOptions ?? new RaiseEventOptions()).Receivers);
             return true;
         }
 
@@ -93,7 +94,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             {
                 return false;
             }
-            PhotonCloud.SetProperties(client, actorNr, properties);
+            client.Send("props", actorNr, properties);
             return true;
         }
 
@@ -108,15 +109,13 @@ namespace ExitGames.Client.Photon.LoadBalancing
 
     public class LoadBalancingClient
     {
-        private const byte CreateGameCode = 227;
-        private const byte JoinGameCode = 226;
-        private const byte GetRegionsCode = 220;
-
         // What arrives from the server, with the time it was sent and the service call from which it is in.
         private readonly Queue<Tuple<Action, long, int>> incoming = new Queue<Tuple<Action, long, int>>();
         private int serviceCount;
         private long lastPing;
         private ClientState state;
+        private CloudConnection connection;
+        private Dictionary<string, RoomInfo> lobby = new Dictionary<string, RoomInfo>();
 
         public Action<ClientState> OnStateChangeAction;
         public Action<OperationResponse> OnOpResponseAction;
@@ -172,13 +171,15 @@ namespace ExitGames.Client.Photon.LoadBalancing
                 return false;
             }
             CloudRegion = region;
-            loadBalancingPeer.Connected = true;
+            CloudConnection opened = null;
+            opened = connection = CloudConnection.Open(message => Received(opened, message));
+            loadBalancingPeer.Connected = connection != null;
             State = ClientState.ConnectingToMasterserver;
-            Enqueue(() =>
+            if (connection == null)
             {
-                State = ClientState.ConnectedToMaster;
-                State = ClientState.JoinedLobby;
-            }, Stopwatch.GetTimestamp());
+                Enqueue(() => State = ClientState.Disconnected, 0);
+            }
+            Send("connect");
             return true;
         }
 
@@ -188,9 +189,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             {
                 return false;
             }
-            OperationResponse response = new OperationResponse { OperationCode = GetRegionsCode };
-            response.Parameters[210] = PhotonCloud.Regions;
-            Enqueue(() => Respond(response), Stopwatch.GetTimestamp());
+            Send("regions");
             return true;
         }
 
@@ -203,7 +202,8 @@ namespace ExitGames.Client.Photon.LoadBalancing
             }
             // The server names a room created without a name.
             string name = string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName;
-            EnterFailed(CreateGameCode, PhotonCloud.CreateRoom(this, name, enterRoomParamsCache.RoomOptions));
+            RoomOptions options = enterRoomParamsCache.RoomOptions;
+            Send("create", name, options.IsOpen, options.IsVisible, options.MaxPlayers, options.CustomRoomProperties.StripToStringKeys(), options.CustomRoomPropertiesForLobby, NickName, LocalPlayer.CustomProperties.StripToStringKeys());
             return true;
         }
 
@@ -213,7 +213,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             {
                 return false;
             }
-            EnterFailed(JoinGameCode, PhotonCloud.JoinRoom(this, roomName));
+            Send("join", roomName, NickName, LocalPlayer.CustomProperties.StripToStringKeys());
             return true;
         }
 
@@ -226,7 +226,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             bool online = loadBalancingPeer.Connected;
             if (online)
             {
-                PhotonCloud.LeaveRoom(this);
+                Send("leave");
             }
             State = ClientState.Leaving;
             Enqueue(() =>
@@ -250,7 +250,8 @@ namespace ExitGames.Client.Photon.LoadBalancing
             }
             if (loadBalancingPeer.Connected)
             {
-                PhotonCloud.LeaveRoom(this);
+                connection.Close();
+                connection = null;
                 loadBalancingPeer.Connected = false;
             }
             State = ClientState.Disconnecting;
@@ -331,11 +332,19 @@ namespace ExitGames.Client.Photon.LoadBalancing
             if (loadBalancingPeer.Connected && now - lastPing > Stopwatch.Frequency / 2)
             {
                 lastPing = now;
-                Enqueue(() => { }, now);
+                Send("ping");
             }
-            while (incoming.Count > 0 && incoming.Peek().Item3 <= serviceCount && (now - incoming.Peek().Item2) * 1000 >= LoadBalancingPeer.TestLatency * Stopwatch.Frequency)
+            while (true)
             {
-                Tuple<Action, long, int> item = incoming.Dequeue();
+                Tuple<Action, long, int> item;
+                lock (incoming)
+                {
+                    if (incoming.Count == 0 || incoming.Peek().Item3 > serviceCount || (now - incoming.Peek().Item2) * 1000 < LoadBalancingPeer.TestLatency * Stopwatch.Frequency)
+                    {
+                        break;
+                    }
+                    item = incoming.Dequeue();
+                }
                 if (item.Item2 != 0)
                 {
                     loadBalancingPeer.Sample(item.Item2);
@@ -344,7 +353,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             }
             if (loadBalancingPeer.Connected && State == ClientState.JoinedLobby)
             {
-                RoomInfoList = PhotonCloud.ListRooms();
+                RoomInfoList = lobby;
             }
             if (CurrentRoom != null)
             {
@@ -355,7 +364,67 @@ namespace ExitGames.Client.Photon.LoadBalancing
         // The way there and back takes a frame each: an answer is handled by the second service call after the request.
         internal void Enqueue(Action action, long sentTimestamp)
         {
-            incoming.Enqueue(Tuple.Create(action, sentTimestamp, serviceCount + 2));
+            lock (incoming)
+            {
+                incoming.Enqueue(Tuple.Create(action, sentTimestamp, serviceCount + 2));
+            }
+        }
+
+        // A request to the cloud: its name, the time it is sent (its answer carries it back) and its arguments.
+        internal void Send(string request, params object[] args)
+        {
+            if (connection != null)
+            {
+                connection.Send(new object[] { request, Stopwatch.GetTimestamp() }.Concat(args).ToArray());
+            }
+        }
+
+        // What the cloud sends is handled in Service, in order: answers carry the time of their request, events none.
+        private void Received(CloudConnection from, object[] message)
+        {
+            if (message == null)
+            {
+                Enqueue(() =>
+                {
+                    if (connection == from && from != null)
+                    {
+                        connection = null;
+                        loadBalancingPeer.Connected = false;
+                        CurrentRoom = null;
+                        ChangeLocalID(-1);
+                        State = ClientState.Disconnected;
+                    }
+                }, 0);
+                return;
+            }
+            Enqueue(() =>
+            {
+                switch ((string) message[0])
+                {
+                    case "connected":
+                        State = ClientState.ConnectedToMaster;
+                        State = ClientState.JoinedLobby;
+                        break;
+                    case "response":
+                        OperationResponse response = new OperationResponse { OperationCode = (byte) message[2], ReturnCode = (short) message[3] };
+                        response.Parameters = (Dictionary<byte, object>) message[4] ?? response.Parameters;
+                        Respond(response);
+                        break;
+                    case "list":
+                        lobby = ((Hashtable) message[2]).ToDictionary(r => (string) r.Key, r =>
+                        {
+                            object[] room = (object[]) r.Value;
+                            return new RoomInfo((string) r.Key, (Hashtable) room[0]) { IsOpen = (bool) room[1], IsVisible = true, MaxPlayers = (byte) room[2], PlayerCount = (int) room[3] };
+                        });
+                        break;
+                    case "enter":
+                        EnterRoom(message);
+                        break;
+                    case "event":
+                        OnEvent(new EventData { Code = (byte) message[2], Parameters = (Dictionary<byte, object>) message[3] });
+                        break;
+                }
+            }, (long) message[1]);
         }
 
         private void Respond(OperationResponse response)
@@ -366,35 +435,26 @@ namespace ExitGames.Client.Photon.LoadBalancing
             }
         }
 
-        private void EnterFailed(byte opCode, short returnCode)
+        // The cloud's answer when this client got into a room: the response, then the join event of its own actor.
+        private void EnterRoom(object[] message)
         {
-            if (returnCode != 0)
+            RoomOptions options = new RoomOptions { IsOpen = (bool) message[4], IsVisible = (bool) message[5], MaxPlayers = (byte) message[6], CustomRoomPropertiesForLobby = (string[]) message[7], CustomRoomProperties = (Hashtable) message[8] };
+            int actorNr = (int) message[9];
+            CurrentRoom = CreateRoom((string) message[3], options);
+            CurrentRoom.LoadBalancingClient = this;
+            CurrentRoom.IsLocalClientInside = true;
+            foreach (KeyValuePair<object, object> other in (Hashtable) message[10])
             {
-                Enqueue(() => Respond(new OperationResponse { OperationCode = opCode, ReturnCode = returnCode }), Stopwatch.GetTimestamp());
+                CurrentRoom.StorePlayer(CreatePlayer((string) ((Hashtable) other.Value)[(byte) 255], (int) other.Key, false, (Hashtable) other.Value));
             }
-        }
-
-        // Called by the cloud when this client got into a room: the response, then the join event of its own actor.
-        internal void EnterRoom(byte opCode, string roomName, RoomOptions options, int actorNr, Dictionary<int, Hashtable> others, Hashtable ownProps)
-        {
-            Enqueue(() =>
-            {
-                CurrentRoom = CreateRoom(roomName, options);
-                CurrentRoom.LoadBalancingClient = this;
-                CurrentRoom.IsLocalClientInside = true;
-                foreach (KeyValuePair<int, Hashtable> other in others)
-                {
-                    CurrentRoom.StorePlayer(CreatePlayer((string) other.Value[(byte) 255], other.Key, false, other.Value));
-                }
-                Respond(new OperationResponse { OperationCode = opCode });
-                State = ClientState.Joined;
-                OnEnterGameroom();
-                ChangeLocalID(actorNr);
-                EventData join = new EventData { Code = 255 };
-                join.Parameters[254] = actorNr;
-                join.Parameters[249] = ownProps;
-                OnEvent(join);
-            }, Stopwatch.GetTimestamp());
+            Respond(new OperationResponse { OperationCode = (byte) message[2] });
+            State = ClientState.Joined;
+            OnEnterGameroom();
+            ChangeLocalID(actorNr);
+            EventData join = new EventData { Code = 255 };
+            join.Parameters[254] = actorNr;
+            join.Parameters[249] = message[11];
+            OnEvent(join);
         }
     }
 }

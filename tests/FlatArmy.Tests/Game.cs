@@ -18,6 +18,7 @@ namespace FlatArmy.Tests
     {
         public Server Server { get; private set; }
         public MailSink Mail { get; private set; }
+        public ExitGames.Client.Photon.LoadBalancing.PhotonCloud Cloud { get; private set; }
         public string Folder { get; private set; }
 
         public Game(string folder = null, bool start = true, string serverData = null)
@@ -32,6 +33,8 @@ namespace FlatArmy.Tests
             Environment.SetEnvironmentVariable("FLATARMY_SERVER", prefix);
             Mail = MailSink.Start(0, Path.Combine(Folder, "server", "mail"));
             Environment.SetEnvironmentVariable("FLATARMY_SMTP", Mail.Url);
+            Cloud = ExitGames.Client.Photon.LoadBalancing.PhotonCloud.Start(0);
+            Environment.SetEnvironmentVariable("FLATARMY_PHOTON", Cloud.Address);
             if (start)
                 Start();
         }
@@ -148,6 +151,8 @@ namespace FlatArmy.Tests
             Environment.SetEnvironmentVariable("FLATARMY_SERVER", null);
             Mail.Dispose();
             Environment.SetEnvironmentVariable("FLATARMY_SMTP", null);
+            Cloud.Dispose();
+            Environment.SetEnvironmentVariable("FLATARMY_PHOTON", null);
             // The next test's device is signed in to nothing (Facebook, play games) until its own call.
             Facebook.Unity.FB.User = null;
             Facebook.Unity.FB.LogOut();

@@ -1,4 +1,4 @@
-// Online play against the in-process Photon cloud and chat: matchmaking, joining a room by name, a squad of friends
+// Online play against the Photon cloud and chat stand-in: matchmaking, joining a room by name, a squad of friends
 // (the test plays the other players with plain clients, and is the invited friend's chat listener).
 using System;
 using System.Collections.Generic;
@@ -31,7 +31,8 @@ namespace FlatArmy.Tests
                 { "EndTime", DateTime.UtcNow.AddSeconds(Options.LevelDuration - 40).Ticks }, { "Level", level }, { "Elo", (float)CharacterData.Instance.Rating.Elo } };
             if (room != null)
                 other.OpCreateRoom(room, new RoomOptions { IsOpen = open, MaxPlayers = 8, CustomRoomProperties = props, CustomRoomPropertiesForLobby = props.Keys.Cast<string>().ToArray() }, TypedLobby.Default);
-            Assert.True(Pump(() => room == null || other.CurrentRoom != null));
+            // The cloud's lobby list reaches the game a moment later.
+            Assert.True(Pump(() => room == null || other.CurrentRoom != null && Main.Instance.PhotonClient.RoomInfoList.ContainsKey(room)));
             return other;
         }
 
