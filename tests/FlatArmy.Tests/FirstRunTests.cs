@@ -1,9 +1,10 @@
-// A new player's first run: the tutorial skipped, a nickname refused and one registered, then the hangar; a second run logs in.
+// A new player's first run: the tutorial played through (its rewards' chests opened) or skipped, a nickname refused and one registered, then the hangar; a second run logs in.
 using System.Linq;
 using DalriVex;
 using DalriVex.FlatArmy;
 using UnityEngine;
 using UnityEngine.UI;
+using FlatArmy.Host;
 using Xunit;
 
 namespace FlatArmy.Tests
@@ -25,6 +26,40 @@ namespace FlatArmy.Tests
         static void TypeNick(string text)
         {
             Object.FindObjectsOfType<RegisterWindow>().First().nickname.InputFieldConponent.text = text;
+        }
+
+        // Pushes a stick as the host's typed line does, until the step is done; then lets it go.
+        static void Stick(StickerType type, string xy, System.Func<bool> done)
+        {
+            Assert.True(Game.Pump(() => StickWidget.Shown(type)));
+            Program.Line("", ("stick " + type + " " + xy).Split(' '));
+            Assert.True(Game.Pump(done, 60), type + " " + Main.Instance.PhotonClient.LocalPlayer.Position + " " + InGameInputControl.Instance.Vectors[type]);
+            Program.Line("", new[] { "stick", type.ToString() });
+        }
+
+        [Fact]
+        public void PlayTutorialThenRegister()
+        {
+            using var game = new Game();
+            Assert.True(Game.WaitState("TutorialCombatState"));
+            var data = Main.Instance.Data;
+            System.Func<StickerType, bool> hidden = t => !StickWidget.Shown(t);
+            Assert.True(Game.Pump(() => data.Get<GuideDirectionEnum>(StickerButtonControl.GetGuideDataname(StickerType.Moving)) == GuideDirectionEnum.Forward));
+            Stick(StickerType.Moving, "1 0", () => hidden(StickerType.Moving)); // to waypoint 0
+            Stick(StickerType.Moving, "0 -1", () => hidden(StickerType.Moving)); // sit down
+            Stick(StickerType.Shooting, "1 0.5", () => hidden(StickerType.Shooting)); // the bot on the ledge
+            Stick(StickerType.Moving, "1 0", () => hidden(StickerType.Moving)); // waypoints 1 and 2
+            Stick(StickerType.Melee, "1 0", () => hidden(StickerType.Melee)); // the melee bot comes and falls
+            Stick(StickerType.Moving, "1 0", () => hidden(StickerType.Moving)); // waypoint 3
+            Stick(StickerType.Grenade, "1 0", () => Game.Pump(() => false, 0.2f) || true); // a throw at the bot by the cover
+            Assert.True(Game.WaitState("RewardState", 60));
+            Game.Frames(3);
+            for (int i = 0; i < 4; i++)
+                Assert.True(FlatArmy.Host.Program.Press("chest", i));
+            Game.Frames(30);
+            Assert.Equal(4, data.Get<System.Collections.Generic.List<IRewardItem>>("last_rewards").Count);
+            Game.Click("reward_exit_button");
+            Assert.True(Game.WaitState("RegistrationState"));
         }
 
         [Fact]
