@@ -1,7 +1,9 @@
-// Stands in for Prime31's billing (IAP, GoogleIAB, GoogleIABManager, IAPProduct): no store is reachable,
-// so product requests answer null and every purchase fails, unless a test sets StoreProducts / PurchaseReceipt.
+// Stands in for Prime31's billing (IAP, GoogleIAB, GoogleIABManager, IAPProduct): the store is reachable and lists
+// the asked-for products of its catalogue (store.txt: id, price, currency, shown price); every purchase answers unpaid unless a
+// test sets PurchaseReceipt.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 
@@ -22,26 +24,32 @@ namespace Prime31
 
     public static class IAP
     {
-        // Test hooks: the store's catalogue (null: store unreachable), and the receipt and signature a
-        // purchase answers with (null: the purchase fails).
-        public static List<IAPProduct> StoreProducts;
+        // Test hook: the receipt and signature a purchase answers with (null: not paid).
         public static string PurchaseReceipt;
         public static string PurchaseSignature;
 
+        static readonly List<IAPProduct> catalogue = Catalogue();
+
+        static List<IAPProduct> Catalogue()
+        {
+            using (var reader = new StreamReader(typeof(IAP).Assembly.GetManifestResourceStream("store.txt")))
+                return reader.ReadToEnd().Split('\n').Select(l => l.Trim()).Where(l => !l.StartsWith("#")).Select(l => l.Split(' ')).Where(p => p.Length == 4).Select(p => new IAPProduct
+                {
+                    productId = p[0],
+                    price = p[1],
+                    currencyCode = p[2],
+                    displayPrice = p[3]
+                }).ToList();
+        }
+
         public static void init(string androidPublicKey)
         {
-            if (StoreProducts != null)
-                GoogleIABManager.RaiseBillingSupported();
-            else
-                GoogleIABManager.RaiseBillingNotSupported("Billing service unavailable");
+            GoogleIABManager.RaiseBillingSupported();
         }
 
         public static void requestProductData(string[] iosProductIdentifiers, string[] androidSkus, Action<List<IAPProduct>> completionHandler)
         {
-            if (StoreProducts == null)
-                completionHandler(null);
-            else
-                completionHandler(StoreProducts.Where(p => androidSkus.Contains(p.productId)).ToList());
+            completionHandler(catalogue.Where(p => androidSkus.Contains(p.productId)).ToList());
         }
 
         public static void purchaseConsumableProduct(string productId, Action<bool, string, string> completionHandler)
@@ -58,7 +66,7 @@ namespace Prime31
         {
             Debug.Log("[IAP] purchase " + productId + (PurchaseReceipt == null ? ": not paid" : ": paid"));
             if (PurchaseReceipt == null)
-                completionHandler(false, "Purchase failed: billing unavailable", null);
+                completionHandler(false, "Purchase not paid", null);
             else
                 completionHandler(true, PurchaseReceipt, PurchaseSignature);
         }
