@@ -9,6 +9,8 @@ DATA=${1:-$PWD/.playerdata}
 mkdir -p "$DATA"
 # The support mail (InGameLog's reports) goes to the server stand-in's mail sink, kept in $DATA/server/mail.
 export FLATARMY_SMTP="smtp://127.0.0.1:$((PORT + 1))"
+# The play-games cloud (FLATARMY_PLAYGAMES_USER's snapshots): one folder for every device on this machine that uses this server.
+export FLATARMY_PLAYGAMES_CLOUD=${FLATARMY_PLAYGAMES_CLOUD:-${TMPDIR:-/tmp}/flatarmy-playgames-$PORT}
 # The server prints "GameServer ready" once it listens; nothing connects before (HttpListener.Start fails on a
 # connection that comes while it starts), and the game starts only then.
 : > "$DATA/server.log"

@@ -1,6 +1,8 @@
 // Stands in for DalriVex.Center's SGStoreGameServices (play-games sign-in, achievements, scores, cloud saves):
-// not signed in unless a test sets SignInAllowed; achievements and scores are logged; snapshots (read and
-// written only while signed in) are files under persistentDataPath/snapshots.
+// the device is signed in from the start to the account a test sets (Account) or the FLATARMY_PLAYGAMES_USER
+// setting names (unset: never signed in); achievements and scores are logged; an account's snapshots (read and
+// written only while signed in) are files under FLATARMY_PLAYGAMES_CLOUD/<account>, the folder every device
+// on this machine reads (unset: under this device's persistentDataPath).
 using System;
 using System.IO;
 using UnityEngine;
@@ -19,17 +21,28 @@ namespace DalriVex.Center
 
     public static class SGStoreGameServices
     {
-        // Test hook: whether Authenticate signs in.
-        public static bool SignInAllowed;
+        // Test hook: the account this device is signed in to (null: the setting's).
+        public static string Account;
 
         public static event Action<bool, string> OnConnectResult;
         public static event Action<Snapshot> OnLoadSnapshotResult;
 
-        public static bool IsConnected { get; private set; }
+        static string SignedIn
+        {
+            get
+            {
+                string account = Account ?? Environment.GetEnvironmentVariable("FLATARMY_PLAYGAMES_USER");
+                return string.IsNullOrEmpty(account) ? null : account;
+            }
+        }
+
+        public static bool IsConnected
+        {
+            get { return SignedIn != null; }
+        }
 
         public static void Authenticate(bool silent)
         {
-            IsConnected = SignInAllowed;
             if (OnConnectResult != null)
                 OnConnectResult(IsConnected, IsConnected ? null : "Not signed in");
         }
@@ -51,7 +64,8 @@ namespace DalriVex.Center
 
         static string SnapshotPath(string name)
         {
-            return Path.Combine(Application.persistentDataPath, "snapshots", name);
+            string cloud = Environment.GetEnvironmentVariable("FLATARMY_PLAYGAMES_CLOUD");
+            return Path.Combine(string.IsNullOrEmpty(cloud) ? Path.Combine(Application.persistentDataPath, "snapshots") : cloud, SignedIn, name);
         }
 
         public static void SaveSnapshot(string name, byte[] data)

@@ -32,15 +32,16 @@ namespace FlatArmy.Tests
             Environment.SetEnvironmentVariable("FLATARMY_SERVER", prefix);
             Mail = MailSink.Start(0, Path.Combine(Folder, "server", "mail"));
             Environment.SetEnvironmentVariable("FLATARMY_SMTP", Mail.Url);
+            Environment.SetEnvironmentVariable("FLATARMY_PLAYGAMES_CLOUD", Path.Combine(Folder, "playgames"));
             if (start)
                 Start();
         }
 
-        // A fresh game process on the same data folder and server.
-        public void Start()
+        // A fresh game process on the same data folder and server (another device: another client folder).
+        public void Start(string device = "client")
         {
             Reset();
-            Application.persistentDataPath = Path.Combine(Folder, "client");
+            Application.persistentDataPath = Path.Combine(Folder, device);
             FlatArmy.Host.Program.Start();
         }
 
@@ -151,8 +152,8 @@ namespace FlatArmy.Tests
             // The next test's device is signed in to nothing (Facebook, play games) until its own call.
             Facebook.Unity.FB.User = null;
             Facebook.Unity.FB.LogOut();
-            DalriVex.Center.SGStoreGameServices.SignInAllowed = false;
-            DalriVex.Center.SGStoreGameServices.Authenticate(false);
+            DalriVex.Center.SGStoreGameServices.Account = null;
+            Environment.SetEnvironmentVariable("FLATARMY_PLAYGAMES_CLOUD", null);
         }
     }
 }

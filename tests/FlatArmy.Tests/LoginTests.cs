@@ -1,4 +1,4 @@
-// A returning player's login through Main: the save back in the hangar, a save conflict, an outdated client, pushes, a cloud restore.
+// A returning player's login through Main: the save back in the hangar, a save conflict, an outdated client, pushes, a cloud restore on a fresh device.
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -130,7 +130,7 @@ namespace FlatArmy.Tests
         }
 
         [Fact]
-        public void SignedInCloudCredentialsRestoreALegacyAccount()
+        public void CloudCredentialsRestoreALegacyAccountOnAFreshDeviceSignedInToTheAccount()
         {
             using var game = Game.Register("Login6");
             string file = Path.Combine(game.Folder, "server", Options.Credentials.Uid + ".xml");
@@ -139,15 +139,15 @@ namespace FlatArmy.Tests
             account.SetElementValue("data", ""); // an account of the old game: no save, its legacy data instead (a gun and a knife: every player holds a primary gun)
             account.Add(XElement.Parse("<legacy><nickname>Login6</nickname><level>3</level><exp>0</exp><perk_points>6</perk_points><created>2015-01-01</created><support_id/><facebook_id/><max_elo>90</max_elo><wheel>2015-01-01</wheel><warnings>0</warnings><elo>90</elo><profile/><currencies><c id='2'>250</c></currencies><perks/><weapons><w stuff_item_id='10' level='3'/><w stuff_item_id='106' level='3'/></weapons><armors><a stuff_item_id='401' level='3'/></armors><inventory/></legacy>"));
             account.Save(file);
-            SGStoreGameServices.SignInAllowed = true;
-            SGStoreGameServices.Authenticate(false);
-            CharacterData.Manager.UploadCredentials(); // as RegisterWindow does: the cloud keeps the credentials, the device forgets them
-            PlayerPrefs.DeleteAll();
-            game.Start();
+            SGStoreGameServices.Account = "pg-login6";
+            CharacterData.Manager.UploadCredentials(); // as RegisterWindow does: the account's cloud keeps the credentials
+            game.Start("device_b"); // a fresh device signed in to the same account
             Assert.True(Game.Pump(() => Main.Instance.Data.Get(MessageBox.Fields.CurrentId) as string == "create_or_restore_account"));
             Game.Click("messagebox_closed", "create_or_restore_account", 1);
             Assert.True(Game.WaitState("HangarState"));
+            Assert.Equal("Login6", CharacterData.Instance.Nickname);
             Assert.Equal(250, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+            Assert.True(Game.Pump(() => Main.Instance.Data.Get(ButtonControl.GetTextKey(OptionsControl.Events.Gpgs)) as string == DalriVex.L._("connected"))); // the options panel
             Assert.True(Game.Pump(() => Main.Instance.Data.Get("is_weapon_and_armor_loaded") != null));
             Assert.True(Main.Instance.Data.GetBool("is_weapon_and_armor_loaded")); // the hangar's model holds the restored items
         }
