@@ -51,11 +51,11 @@ namespace FlatArmy.Tests
             Stick(StickerType.Moving, "1 0", () => hidden(StickerType.Moving)); // waypoints 1 and 2
             Stick(StickerType.Melee, "1 0", () => hidden(StickerType.Melee)); // the melee bot comes and falls
             Stick(StickerType.Moving, "1 0", () => hidden(StickerType.Moving)); // waypoint 3
-            Stick(StickerType.Grenade, "1 0", () => Game.Pump(() => false, 0.2f) || true); // a throw at the bot by the cover
+            Stick(StickerType.Grenade, "1 0", () => { Game.Frames(10); return true; }); // a throw at the bot by the cover
             Assert.True(Game.WaitState("RewardState", 60));
             Game.Frames(3);
             for (int i = 0; i < 4; i++)
-                Assert.True(FlatArmy.Host.Program.Press("chest", i));
+                Assert.True(Program.Press("chest", i));
             Game.Frames(30);
             Assert.Equal(4, data.Get<System.Collections.Generic.List<IRewardItem>>("last_rewards").Count);
             Game.Click("reward_exit_button");
