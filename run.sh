@@ -10,6 +10,8 @@ DATA=${1:-$PWD/.playerdata}
 mkdir -p "$DATA"
 # The support mail (InGameLog's reports) goes to the server stand-in's mail sink, kept in $DATA/server/mail.
 export FLATARMY_SMTP="smtp://127.0.0.1:$((PORT + 1))"
+# The play-games cloud (FLATARMY_PLAYGAMES_USER's snapshots): one folder for every device on this machine that uses this server.
+export FLATARMY_PLAYGAMES_CLOUD=${FLATARMY_PLAYGAMES_CLOUD:-${TMPDIR:-/tmp}/flatarmy-playgames-$PORT}
 # The Photon cloud and chat server stand-in runs in the game server's process; every game on the machine reaches it there.
 export FLATARMY_PHOTON="127.0.0.1:$((PORT + 2))"
 if (exec 3<>"/dev/tcp/127.0.0.1/$PORT") 2>/dev/null; then

@@ -35,15 +35,16 @@ namespace FlatArmy.Tests
             Environment.SetEnvironmentVariable("FLATARMY_SMTP", Mail.Url);
             Cloud = ExitGames.Client.Photon.LoadBalancing.PhotonCloud.Start(0);
             Environment.SetEnvironmentVariable("FLATARMY_PHOTON", Cloud.Address);
+            Environment.SetEnvironmentVariable("FLATARMY_PLAYGAMES_CLOUD", Path.Combine(Folder, "playgames"));
             if (start)
                 Start();
         }
 
-        // A fresh game process on the same data folder and server.
-        public void Start()
+        // A fresh game process on the same data folder and server (another device: another client folder).
+        public void Start(string device = "client")
         {
             Reset();
-            Application.persistentDataPath = Path.Combine(Folder, "client");
+            Application.persistentDataPath = Path.Combine(Folder, device);
             FlatArmy.Host.Program.Start();
         }
 
@@ -156,8 +157,8 @@ namespace FlatArmy.Tests
             // The next test's device is signed in to nothing (Facebook, play games) until its own call.
             Facebook.Unity.FB.User = null;
             Facebook.Unity.FB.LogOut();
-            DalriVex.Center.SGStoreGameServices.SignInAllowed = false;
-            DalriVex.Center.SGStoreGameServices.Authenticate(false);
+            DalriVex.Center.SGStoreGameServices.Account = null;
+            Environment.SetEnvironmentVariable("FLATARMY_PLAYGAMES_CLOUD", null);
         }
     }
 }
