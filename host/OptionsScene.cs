@@ -13,7 +13,10 @@ namespace FlatArmy.Host
     {
         public static OptionsControl Create()
         {
+            // The panel is shown only while the game's "panel" is the options; its controls start as the scene loads, then it hides.
+            var screen = new GameObject("options");
             var root = new GameObject("options_panel");
+            Child(root.transform, screen);
             root.SetActive(false); // Awake runs once the fields are set, as when the scene loads
             var options = root.AddComponent<OptionsControl>();
             options.localePrefab = Child(new GameObject("locale").AddComponent<ButtonControl>(), root);
@@ -37,8 +40,17 @@ namespace FlatArmy.Host
             Setting(root, "sound_effects", Options.SoundEffects, v => Options.SoundEffects = v);
             Setting(root, "short_round", Options.IsShortRound, v => Options.IsShortRound = v);
             Child(new GameObject("server_select").AddComponent<Slider>(), root).gameObject.AddComponent<ServerSelect>();
-            root.AddComponent(typeof(Main).Assembly.GetType("DalriVex.FlatArmy.TestingBalance"));
+            // The panel's buttons: logins, resets, the legal texts, the debug tools and the sticks selector's arrows.
+            foreach (var name in new[] { OptionsControl.Events.Facebook, OptionsControl.Events.Gpgs, OptionsControl.Events.ResetCredentials, OptionsControl.Events.ResetValues,
+                OptionsControl.Events.SaveAndRestart, OptionsControl.Events.GetAllItems, OptionsControl.Events.StartAutoplay, "report_bug", "terms_of_use", "policy",
+                "sticks_type_selector_next", "sticks_type_selector_prev" })
+                Program.Child(new GameObject(name), root.transform).AddComponent<ButtonControl>().dataName = name;
+            // The autoplay tool goes on playing in the main screen that it opens.
+            screen.AddComponent(typeof(Main).Assembly.GetType("DalriVex.FlatArmy.TestingBalance"));
             root.SetActive(true);
+            var panel = screen.AddComponent<PanelContent>();
+            panel.panel = PanelEnum.Options;
+            panel.content = root;
             return options;
         }
 
@@ -46,6 +58,7 @@ namespace FlatArmy.Host
         {
             var toggle = Child(new GameObject(name).AddComponent<OptionsWidget>(), root);
             toggle.dataName = name;
+            toggle.gameObject.AddComponent<ButtonControl>().dataName = name; // its click
             toggle.setting = setting;
             Main.Instance.Data.Set(name, value);
         }

@@ -71,17 +71,23 @@ namespace FlatArmy.Host
             // A shown message box covers the screen: only its buttons are pressed.
             if (data.Get(MessageBox.Fields.CurrentId) != null && words[0] != "messagebox_button_press")
                 return;
-            // "set name N" is a scene button storing its own number: the menu's panel buttons ("set panel 6" the options)
-            // and the hangar's online tabs ("set selected_online_status 1" the offline one); no other field.
+            bool hangar = DalriVex.FlatArmy.Main.Instance.StateMachine.StateName == "HangarState";
+            // "set name N" is a hangar button storing its own number: the menu's buttons of the panels no game event opens
+            // ("set panel 6" the options, 8 the perks) and the online tabs ("set selected_online_status 1" the offline one); no other.
             if (words[0] == "set" && words.Length == 3)
             {
-                if (words[1] == "panel" || words[1] == "selected_online_status")
-                    data.Set(words[1], int.Parse(words[2]));
+                int value;
+                if (hangar && int.TryParse(words[2], out value) && (words[1] == "panel" ? value == (int)PanelEnum.Options || value == (int)PanelEnum.Perks
+                    : words[1] == "selected_online_status" && Enum.IsDefined(typeof(CombatModeEnum), value)))
+                    data.Set(words[1], value);
                 return;
             }
-            // "item weapons N" / "item armors N" is a click on the armory list's button of the N-th owned item, as its AddAction does.
+            // "item weapons N" / "item armors N" is a click on the armory list's button of the N-th owned item, as its AddAction does;
+            // the list is on the armory's panel.
             if (words[0] == "item" && words.Length == 3)
             {
+                if (!hangar || data.Get<PanelEnum>("panel") != PanelEnum.Armory)
+                    return;
                 var armory = CharacterData.Instance.ArmoryInfo;
                 object item = words[1] == "armors" ? (object)armory.Armors[int.Parse(words[2])] : armory.Weapons[int.Parse(words[2])];
                 data.Set("current_selected_item", item);
@@ -262,13 +268,16 @@ namespace FlatArmy.Host
             model.AddComponent(typeof(DalriVex.FlatArmy.Main).Assembly.GetType("DalriVex.FlatArmy.CharacterModelController"));
 
             var shop = Child(new GameObject("shop"), scene.transform).AddComponent<ShopControl>();
-            shop.itemPrefab = Fill(Child(new GameObject("shop_item"), shop).AddComponent<UnityEngine.UI.Button>().gameObject.AddComponent<ShopListItem>());
-            shop.tabPrefab = Fill(Child(new GameObject("tab"), shop).AddComponent<TabInfo>());
-            Fill(shop);
             // The item window, shown while the game's show_popup_window_state is on, with its buy button.
-            var popup = Fill(Child(new GameObject("popup_shop_window"), scene.transform).AddComponent<PopupShopWindow>());
+            var popup = Fill(Child(new GameObject("popup_shop_window"), shop).AddComponent<PopupShopWindow>());
             popup.gameObject.AddComponent<UIControl>().dataName = "show_popup_window_state";
             Child(new GameObject("buy_item"), popup).AddComponent<ButtonControl>().dataName = "buy_item";
+            // The shop's tabs, items and item window (made first, it starts as the scene loads) are on a part that only the shop's screen shows.
+            var goods = Part(shop, PanelEnum.Shop);
+            popup.transform.SetParent(goods.transform, false);
+            shop.itemPrefab = Fill(Child(new GameObject("shop_item"), goods.transform).AddComponent<UnityEngine.UI.Button>().gameObject.AddComponent<ShopListItem>());
+            shop.tabPrefab = Fill(Child(new GameObject("tab"), goods.transform).AddComponent<TabInfo>());
+            Fill(shop);
 
             // The free chest panel: its chest is shown while the game's panel is the free chest.
             var chest = Child(new GameObject("free_chest"), scene.transform).AddComponent<FreeChestControl>();

@@ -40,6 +40,7 @@ namespace FlatArmy.Tests
         public void DebugInputsSetValues()
         {
             using var game = Game.Registered("Options2");
+            Main.Instance.Data.Set("panel", (int)PanelEnum.Options); // the menu's options button
             Input("gold").text = "500";
             Input("level").text = "7";
             Input("level").text = "77";
@@ -54,6 +55,7 @@ namespace FlatArmy.Tests
         public void FacebookLoginAttachesTheAccountAndFindsFriends()
         {
             using var game = Game.Registered("Options3");
+            Main.Instance.Data.Set("panel", (int)PanelEnum.Options);
             string friendUid = null;
             WebClient.Register("OptionsFriend", (s, node) => friendUid = node["id"].InnerText);
             Assert.True(Game.Pump(() => friendUid != null));

@@ -1,4 +1,6 @@
 // ButtonControl: a click reaches Main's current state through Main.Send; its enabled/visible keys follow Main's data.
+using System;
+using System.Linq;
 using DalriVex.FlatArmy;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -64,20 +66,58 @@ namespace FlatArmy.Tests
         {
             using var game = Game.Registered("UiLines1");
             var data = CharacterData.Instance;
+            var model = Main.Instance.Data;
             Game.SetCurrency(CurrencyEnum.Tags, 5000);
-            // The main screen shows no account selector, craft or armory item buttons; no button stores another's field.
-            foreach (var line in new[] { "select_account_btn 1", "do_craft", "upgrade_item", "set btn_respawn_btn_enabled 1" })
+            Game.SetCurrency(CurrencyEnum.Gold, 1000);
+            data.WheelLastDate = DateTime.Now - TimeSpan.FromMinutes(1); // the free chest on its cooldown
+            var opened = data.WheelLastDate;
+            var chest = StuffManager.Instance.Sales.First(o => o.ItemType == PurchaseType.Chest && o.SaleType == 1 && o.Custom == 1 && o.Currency == CurrencyEnum.Gold);
+            string chestLine = chest.DisplayName.Replace(' ', '_') + " 0";
+            bool music = Options.SoundMusic, perksTutorial = data.TutorialCompletePerk;
+            object online = model.Get("selected_online_status"), picked = model.Get("current_selected_item");
+            // The main screen shows no account selector, craft, armory item, shop or options widgets; the menu opens only the options
+            // and the perks, the online tabs store 0-2, and no button stores another's field.
+            foreach (var line in new[] { "select_account_btn 1", "do_craft", "upgrade_item", "set btn_respawn_btn_enabled 1", chestLine, "buy_item",
+                "gold 999", "sound_music", "tutorial_perks_toggle", "locale_Russian", "server_select", "set panel 11", "chest 0",
+                "set panel 15", "set panel 99", "set panel abc", "set selected_online_status 7", "item weapons 1" })
+            {
                 Line(line);
+                Assert.Null(model.Get(MessageBox.Fields.CurrentId));
+                Assert.Equal((int)PanelEnum.MainScreen, Panel);
+            }
+            Game.Frames(5);
             Assert.Same(data, CharacterData.Instance);
             Assert.Equal(5000, data.GetCurrency(CurrencyEnum.Tags));
-            Assert.Null(Main.Instance.Data.Get(ButtonControl.GetEnabledKey("respawn_btn")));
+            Assert.Equal(1000, data.GetCurrency(CurrencyEnum.Gold));
+            Assert.Equal(opened, data.WheelLastDate);
+            Assert.Equal(music, Options.SoundMusic);
+            Assert.Equal(perksTutorial, data.TutorialCompletePerk);
+            Assert.False(Options.IsServerTest);
+            Assert.Equal(online, model.Get("selected_online_status"));
+            Assert.Same(picked, model.Get("current_selected_item"));
+            Assert.Null(model.Get(ButtonControl.GetEnabledKey("respawn_btn")));
 
-            // The options: the tutorial's checkbox writes the profile; the server slider dragged to its end switches and reloads.
+            // On their panels the same lines act: the shop sells, the menu opens the perks and the options, whose input, toggles,
+            // language button and server slider work.
+            Line("shop");
+            Line(chestLine);
+            Line("buy_item");
+            Assert.Equal(1000 - chest.Price, data.GetCurrency(CurrencyEnum.Gold));
+            Line("set panel " + (int)PanelEnum.Perks);
+            Assert.Equal((int)PanelEnum.Perks, Panel);
             Line("set panel " + (int)PanelEnum.Options);
             Assert.Equal((int)PanelEnum.Options, Panel);
+            Line("gold 999");
+            Assert.Equal(999, data.GetCurrency(CurrencyEnum.Gold));
+            Line("sound_music");
+            Assert.NotEqual(music, Options.SoundMusic);
             bool craftTutorial = data.TutorialCompleteCraft;
             Line("tutorial_craft_toggle");
             Assert.NotEqual(craftTutorial, data.TutorialCompleteCraft);
+            Line("locale_Russian");
+            Assert.True(Game.Pump(() => model.Get(MessageBox.Fields.CurrentId) as string == "change_language"));
+            Line("messagebox_button_press 1");
+            Assert.True(Game.Pump(() => model.Get(MessageBox.Fields.CurrentId) == null));
             Line("server_select");
             Assert.True(Options.IsServerTest);
             Assert.Equal("LoadDataState", Game.State);
