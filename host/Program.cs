@@ -439,6 +439,11 @@ namespace FlatArmy.Host
             foreach (var tab in new[] { "toggleMain", "toggleSecondary", "separator" })
                 list.transform.Find(tab).SetParent(tabs.transform, false);
             tabs.AddComponent<UIControl>().dataName = "weapon_select_panel_state";
+            // The tabs are one group: one turned on turns the other off; the guns' tab is on at the start.
+            var group = tabs.AddComponent<UnityEngine.UI.ToggleGroup>();
+            foreach (var toggle in tabs.GetComponentsInChildren<UnityEngine.UI.Toggle>())
+                toggle.group = group;
+            tabs.transform.Find("toggleMain").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
         }
     }
 }

@@ -54,6 +54,14 @@ namespace FlatArmy.Tests
             // The death screen's weapon list: a typed click on another owned gun, then the respawn carries it.
             var armory = CharacterData.Instance.ArmoryInfo;
             var gun = armory.Weapons.First(w => w.StuffWeapon.Slot == WeaponSlotEnum.Primary && w != armory.GetEquippedWeapon(WeaponSlotEnum.Primary));
+            // Its tabs: the melee tab shows the melee weapons and the guns' tab the guns, however they were pressed before.
+            var melee = armory.Weapons.First(w => w.StuffWeapon.DamageType == DamageTypeEnum.Melee);
+            Func<WeaponItem, bool> shown = w => UnityEngine.Object.FindObjectsOfType<EquipListButton>().Any(b => b.name == w.StuffWeapon.Key);
+            foreach (var tab in new[] { "toggleSecondary", "toggleMain", "toggleSecondary" })
+                FlatArmy.Host.Program.Press(tab, 0);
+            Assert.True(shown(melee) && !shown(gun));
+            FlatArmy.Host.Program.Press("toggleMain", 0);
+            Assert.True(shown(gun) && !shown(melee));
             Assert.True(FlatArmy.Host.Program.Press(gun.StuffWeapon.Key, 0));
             Game.Click("respawn_btn");
             Assert.Same(gun, room.GameLocalPlayer.Weapons[WeaponSlotEnum.Primary].Item);
