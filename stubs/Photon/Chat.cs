@@ -104,7 +104,7 @@ namespace ExitGames.Client.Photon.Chat
             return true;
         }
 
-        // A user id the server doesn't get is made up by it; a second connection under the same id drops the first.
+        // A connection without a user id makes one up; a second connection under the same id drops the first.
         public bool Connect(string appId, string appVersion, AuthenticationValues authValues)
         {
             if (State == ChatState.ConnectingToFrontEnd || CanChat)

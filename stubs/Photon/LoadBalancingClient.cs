@@ -200,7 +200,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             {
                 return false;
             }
-            // The server names a room created without a name.
+            // A room created without a name gets a made-up one.
             string name = string.IsNullOrEmpty(roomName) ? Guid.NewGuid().ToString() : roomName;
             RoomOptions options = enterRoomParamsCache.RoomOptions;
             Send("create", name, options.IsOpen, options.IsVisible, options.MaxPlayers, options.CustomRoomProperties.StripToStringKeys(), options.CustomRoomPropertiesForLobby, NickName, LocalPlayer.CustomProperties.StripToStringKeys());
@@ -361,7 +361,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
             }
         }
 
-        // The way there and back takes a frame each: an answer is handled by the second service call after the request.
+        // The way back takes frames: an answer is handled by the second service call after it arrives.
         internal void Enqueue(Action action, long sentTimestamp)
         {
             lock (incoming)

@@ -54,7 +54,7 @@ namespace ExitGames.Client.Photon
 
         private static void WriteType(BinaryWriter writer, Type type)
         {
-            byte code = type == typeof(CustomValue) ? (byte) 11 : CodeOf(type);
+            byte code = CodeOf(type);
             writer.Write(code);
             if (code == 12)
             {
