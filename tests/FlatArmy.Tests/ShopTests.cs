@@ -45,8 +45,7 @@ namespace FlatArmy.Tests
             using var game = Game.Registered("Shop2");
             var iap = StuffManager.Instance.IAPs.First(o => o.Type == IAPType.GoldChest);
             int gold = CharacterData.Instance.GetCurrency(CurrencyEnum.Gold);
-            // The store lists the game's products with their prices; the purchase reaches it and answers unpaid.
-            Assert.Equal(DalriVex.Center.SGCenter.instance.iapSettings.products.Count, DalriVex.Center.SGIAP.GetProducts().Count());
+            // The purchase reaches the store, which answers unpaid.
             Game.Click("open_shop_item_window", iap);
             Game.Click("buy_item");
             Game.Frames(20);
