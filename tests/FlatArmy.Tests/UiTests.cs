@@ -84,11 +84,11 @@ namespace FlatArmy.Tests
                 Line(line);
                 Assert.Null(model.Get(MessageBox.Fields.CurrentId));
                 Assert.Equal((int)PanelEnum.MainScreen, Panel);
+                Assert.Equal(5000, data.GetCurrency(CurrencyEnum.Tags));
+                Assert.Equal(1000, data.GetCurrency(CurrencyEnum.Gold));
             }
             Game.Frames(5);
             Assert.Same(data, CharacterData.Instance);
-            Assert.Equal(5000, data.GetCurrency(CurrencyEnum.Tags));
-            Assert.Equal(1000, data.GetCurrency(CurrencyEnum.Gold));
             Assert.Equal(opened, data.WheelLastDate);
             Assert.Equal(music, Options.SoundMusic);
             Assert.Equal(perksTutorial, data.TutorialCompletePerk);
