@@ -41,16 +41,17 @@ namespace FlatArmy.Host
             Setting(root, "short_round", Options.IsShortRound, v => Options.IsShortRound = v);
             Child(new GameObject("server_select").AddComponent<Slider>(), root).gameObject.AddComponent<ServerSelect>();
             // The panel's buttons: logins, resets, the legal texts, the debug tools and the sticks selector's arrows.
-            foreach (var name in new[] { OptionsControl.Events.Facebook, OptionsControl.Events.Gpgs, OptionsControl.Events.ResetCredentials, OptionsControl.Events.ResetValues,
+            Program.Buttons(root, OptionsControl.Events.Facebook, OptionsControl.Events.Gpgs, OptionsControl.Events.ResetCredentials, OptionsControl.Events.ResetValues,
                 OptionsControl.Events.SaveAndRestart, OptionsControl.Events.GetAllItems, OptionsControl.Events.StartAutoplay, "report_bug", "terms_of_use", "policy",
-                "sticks_type_selector_next", "sticks_type_selector_prev" })
-                Program.Child(new GameObject(name), root.transform).AddComponent<ButtonControl>().dataName = name;
+                "sticks_type_selector_next", "sticks_type_selector_prev");
             // The autoplay tool goes on playing in the main screen that it opens.
             screen.AddComponent(typeof(Main).Assembly.GetType("DalriVex.FlatArmy.TestingBalance"));
             root.SetActive(true);
             var panel = screen.AddComponent<PanelContent>();
             panel.panel = PanelEnum.Options;
             panel.content = root;
+            // The legal texts' panel (the options' terms of use and policy), with its ok button.
+            Program.Part(screen.transform, "panel", shown => shown != null && (Convert.ToInt32(shown) == (int)PanelEnum.TermsOfUse || Convert.ToInt32(shown) == (int)PanelEnum.PrivacyPolicy), "agreement_ok");
             return options;
         }
 

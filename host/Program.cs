@@ -68,17 +68,27 @@ namespace FlatArmy.Host
             }
             if (Device.Type(words))
                 return; // a touch, a pause, a push (host/Device.cs)
+            // The promo banner covers the screen: only a touch reaches it.
+            if (DalriVex.Center.SGPromo.IsShowingBanner)
+            {
+                Debug.Log("[host] the promo banner covers the screen: only a tap (touch X Y) reaches it");
+                return;
+            }
             // A shown message box covers the screen: only its buttons are pressed.
             if (data.Get(MessageBox.Fields.CurrentId) != null && words[0] != "messagebox_button_press")
                 return;
             bool hangar = DalriVex.FlatArmy.Main.Instance.StateMachine.StateName == "HangarState";
-            // "set name N" is a hangar button storing its own number: the menu's buttons of the panels no game event opens
-            // ("set panel 6" the options, 8 the perks) and the online tabs ("set selected_online_status 1" the offline one); no other.
+            int value;
+            // "set name N" is a hangar button storing its own number: the burger menu's buttons of the panels no game event opens
+            // ("set panel 6" the options, 8 the perks; they close the menu) and the missions panel's online tabs
+            // ("set selected_online_status 1" the offline one); no other.
             if (words[0] == "set" && words.Length == 3)
             {
-                int value;
-                if (hangar && int.TryParse(words[2], out value) && (words[1] == "panel" ? value == (int)PanelEnum.Options || value == (int)PanelEnum.Perks
-                    : words[1] == "selected_online_status" && Enum.IsDefined(typeof(CombatModeEnum), value)))
+                if (!hangar || !int.TryParse(words[2], out value))
+                    return;
+                if (words[1] == "panel" && data.GetBool("main_menu") && (value == (int)PanelEnum.Options || value == (int)PanelEnum.Perks))
+                    DalriVex.FlatArmy.Main.Instance.PanelSelect((PanelEnum)value);
+                if (words[1] == "selected_online_status" && data.Get<PanelEnum>("panel") == PanelEnum.Missions && Enum.IsDefined(typeof(CombatModeEnum), value))
                     data.Set(words[1], value);
                 return;
             }
@@ -86,10 +96,12 @@ namespace FlatArmy.Host
             // the list is on the armory's panel.
             if (words[0] == "item" && words.Length == 3)
             {
-                if (!hangar || data.Get<PanelEnum>("panel") != PanelEnum.Armory)
+                if (!hangar || data.Get<PanelEnum>("panel") != PanelEnum.Armory || !int.TryParse(words[2], out value))
                     return;
                 var armory = CharacterData.Instance.ArmoryInfo;
-                object item = words[1] == "armors" ? (object)armory.Armors[int.Parse(words[2])] : armory.Weapons[int.Parse(words[2])];
+                object item = words[1] == "armors" ? (object)armory.Armors.ElementAtOrDefault(value) : armory.Weapons.ElementAtOrDefault(value);
+                if (item == null)
+                    return;
                 data.Set("current_selected_item", item);
                 DalriVex.FlatArmy.Main.Send("current_selected_item", null, item);
                 return;
@@ -115,30 +127,24 @@ namespace FlatArmy.Host
                 debugInput.Input.text = text;
                 return;
             }
-            // "join_custom_room name": the missions panel's room-name field hands its text (empty when nothing is typed).
+            // "join_custom_room name": typed into the missions panel's room-name field, then its join button.
             if (words[0] == "join_custom_room")
             {
-                DalriVex.FlatArmy.Main.Send(words[0], null, text);
+                var room = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.InputField>().FirstOrDefault(f => f.name == "room_name");
+                if (room != null)
+                {
+                    room.text = text;
+                    Press(words[0], 0);
+                }
                 return;
             }
-            object[] arguments = words.Skip(1).Select(w => { int i; return int.TryParse(w, out i) ? (object)i : w; }).ToArray();
-            int index = arguments.Length == 1 && arguments[0] is int ? (int)arguments[0] : arguments.Length == 0 ? 0 : -1;
-            if (index >= 0 && Press(words[0], index))
+            // "name N" clicks the N-th shown widget of that name (a message box's row), a bare name the first; a line whose
+            // argument is no index of a shown one, or that names a hidden or disabled button, sends nothing.
+            if (words.Length > 2 || !int.TryParse(words.Length == 2 ? words[1] : "0", out value) || value < 0 || Press(words[0], value))
                 return;
-            // A button the game hides or greys out sends nothing (stats_exit_button while keys remain, respawn_btn before its countdown ends).
-            if (Equals(data.Get(ButtonControl.GetVisibleKey(words[0])), false) || Equals(data.Get(ButtonControl.GetEnabledKey(words[0])), false))
-                return;
-            // The scene's buttons of that name: "name N" clicks the N-th shown one (a message box's row), a bare name the first;
-            // a hidden or disabled one sends nothing.
-            var buttons = Resources.FindObjectsOfTypeAll<ButtonControl>().Where(b => b.dataName == words[0]).ToList();
-            if (buttons.Count > 0)
-            {
-                var button = buttons.Where(b => b.isActiveAndEnabled).ElementAtOrDefault(Math.Max(index, 0));
-                if (button != null && button.interactable)
-                    DalriVex.FlatArmy.Main.Send(words[0], button);
-                return;
-            }
-            DalriVex.FlatArmy.Main.Send(words[0], null, arguments);
+            var button = Resources.FindObjectsOfTypeAll<ButtonControl>().Where(b => b.dataName == words[0] && b.isActiveAndEnabled).ElementAtOrDefault(value);
+            if (button != null && button.interactable)
+                DalriVex.FlatArmy.Main.Send(words[0], button);
         }
 
         // The first scene: Main with its billing and promo objects, kept across scenes; each scene the game loads then gets
@@ -178,6 +184,8 @@ namespace FlatArmy.Host
             window.registerButton = Child(new GameObject("register"), window).AddComponent<ButtonControl>();
             window.registerButton.dataName = "register";
             root.SetActive(true);
+            // The window that asks for the new version (LoadFailedState), with its update button.
+            Part(new GameObject("wrong_client_version_window").transform, "wrong_client_version_window_state", shown => Equals(shown, true), "update_button");
             return window;
         }
 
@@ -239,12 +247,11 @@ namespace FlatArmy.Host
         }
 
         // A part shown while the game's field passes the test, with its buttons of those names.
-        static GameObject Part(Component owner, string field, Func<object, bool> shows, params string[] buttons)
+        internal static GameObject Part(Component owner, string field, Func<object, bool> shows, params string[] buttons)
         {
             var part = Child(new GameObject("content"), owner);
             part.SetActive(false); // its buttons bind once their names are set
-            foreach (var name in buttons)
-                Child(new GameObject(name), part.transform).AddComponent<ButtonControl>().dataName = name;
+            Buttons(part, buttons);
             var content = owner.gameObject.AddComponent<PanelContent>();
             content.field = field;
             content.shows = shows;
@@ -253,15 +260,27 @@ namespace FlatArmy.Host
             return part;
         }
 
-        // The hangar scene's panels: the armory's item info and model, the shop with its item popup, the free chest, the reward window.
+        // The scene's buttons of those names (ButtonControls: a click sends the name) on an inactive parent.
+        internal static void Buttons(GameObject parent, params string[] names)
+        {
+            foreach (var name in names)
+                Child(new GameObject(name), parent.transform).AddComponent<ButtonControl>().dataName = name;
+        }
+
+        // The hangar scene's panels: the top bar, the main screen and the burger menu, the missions, the armory's item info and model,
+        // the shop with its item popup, the free chest, the reward window.
         public static void HangarScene()
         {
             var scene = new GameObject("hangar_panels");
             scene.SetActive(false); // their Awake runs once the fields are set, as when the scene loads
+            // The top bar's back (or burger) button and currencies, on every panel; the main screen's buttons; the burger menu's.
+            Buttons(Child(new GameObject("top_bar"), scene.transform), "back", "currency_gold", "currency_tags");
+            Part(Child(new GameObject("main_screen"), scene.transform).transform, PanelEnum.MainScreen, "battle", "armory", "craft", "shop", "free_chest_button");
+            Part(Child(new GameObject("main_menu"), scene.transform).transform, "main_menu", open => Equals(open, true), "mission");
             var info = Fill(Child(new GameObject("equip_item_info"), scene.transform).AddComponent<EquipItemInfoControl>());
             Fill(info.rowInfo);
             // The item info's buttons, on the armory's screen while an item is picked; the upgrade button while it is below its maximum.
-            var picked = Part(Part(info, PanelEnum.Armory).transform, "current_selected_item", item => item != null, "salvage_item");
+            var picked = Part(Part(info, PanelEnum.Armory).transform, "current_selected_item", item => item != null, "salvage_item", "equip_item_info");
             Part(picked.transform, "maximum_upgrade_button_state", max => !Equals(max, true), "upgrade_item");
             var model = Child(new GameObject("CharacterModel"), scene.transform);
             Child(new GameObject("base"), Child(new GameObject("pedestal"), model.transform).transform);
@@ -271,12 +290,15 @@ namespace FlatArmy.Host
             // The item window, shown while the game's show_popup_window_state is on, with its buy button.
             var popup = Fill(Child(new GameObject("popup_shop_window"), shop).AddComponent<PopupShopWindow>());
             popup.gameObject.AddComponent<UIControl>().dataName = "show_popup_window_state";
-            Child(new GameObject("buy_item"), popup).AddComponent<ButtonControl>().dataName = "buy_item";
+            Buttons(popup.gameObject, "buy_item", "popup_close");
             // The shop's tabs, items and item window (made first, it starts as the scene loads) are on a part that only the shop's screen shows.
             var goods = Part(shop, PanelEnum.Shop);
             popup.transform.SetParent(goods.transform, false);
             shop.itemPrefab = Fill(Child(new GameObject("shop_item"), goods.transform).AddComponent<UnityEngine.UI.Button>().gameObject.AddComponent<ShopListItem>());
             shop.tabPrefab = Fill(Child(new GameObject("tab"), goods.transform).AddComponent<TabInfo>());
+            // The tabs' toggles ("shop_open_tab N" the N-th) are one group: one turned on turns the others off.
+            shop.tabPrefab.Toggle.name = "shop_open_tab";
+            shop.tabPrefab.Toggle.group = shop.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
             Fill(shop);
 
             // The free chest panel: its chest is shown while the game's panel is the free chest.
@@ -288,6 +310,7 @@ namespace FlatArmy.Host
             var panel = chest.gameObject.AddComponent<PanelContent>();
             panel.panel = PanelEnum.FreeChest;
             panel.content = chest.chest.gameObject;
+            Part(chest, PanelEnum.FreeChest, "free_chest_bg_button");
 
             var reward = Child(new GameObject("reward_window"), scene.transform).AddComponent<Canvas>().gameObject.AddComponent<RewardWindow>();
             Fill(Fill(Child(new GameObject("common"), reward).AddComponent<RewardWindowInfo>()).itemInfo);
@@ -295,13 +318,21 @@ namespace FlatArmy.Host
             Fill(beauty.itemInfo);
             beauty.effects = new System.Collections.Generic.List<GameObject> { Child(new GameObject("effect"), beauty) };
 
-            // The missions panel's game type and map selectors: "mission_gametype_next", "current_selected_map_next".
+            // The missions panel: the play button, the game type and map selectors' arrows ("mission_gametype_next",
+            // "current_selected_map_prev"), the room-name field with its join button, and on the Friends tab the Facebook login.
+            // The selectors pick from the scene's start, as the game's play reads them.
+            var missions = Part(Child(new GameObject("missions"), scene.transform).transform, PanelEnum.Missions, "play",
+                "mission_gametype_next", "mission_gametype_prev", "current_selected_map_next", "current_selected_map_prev");
             foreach (var name in new[] { "mission_gametype", "current_selected_map" })
             {
                 var selector = Child(new GameObject(name), scene.transform).AddComponent<ListItemSelector>();
                 selector.dataName = name;
-                selector.label = Child(new GameObject("label"), selector).AddComponent<UnityEngine.UI.Text>();
+                selector.label = Child(new GameObject("label"), missions.transform).AddComponent<UnityEngine.UI.Text>();
             }
+            var room = Child(new GameObject("room_name"), missions.transform).AddComponent<UnityEngine.UI.InputField>();
+            var join = Child(new GameObject("join_custom_room"), missions.transform).AddComponent<UnityEngine.UI.Button>();
+            join.onClick.AddListener(() => DalriVex.FlatArmy.Main.Send("join_custom_room", join, room.text));
+            Part(missions.transform, "selected_online_status", mode => mode != null && Convert.ToInt32(mode) == (int)CombatModeEnum.Friends, "facebook_in_friends_btn");
             scene.SetActive(true);
         }
 
@@ -389,14 +420,20 @@ namespace FlatArmy.Host
         public static void CombatScene()
         {
             new GameObject("Camera").AddComponent<CombatCamera>();
+            // A new scene's sticks start let go: the finger that pushed one left it to tap the leave box.
             foreach (StickerType type in Enum.GetValues(typeof(StickerType)))
+            {
+                InGameInputControl.Instance.SetStick(type, Vector2.zero, false);
                 if (type != StickerType.None)
                     new GameObject("stick_" + type).AddComponent<StickWidget>().type = type;
+            }
             var windows = new GameObject("windows");
             windows.SetActive(false); // their buttons bind once their names are set, as when the scene loads
             var stats = Fill(Child(new GameObject("end_game_stats"), windows.transform).AddComponent<EndGameStatsWindow>());
             Fill(stats.playerCard.AddComponent<EndGamePlayerCard>());
+            Part(stats, "show_end_game_stats", shown => Equals(shown, true), "get_reward_button", "stats_exit_button");
             var rewards = Fill(Child(new GameObject("rewards_window"), windows.transform).AddComponent<RewardsWindow>());
+            Part(rewards, "show_rewards", shown => Equals(shown, true), "reward_exit_button");
             rewards.chestPrefab.name = "chest";
             rewards.chestPrefab.AddComponent<UnityEngine.UI.Button>().gameObject.AddComponent<Animator>();
             rewards.keysLeft.dataName = "keys_left_state";
@@ -413,9 +450,12 @@ namespace FlatArmy.Host
                 template.SetActive(false);
             windows.SetActive(true);
 
-            // The HUD: the round's timer, the kill banners (a picture per streak and per event) and the killer's info.
+            // The HUD: the round's timer, the kill banners (a picture per streak and per event) and the killer's info; its buttons
+            // (the leave box, the leaderboard's) until the end-of-game windows show with the top panel.
             var hud = new GameObject("hud");
             hud.SetActive(false);
+            Part(hud.transform, "show_top_panel", shown => !Equals(shown, true), "open_exit_window",
+                "open_leaderboard_full", "open_leaderboard_partial", "change_leader_board");
             Fill(Child(new GameObject("timer"), hud.transform).AddComponent<GameTimer>());
             var banner = Fill(Child(new GameObject("kill_banner"), hud.transform).AddComponent<KillBannerControl>());
             var picture = Blank();
@@ -444,6 +484,8 @@ namespace FlatArmy.Host
             foreach (var toggle in tabs.GetComponentsInChildren<UnityEngine.UI.Toggle>())
                 toggle.group = group;
             tabs.transform.Find("toggleMain").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+            // The respawn button, on the death screen.
+            Part(list, "weapon_select_panel_state", shown => Equals(shown, true), "respawn_btn");
         }
     }
 }

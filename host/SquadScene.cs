@@ -33,6 +33,7 @@ namespace FlatArmy.Host
             var line = Program.Fill(Program.Child(new GameObject("player_line"), players.transform).AddComponent<SquadPlayerLine>(), "statuses", statuses);
             var empty = Program.Fill(Program.Child(new GameObject("add_player_line"), players.transform).AddComponent<SquadEmptyLine>());
             Field(empty, "btn").name = "add_player";
+            Program.Buttons(panel, "squad_setup_play_button");
             var friends = Program.Child(new GameObject("friends_window"), panel.transform);
             friends.AddComponent<UIControl>().dataName = "squad_setup_friends";
             Program.Child(new GameObject("close"), friends.transform).AddComponent<ButtonControl>().dataName = "squad_setup_friends_close_btn";

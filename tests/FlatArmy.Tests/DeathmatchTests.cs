@@ -111,12 +111,16 @@ namespace FlatArmy.Tests
             Game.Click("back"); // "back" again answers no
             Assert.True(Game.Pump(() => string.IsNullOrEmpty(data.GetString("current_messagebox_id"))));
             Assert.Equal("CombatState", Game.State);
+            // Left with a stick pushed: the finger leaves it for the leave box, so the next round starts with it let go.
+            InGameInputControl.Instance.SetStick(StickerType.Shooting, Vector2.right, true);
             Game.Click("open_exit_window");
             Assert.True(Game.Pump(() => data.GetString("current_messagebox_id") == "leave"));
             // "yes", the box's first button.
             Main.Send("messagebox_button_press", UnityEngine.Object.FindObjectsOfType<ButtonControl>().First(b => b.dataName == "messagebox_button_press" && b.isActiveAndEnabled));
             Assert.True(Game.WaitState("HangarState"));
             Assert.Null(Main.Instance.PhotonClient.CurrentRoom);
+            StartRound();
+            Assert.False(InGameInputControl.Instance.States[StickerType.Shooting]);
         }
     }
 }
