@@ -47,9 +47,8 @@ namespace FlatArmy.Host
             // The autoplay tool goes on playing in the main screen that it opens.
             screen.AddComponent(typeof(Main).Assembly.GetType("DalriVex.FlatArmy.TestingBalance"));
             root.SetActive(true);
-            var panel = screen.AddComponent<PanelContent>();
-            panel.panel = PanelEnum.Options;
-            panel.content = root;
+            // Its part is made last, so that the controls start before it hides them.
+            root.transform.SetParent(Program.Part(screen.transform, PanelEnum.Options).transform, false);
             // The legal texts' panel (the options' terms of use and policy), with its ok button.
             Program.Part(screen.transform, "panel", shown => shown != null && (Convert.ToInt32(shown) == (int)PanelEnum.TermsOfUse || Convert.ToInt32(shown) == (int)PanelEnum.PrivacyPolicy), "agreement_ok");
             return options;
@@ -96,12 +95,11 @@ namespace FlatArmy.Host
         }
     }
 
-    // A hangar panel's content, shown while the game's "panel" field names that panel, or while another field passes the test.
+    // A scene part's content (Program.Part), shown while the game's field passes the test.
     public class PanelContent : BaseBindableBehaviour
     {
-        public PanelEnum panel;
         public GameObject content;
-        public string field = "panel";
+        public string field;
         public Func<object, bool> shows;
 
         private void Start()
@@ -112,7 +110,7 @@ namespace FlatArmy.Host
 
         private void Show()
         {
-            content.SetActive(shows == null ? Model.Get<PanelEnum>(field) == panel : shows(Model.Get(field)));
+            content.SetActive(shows(Model.Get(field)));
         }
     }
 

@@ -241,7 +241,7 @@ namespace FlatArmy.Host
 
         // A hangar panel's part that the panel's screen shows (while the game's "panel" names it), with its buttons of those names;
         // the panel's control stays on in the whole hangar, as its bindings do.
-        static GameObject Part(Component panel, PanelEnum screen, params string[] buttons)
+        internal static GameObject Part(Component panel, PanelEnum screen, params string[] buttons)
         {
             return Part(panel, "panel", value => value != null && Convert.ToInt32(value) == (int)screen, buttons);
         }
@@ -307,10 +307,7 @@ namespace FlatArmy.Host
             chest.itemCardPrefab = Card("item_card", chest);
             chest.currencyCardPrefab = Card("currency_card", chest);
             Fill(chest);
-            var panel = chest.gameObject.AddComponent<PanelContent>();
-            panel.panel = PanelEnum.FreeChest;
-            panel.content = chest.chest.gameObject;
-            Part(chest, PanelEnum.FreeChest, "free_chest_bg_button");
+            chest.chest.transform.SetParent(Part(chest, PanelEnum.FreeChest, "free_chest_bg_button").transform, false);
 
             var reward = Child(new GameObject("reward_window"), scene.transform).AddComponent<Canvas>().gameObject.AddComponent<RewardWindow>();
             Fill(Fill(Child(new GameObject("common"), reward).AddComponent<RewardWindowInfo>()).itemInfo);

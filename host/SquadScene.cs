@@ -57,9 +57,7 @@ namespace FlatArmy.Host
             foreach (var part in new[] { "gameTypeText", "mapText" })
                 Set(squad, part, Program.Child(new GameObject(part), panel.transform).AddComponent<Text>());
             Program.Fill(root.AddComponent<SquadInviteManager>(), "prefabLine", row);
-            var content = root.AddComponent<PanelContent>();
-            content.panel = PanelEnum.TeamSetupCombat;
-            content.content = panel;
+            panel.transform.SetParent(Program.Part(root.transform, PanelEnum.TeamSetupCombat).transform, false);
             root.SetActive(true);
             return squad;
         }
