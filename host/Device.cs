@@ -1,4 +1,4 @@
-// The device's and the operating system's part of the host: a finger's tap on the screen, the application paused
+// The device's and the operating system's part of the host: a finger's tap on the screen, the back key, the application paused
 // and resumed, a push notification handed to the game as the push service would, and the scenes' account selector
 // window that shows the two saves it was handed and sends the one its button picks.
 using System;
@@ -20,8 +20,14 @@ namespace FlatArmy.Host
             {
                 var position = new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
                 Input.touches = new[] { new Touch { position = position, phase = TouchPhase.Began } };
-                if (UnityEngine.Object.FindObjectsOfType<Finger>().Length == 0)
-                    UnityEngine.Object.DontDestroyOnLoad(new GameObject("finger").AddComponent<Finger>());
+                Finger.Lift();
+                return true;
+            }
+            // "back_key": the phone's back key (the engine's "Cancel" button), down for one frame as a tap is.
+            if (words[0] == "back_key" && words.Length == 1)
+            {
+                Input.SetButtonDown("Cancel", true);
+                Finger.Lift();
                 return true;
             }
             // "pause N": the OS pauses the application and resumes it N seconds later; no frame runs meanwhile.
@@ -65,11 +71,19 @@ namespace FlatArmy.Host
         }
     }
 
-    // A finger's tap as the engine reports it: began in the frame it touches, ended the next, then gone.
+    // A finger's tap as the engine reports it: began in the frame it touches, ended the next, then gone; the back key it presses is up after its frame.
     public class Finger : MonoBehaviour
     {
+        // The finger, made once, that lifts after each frame.
+        public static void Lift()
+        {
+            if (UnityEngine.Object.FindObjectsOfType<Finger>().Length == 0)
+                UnityEngine.Object.DontDestroyOnLoad(new GameObject("finger").AddComponent<Finger>());
+        }
+
         private void LateUpdate()
         {
+            Input.SetButtonDown("Cancel", false);
             if (Input.touches.Length > 0 && Input.touches[0].phase == TouchPhase.Began)
                 Input.touches = new[] { new Touch { position = Input.touches[0].position, phase = TouchPhase.Ended } };
             else

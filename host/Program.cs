@@ -9,7 +9,7 @@ using UnityEngine;
 namespace FlatArmy.Host
 {
     // Does the engine's part: creates the first scene's Main object, runs frames, and turns each line
-    // typed on standard input into a UI button press: Main.Send(name, null, args...).
+    // typed on standard input into a touch on the shown widget it names (Line), or the device's (host/Device.cs).
     public static class Program
     {
         public static void Main(string[] args)
@@ -172,9 +172,10 @@ namespace FlatArmy.Host
             return main;
         }
 
-        // The registration scene's window: the nickname field and the register button.
+        // The registration scene's window: the nickname field and the register button, shown while the game's show_register_window is on.
         public static RegisterWindow RegisterWindowScene()
         {
+            var screen = new GameObject("registration");
             var root = new GameObject("register_window");
             root.SetActive(false); // its widgets bind once their names are set, as when the scene loads
             var window = root.AddComponent<RegisterWindow>();
@@ -184,6 +185,8 @@ namespace FlatArmy.Host
             window.registerButton = Child(new GameObject("register"), window).AddComponent<ButtonControl>();
             window.registerButton.dataName = "register";
             root.SetActive(true);
+            // Its part is made last, so that its widgets start before it hides them.
+            root.transform.SetParent(Part(screen.transform, "show_register_window", shown => Equals(shown, true)).transform, false);
             // The window that asks for the new version (LoadFailedState), with its update button.
             Part(new GameObject("wrong_client_version_window").transform, "wrong_client_version_window_state", shown => Equals(shown, true), "update_button");
             return window;
@@ -194,7 +197,7 @@ namespace FlatArmy.Host
         // as '_' (a shop item "100 gold" is "100_gold 0"). True where the scene has a widget of that name, shown or not.
         public static bool Press(string name, int index)
         {
-            var all = Resources.FindObjectsOfTypeAll<UnityEngine.UI.Selectable>().Where(s => s.name.Replace(' ', '_').Replace("(Clone)", "") == name && !(s is ButtonControl)).ToList();
+            var all = Resources.FindObjectsOfTypeAll<UnityEngine.UI.Selectable>().Where(s => Typed(s.name) == name && !(s is ButtonControl)).ToList();
             var target = all.Where(s => s.isActiveAndEnabled).ElementAtOrDefault(index);
             if (target == null || !target.interactable)
                 return all.Count > 0;
@@ -287,7 +290,7 @@ namespace FlatArmy.Host
             model.AddComponent(typeof(DalriVex.FlatArmy.Main).Assembly.GetType("DalriVex.FlatArmy.CharacterModelController"));
 
             var shop = Child(new GameObject("shop"), scene.transform).AddComponent<ShopControl>();
-            // The item window, shown while the game's show_popup_window_state is on, with its buy button.
+            // The item window, shown while the game's show_popup_window_state is on, with its buy and close buttons.
             var popup = Fill(Child(new GameObject("popup_shop_window"), shop).AddComponent<PopupShopWindow>());
             popup.gameObject.AddComponent<UIControl>().dataName = "show_popup_window_state";
             Buttons(popup.gameObject, "buy_item", "popup_close");
@@ -343,12 +346,18 @@ namespace FlatArmy.Host
             return card;
         }
 
+        // An object's name as a line types it: spaces as '_', a copy's "(Clone)" dropped.
+        static string Typed(string name)
+        {
+            return name.Replace(' ', '_').Replace("(Clone)", "");
+        }
+
         // Where the shown objects of that name or component type are; "LocalPlayer" is the local player's avatar.
         static string Where(string name)
         {
             var client = DalriVex.FlatArmy.Main.Instance.PhotonClient;
             var local = name == "LocalPlayer" && client != null && client.LocalPlayer != null ? client.LocalPlayer.GameObject : null;
-            var shown = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g == local || g.name == name || g.GetComponents<Component>().Any(c => c.GetType().Name == name)).ToList();
+            var shown = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g == local || Typed(g.name) == name || g.GetComponents<Component>().Any(c => c.GetType().Name == name)).ToList();
             return shown.Count == 0 ? null : "shown at " + string.Join(", ", shown.Select(g => g.transform.position));
         }
 
@@ -483,6 +492,8 @@ namespace FlatArmy.Host
             tabs.transform.Find("toggleMain").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
             // The respawn button, on the death screen.
             Part(list, "weapon_select_panel_state", shown => Equals(shown, true), "respawn_btn");
+            // The death screen is under the end-of-game windows, which show with the top panel; its part is made last, so that the list starts first.
+            list.transform.SetParent(Part(new GameObject("death_screen").transform, "show_top_panel", shown => !Equals(shown, true)).transform, false);
         }
     }
 }

@@ -106,9 +106,10 @@ namespace FlatArmy.Tests
             using var game = Game.Registered("Deathmatch2");
             StartRound();
             var data = Main.Instance.Data;
-            Game.Click("back");
+            // The device's back key opens the leave box, and again answers no.
+            FlatArmy.Host.Program.Line("back_key", new[] { "back_key" });
             Assert.True(Game.Pump(() => data.GetString("current_messagebox_id") == "leave"));
-            Game.Click("back"); // "back" again answers no
+            FlatArmy.Host.Program.Line("back_key", new[] { "back_key" });
             Assert.True(Game.Pump(() => string.IsNullOrEmpty(data.GetString("current_messagebox_id"))));
             Assert.Equal("CombatState", Game.State);
             // Left with a stick pushed: the finger leaves it for the leave box, so the next round starts with it let go.

@@ -43,6 +43,12 @@ namespace FlatArmy.Tests
             Assert.True(Game.Pump(() => choice != null));
             var web = (CharacterData)choice[1];
             Assert.Equal("other-device", web.DeviceId);
+            // The registration window is hidden behind the selector: a typed name and register make no account.
+            string uid = Options.Credentials.Uid;
+            foreach (var line in new[] { "nick_name_to_register Sneaky Name", "register" })
+                FlatArmy.Host.Program.Line(line, line.Split(' '));
+            Game.Pump(() => false, 1);
+            Assert.Equal(uid, Options.Credentials.Uid);
             Game.Click("select_account_btn", web);
             Assert.True(Game.WaitState("HangarState"));
             Assert.Same(web, CharacterData.Instance);

@@ -21,6 +21,10 @@ namespace FlatArmy.Tests
             var room = DeathmatchTests.StartRound();
             room.EndTime = DateTime.UtcNow;
             Assert.True(Game.WaitState("RewardState"));
+            // The death screen's weapon list is under the stats: a typed row picks nothing.
+            var gun = me.ArmoryInfo.Weapons.First(w => w != me.ArmoryInfo.GetEquippedWeapon(WeaponSlotEnum.Primary));
+            FlatArmy.Host.Program.Line(gun.StuffWeapon.Key, new[] { gun.StuffWeapon.Key });
+            Assert.NotSame(gun, data.Get("current_selected_item"));
 
             // Nobody scored: all share first place and its keys; the round's exp is in the save.
             var stats = data.Get<EndGameStat>("update_end_game_stats");
