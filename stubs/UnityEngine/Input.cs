@@ -1,33 +1,15 @@
-// Stand-in for UnityEngine.Input: keys, buttons, axes, mouse and touches set by the host or tests; nothing pressed by default.
+// Stand-in for UnityEngine.Input: the device's touches and the back key ("Cancel") that the host sets; a phone has no keys,
+// mouse or axes, so nothing else is ever pressed.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public static class Input
     {
-        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
-        static readonly HashSet<int> mouseButtons = new HashSet<int>();
         static readonly HashSet<string> buttonsDown = new HashSet<string>();
-        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition;
         public static Touch[] touches = new Touch[0];
-
-        public static void SetKey(KeyCode key, bool down)
-        {
-            if (down)
-                keys.Add(key);
-            else
-                keys.Remove(key);
-        }
-
-        public static void SetMouseButton(int button, bool down)
-        {
-            if (down)
-                mouseButtons.Add(button);
-            else
-                mouseButtons.Remove(button);
-        }
 
         public static void SetButtonDown(string buttonName, bool down)
         {
@@ -37,19 +19,14 @@ namespace UnityEngine
                 buttonsDown.Remove(buttonName);
         }
 
-        public static void SetAxis(string axisName, float value)
-        {
-            axes[axisName] = value;
-        }
-
         public static bool GetKey(KeyCode key)
         {
-            return keys.Contains(key);
+            return false;
         }
 
         public static bool GetMouseButton(int button)
         {
-            return mouseButtons.Contains(button);
+            return false;
         }
 
         public static bool GetButtonDown(string buttonName)
@@ -59,16 +36,12 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName)
         {
-            float v;
-            return axes.TryGetValue(axisName, out v) ? v : 0f;
+            return 0f;
         }
 
         internal static void Reset()
         {
-            keys.Clear();
-            mouseButtons.Clear();
             buttonsDown.Clear();
-            axes.Clear();
             mousePosition = Vector3.zero;
             touches = new Touch[0];
         }
