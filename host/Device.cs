@@ -1,4 +1,4 @@
-// The device's and the operating system's part of the host: a finger's tap on the screen, the back key, the application paused
+// The device's and the operating system's part of the host: a finger's tap on the screen, the back key, a desktop's mouse and keys, the application paused
 // and resumed, a push notification handed to the game as the push service would, and the scenes' account selector
 // window that shows the two saves it was handed and sends the one its button picks.
 using System;
@@ -30,11 +30,34 @@ namespace FlatArmy.Host
                 Finger.Lift();
                 return true;
             }
+            // A desktop's pointer, mouse buttons, keys and axes, each held until typed again: "mouse X Y" (pixels from the bottom
+            // left), "mouse_button 0 1" down and "mouse_button 0 0" up, "key C 1" and "key C 0", "axis Horizontal 1" and "axis Horizontal 0".
+            if (words[0] == "mouse" && words.Length == 3)
+            {
+                Input.mousePosition = new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+                return true;
+            }
+            if (words[0] == "mouse_button" && words.Length == 3)
+            {
+                Input.SetMouseButton(int.Parse(words[1]), int.Parse(words[2]) != 0);
+                return true;
+            }
+            if (words[0] == "key" && words.Length == 3)
+            {
+                Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]), int.Parse(words[2]) != 0);
+                return true;
+            }
+            if (words[0] == "axis" && words.Length == 3)
+            {
+                Input.SetAxis(words[1], float.Parse(words[2], CultureInfo.InvariantCulture));
+                return true;
+            }
             // "pause N": the OS pauses the application and resumes it N seconds later; no frame runs meanwhile.
             if (words[0] == "pause" && words.Length == 2)
             {
+                int seconds = int.Parse(words[1]); // read first: a line that is no number does nothing
                 Pause(true);
-                Thread.Sleep(int.Parse(words[1]) * 1000);
+                Thread.Sleep(seconds * 1000);
                 Pause(false);
                 return true;
             }
@@ -63,11 +86,26 @@ namespace FlatArmy.Host
                 go.SendMessage("OnApplicationPause", paused, SendMessageOptions.DontRequireReceiver);
         }
 
-        // The scene's account selector window (the registration scene's, for LoginState, and the hangar's, for HangarState).
+        // The scene's account selector window (the registration scene's, for LoginState, and the hangar's, for HangarState);
+        // on a desktop (FLATARMY_DESKTOP=1), the combat scene's keyboard and mouse.
         public static void Scene(int buildIndex)
         {
             if (buildIndex == 1 || buildIndex == 2)
                 new GameObject("account_selector_window").AddComponent<AccountSelectorWindow>();
+            if (buildIndex == 3 && Environment.GetEnvironmentVariable("FLATARMY_DESKTOP") == "1")
+                new GameObject("desktop").AddComponent<Desktop>();
+        }
+    }
+
+    // A desktop's keyboard and mouse: the game's MouseInput starts once the player's soul, that it aims from, is in the scene.
+    public class Desktop : MonoBehaviour
+    {
+        private void Update()
+        {
+            if (Soul.Instance == null)
+                return;
+            MouseInput.Init();
+            Destroy(this);
         }
     }
 

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Input: the device's touches and the back key ("Cancel") that the host sets; a phone has no keys,
-// mouse or axes, so nothing else is ever pressed.
+// Stand-in for UnityEngine.Input: what the host's device lines set (host/Device.cs): the touches and the back key ("Cancel"),
+// and a desktop's pointer, mouse buttons, keys and axes, each held until set again; on a phone these stay let go.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,6 +7,9 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<string> buttonsDown = new HashSet<string>();
+        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+        static readonly HashSet<int> mouseButtons = new HashSet<int>();
+        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition;
         public static Touch[] touches = new Touch[0];
@@ -19,14 +22,30 @@ namespace UnityEngine
                 buttonsDown.Remove(buttonName);
         }
 
+        public static void SetKey(KeyCode key, bool down)
+        {
+            if (down)
+                keys.Add(key);
+            else
+                keys.Remove(key);
+        }
+
         public static bool GetKey(KeyCode key)
         {
-            return false;
+            return keys.Contains(key);
+        }
+
+        public static void SetMouseButton(int button, bool down)
+        {
+            if (down)
+                mouseButtons.Add(button);
+            else
+                mouseButtons.Remove(button);
         }
 
         public static bool GetMouseButton(int button)
         {
-            return false;
+            return mouseButtons.Contains(button);
         }
 
         public static bool GetButtonDown(string buttonName)
@@ -34,14 +53,23 @@ namespace UnityEngine
             return buttonsDown.Contains(buttonName);
         }
 
+        public static void SetAxis(string axisName, float value)
+        {
+            axes[axisName] = value;
+        }
+
         public static float GetAxis(string axisName)
         {
-            return 0f;
+            float value;
+            return axes.TryGetValue(axisName, out value) ? value : 0f;
         }
 
         internal static void Reset()
         {
             buttonsDown.Clear();
+            keys.Clear();
+            mouseButtons.Clear();
+            axes.Clear();
             mousePosition = Vector3.zero;
             touches = new Touch[0];
         }

@@ -101,6 +101,39 @@ namespace FlatArmy.Tests
         }
 
         [Fact]
+        public void OnADesktopTheKeysMoveThePlayerAndTheMouseShoots()
+        {
+            Environment.SetEnvironmentVariable("FLATARMY_DESKTOP", "1");
+            try
+            {
+                using var game = Game.Registered("Desktop1");
+                var room = StartRound();
+                // A gun that fires while the button is held (a sniper or launcher fires as a touch stick lets go, which the mouse never sends).
+                var armory = CharacterData.Instance.ArmoryInfo;
+                var gun = armory.Weapons.First(w => w.StuffWeapon.Slot == WeaponSlotEnum.Primary && w.StuffWeapon.DamageType != DamageTypeEnum.Sniper && w.StuffWeapon.DamageType != DamageTypeEnum.Launcher);
+                FlatArmy.Host.Program.Press(gun.StuffWeapon.Key, 0);
+                Game.Click("respawn_btn");
+                var me = room.GameLocalPlayer;
+                Assert.True(Game.Pump(() => me.Alive));
+                Action<string> type = line => FlatArmy.Host.Program.Line(line, line.Split(' '));
+                float x = me.Position.x;
+                type("axis Horizontal 1");
+                Game.Frames(10, 0.05f);
+                type("axis Horizontal 0");
+                Assert.True(me.Position.x > x + 0.3f);
+                // The pointer right of the player, the left button held: it shoots that way.
+                var at = Camera.main.WorldToScreenPoint(Soul.Instance.transform.position);
+                type(FormattableString.Invariant($"mouse {at.x + 300} {at.y}"));
+                type("mouse_button 0 1");
+                Assert.True(Game.Pump(() => me.HeatProgress > 0, 2) && Soul.Instance.ShootingVector.x > 0.9f);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("FLATARMY_DESKTOP", null);
+            }
+        }
+
+        [Fact]
         public void LeavingAMatchThroughTheLeaveBoxReturnsToTheHangar()
         {
             using var game = Game.Registered("Deathmatch2");
