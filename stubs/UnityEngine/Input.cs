@@ -6,21 +6,13 @@ namespace UnityEngine
 {
     public static class Input
     {
-        static readonly HashSet<string> buttonsDown = new HashSet<string>();
         static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
         static readonly HashSet<int> mouseButtons = new HashSet<int>();
+        static readonly HashSet<string> buttonsDown = new HashSet<string>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition;
         public static Touch[] touches = new Touch[0];
-
-        public static void SetButtonDown(string buttonName, bool down)
-        {
-            if (down)
-                buttonsDown.Add(buttonName);
-            else
-                buttonsDown.Remove(buttonName);
-        }
 
         public static void SetKey(KeyCode key, bool down)
         {
@@ -30,17 +22,30 @@ namespace UnityEngine
                 keys.Remove(key);
         }
 
-        public static bool GetKey(KeyCode key)
-        {
-            return keys.Contains(key);
-        }
-
         public static void SetMouseButton(int button, bool down)
         {
             if (down)
                 mouseButtons.Add(button);
             else
                 mouseButtons.Remove(button);
+        }
+
+        public static void SetButtonDown(string buttonName, bool down)
+        {
+            if (down)
+                buttonsDown.Add(buttonName);
+            else
+                buttonsDown.Remove(buttonName);
+        }
+
+        public static void SetAxis(string axisName, float value)
+        {
+            axes[axisName] = value;
+        }
+
+        public static bool GetKey(KeyCode key)
+        {
+            return keys.Contains(key);
         }
 
         public static bool GetMouseButton(int button)
@@ -53,22 +58,17 @@ namespace UnityEngine
             return buttonsDown.Contains(buttonName);
         }
 
-        public static void SetAxis(string axisName, float value)
-        {
-            axes[axisName] = value;
-        }
-
         public static float GetAxis(string axisName)
         {
-            float value;
-            return axes.TryGetValue(axisName, out value) ? value : 0f;
+            float v;
+            return axes.TryGetValue(axisName, out v) ? v : 0f;
         }
 
         internal static void Reset()
         {
-            buttonsDown.Clear();
             keys.Clear();
             mouseButtons.Clear();
+            buttonsDown.Clear();
             axes.Clear();
             mousePosition = Vector3.zero;
             touches = new Touch[0];
