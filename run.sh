@@ -15,17 +15,18 @@ export FLATARMY_PLAYGAMES_CLOUD=${FLATARMY_PLAYGAMES_CLOUD:-${TMPDIR:-/tmp}/flat
 # The Photon cloud and chat server stand-in runs in the game server's process; every game on the machine reaches it there.
 export FLATARMY_PHOTON="127.0.0.1:$((PORT + 2))"
 if (exec 3<>"/dev/tcp/127.0.0.1/$PORT") 2>/dev/null; then
-    # Another player's run.sh already serves this port: this game shares its server, mail sink and cloud (and stops with it).
+    # Another player's run.sh already serves this port: this game uses its server, mail sink and cloud, which stop with the
+    # first run (this game then goes on without them).
     echo "run.sh: using the game server already running on port $PORT"
 else
     # The server prints "GameServer ready" once it listens; nothing connects before (HttpListener.Start fails on a
     # connection that comes while it starts), and the game starts only then.
     : > "$DATA/server.log"
-    dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "http://127.0.0.1:$PORT/" "$DATA/server" >> "$DATA/server.log" &
+    dotnet stubs/GameServer/bin/Debug/net10.0/GameServer.dll "http://127.0.0.1:$PORT/" "$DATA/server" >> "$DATA/server.log" 2>&1 &
     SERVER=$!
     trap 'kill $SERVER 2>/dev/null' EXIT
     until grep -q "GameServer ready" "$DATA/server.log"; do
-        kill -0 $SERVER 2>/dev/null || { echo "run.sh: the game server stand-in died (see above)" >&2; exit 1; }
+        kill -0 $SERVER 2>/dev/null || { cat "$DATA/server.log" >&2; echo "run.sh: the game server stand-in died (its log above, in $DATA/server.log)" >&2; exit 1; }
         sleep 0.1
     done
     cat "$DATA/server.log"

@@ -55,9 +55,10 @@ namespace FlatArmy.Host
             // "pause N": the OS pauses the application and resumes it N seconds later; no frame runs meanwhile.
             if (words[0] == "pause" && words.Length == 2)
             {
-                int seconds = int.Parse(words[1]); // read first: a line that is no number does nothing
+                // Read first: a line that is no number, a negative one or one past the longest sleep does nothing.
+                int milliseconds = checked((int)(uint.Parse(words[1]) * 1000));
                 Pause(true);
-                Thread.Sleep(seconds * 1000);
+                Thread.Sleep(milliseconds);
                 Pause(false);
                 return true;
             }

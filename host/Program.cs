@@ -75,8 +75,12 @@ namespace FlatArmy.Host
                 return;
             }
             // A shown message box covers the screen: only its buttons are pressed.
-            if (data.Get(MessageBox.Fields.CurrentId) != null && words[0] != "messagebox_button_press")
+            var box = data.Get(MessageBox.Fields.CurrentId);
+            if (box != null && words[0] != "messagebox_button_press")
+            {
+                Debug.Log("[host] the message box " + box + " covers the screen: only its buttons (messagebox_button_press N) reach it");
                 return;
+            }
             bool hangar = DalriVex.FlatArmy.Main.Instance.StateMachine.StateName == "HangarState";
             int value;
             // "set name N" is a hangar button storing its own number: the burger menu's buttons of the panels no game event opens

@@ -75,6 +75,14 @@ namespace FlatArmy.Tests
             game.Start();
             Xunit.Assert.True(WaitState("HangarState"));
             Frames(5); // the hangar scene loads: the panels a test makes belong to it
+            // A slow login lets the promo's offers get ready before the hangar opens: its banner then covers the hangar
+            // until a tap on its close corner, as a player's once it has faded in.
+            if (DalriVex.Center.SGPromo.IsShowingBanner)
+            {
+                Frames(15);
+                FlatArmy.Host.Program.Line("touch 1140 650", new[] { "touch", "1140", "650" });
+                Xunit.Assert.True(Pump(() => !DalriVex.Center.SGPromo.IsShowingBanner));
+            }
             return game;
         }
 
