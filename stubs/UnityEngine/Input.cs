@@ -16,26 +16,26 @@ namespace UnityEngine
 
         public static void SetKey(KeyCode key, bool down)
         {
-            if (down)
-                keys.Add(key);
-            else
-                keys.Remove(key);
+            Hold(keys, key, down);
         }
 
         public static void SetMouseButton(int button, bool down)
         {
-            if (down)
-                mouseButtons.Add(button);
-            else
-                mouseButtons.Remove(button);
+            Hold(mouseButtons, button, down);
         }
 
         public static void SetButtonDown(string buttonName, bool down)
         {
+            Hold(buttonsDown, buttonName, down);
+        }
+
+        // Held ones are in their set until let go.
+        static void Hold<T>(HashSet<T> held, T item, bool down)
+        {
             if (down)
-                buttonsDown.Add(buttonName);
+                held.Add(item);
             else
-                buttonsDown.Remove(buttonName);
+                held.Remove(item);
         }
 
         public static void SetAxis(string axisName, float value)
