@@ -58,9 +58,13 @@ namespace DalriVex.FlatArmy {
                 var armor = item as ArmorItem;
                 armors.Remove(armor);
                 if (IsEquipedItem(armor)) {
-                    // First throws if no other armour of that slot remains.
-                    var res = armors.First(o => o.StuffArmor.Slot == armor.StuffArmor.Slot);
-                    Main.Instance.Data.Set("current_selected_item", res);
+                    // With no other armour of that slot left, the slot is emptied.
+                    var res = armors.FirstOrDefault(o => o.StuffArmor.Slot == armor.StuffArmor.Slot);
+                    if (res == null) {
+                        equippedArmors[armor.StuffArmor.Slot] = null;
+                    } else {
+                        Main.Instance.Data.Set("current_selected_item", res);
+                    }
                 }
             }
             if (item is WeaponItem) {
@@ -68,12 +72,16 @@ namespace DalriVex.FlatArmy {
                 guns.Remove(weapon);
                 if (IsEquipedItem(weapon)) {
                     // Prefers another gun of the same damage type; falls back to the same slot,
-                    // and First throws if neither exists.
+                    // and empties the slot if neither exists.
                     var equip = guns.FirstOrDefault(o => o.StuffWeapon.DamageType == weapon.StuffWeapon.DamageType);
                     if (equip == null) {
-                        equip = guns.First(o => o.StuffWeapon.Slot == weapon.StuffWeapon.Slot);
+                        equip = guns.FirstOrDefault(o => o.StuffWeapon.Slot == weapon.StuffWeapon.Slot);
                     }
-                    Main.Instance.Data.Set("current_selected_item", equip);
+                    if (equip == null) {
+                        equippedWeapons[weapon.StuffWeapon.Slot] = null;
+                    } else {
+                        Main.Instance.Data.Set("current_selected_item", equip);
+                    }
                 }
             }
         }
@@ -151,8 +159,8 @@ namespace DalriVex.FlatArmy {
             return equippedArmors[slot];
         }
         public float GetTotalDurability() {
-            // Dereferences each value, so it needs every armour slot to hold an item.
-            return equippedArmors.Sum(o => o.Value.Armor);
+            // An empty slot (null, as EquipBestItems leaves it) adds nothing.
+            return equippedArmors.Sum(o => o.Value == null ? 0 : o.Value.Armor);
         }
         public bool IsEquipedItem(WeaponItem item) {
             return equippedWeapons.ContainsValue(item);

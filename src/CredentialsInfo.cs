@@ -71,7 +71,7 @@ namespace DalriVex.FlatArmy
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return BuildString().GetHashCode();
         }
         #endregion
 

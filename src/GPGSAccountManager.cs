@@ -25,30 +25,31 @@ namespace DalriVex.FlatArmy
 
 		/// <summary>
 		/// Every outcome, including a null snapshot or a decode error, reports back once, with null
-		/// on failure.
+		/// on failure, to the load waiting for it; a snapshot that no load of this manager waits for
+		/// reaches no callback.
 		/// </summary>
 		void SGStoreGameServices_OnLoadSnapshotResult (Snapshot snapshot)
 		{
+			var callback = resultCallback;
+			resultCallback = null;
 			if (snapshot != null)
 			{
+				string data = null;
 				try
 				{
-					var data = Encoding.UTF8.GetString(snapshot.Data);
-					if(resultCallback != null)
-						resultCallback.Invoke(data);
-					
+					data = Encoding.UTF8.GetString(snapshot.Data);
 				}
 				catch(Exception e)
 				{
 					Debug.LogException(e);
-					if(resultCallback != null)
-						resultCallback.Invoke(null);
 				}
+				if(callback != null)
+					callback.Invoke(data);
 				return;
 			}
 			
-			if(resultCallback != null)
-				resultCallback.Invoke(null);
+			if(callback != null)
+				callback.Invoke(null);
 		}
 
 		public override void LoadCredentials(Action<string> callback)

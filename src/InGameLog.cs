@@ -26,10 +26,11 @@ namespace DalriVex.FlatArmy
 
         void Awake()
         {
-            inst = this;
-            // Only the first instance survives scene loads; later ones are destroyed right away.
+            // Only the first instance survives scene loads and is the static one; later ones are
+            // destroyed right away.
             if (!created)
             {
+                inst = this;
                 DontDestroyOnLoad(gameObject);
                 created = true;
             }
@@ -220,15 +221,20 @@ namespace DalriVex.FlatArmy
             mail.Subject = subject;
             mail.Body = message;
 
-            // The mail server comes from FLATARMY_SMTP (e.g. smtp://127.0.0.1:2525), else the local one.
+            // The mail server comes from FLATARMY_SMTP (e.g. smtp://127.0.0.1:2525), else the local one;
+            // the account it may ask for is the setting's user info (smtp://user:password@host:port).
             var server = new Uri(Environment.GetEnvironmentVariable("FLATARMY_SMTP") ?? "smtp://127.0.0.1:25");
             var client = new SmtpClient(server.Host, server.Port);
-            client.Credentials = new System.Net.NetworkCredential("bot@mail.example", "SMTP_PASSWORD");
+            var account = server.UserInfo.Split(new[] { ':' }, 2);
+            client.Credentials = new System.Net.NetworkCredential(Uri.UnescapeDataString(account[0]),
+                account.Length > 1 ? Uri.UnescapeDataString(account[1]) : string.Empty);
             client.DeliveryMethod = SmtpDeliveryMethod.Network;
             client.EnableSsl = !server.IsLoopback;
             client.UseDefaultCredentials = false;
             // The send runs asynchronously, so this method returns before delivery and any send
-            // error is not seen here.
+            // error is not seen here; the client and the message (with its attachment) are released
+            // once it ends.
+            client.SendCompleted += (sender, e) => { mail.Dispose(); client.Dispose(); };
             client.SendAsync(mail, string.Empty);
         }
 

@@ -193,7 +193,7 @@ namespace DalriVex.FlatArmy
 			{
 				cd.Level = setValue;
 			});
-			allTrue &= SetFromPush<int>(dic, "change_level", (int checkValue) => { return cd.Level + checkValue >= 0; }, (int setValue) =>
+			allTrue &= SetFromPush<int>(dic, "change_level", (int checkValue) => { return cd.Level + checkValue > 0; }, (int setValue) =>
 			{
 				cd.Level += setValue;
 			});

@@ -410,7 +410,7 @@ namespace DalriVex.FlatArmy
 
         private float CalcElo(float localPlayerElo, float currentPlayerElo, float localPlayerAdvantage)
         {
-            var part00 = Mathf.Pow(10f, (localPlayerElo - currentPlayerElo) / 400f);
+            var part00 = Mathf.Pow(10f, (currentPlayerElo - localPlayerElo) / 400f);
             var mid = 1f / (1f + part00);
 
             if (localPlayerAdvantage < 0)

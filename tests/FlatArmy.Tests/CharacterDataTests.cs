@@ -79,6 +79,13 @@ namespace FlatArmy.Tests
             Assert.Equal(70f, stat.localPlayer.eloChange);
             Assert.Equal(70f, (float)cd.Rating.Elo);
             Assert.Equal(1, cd.Profile.games);
+
+            // The favourite (1400 against 1000) gains little for a win: 140 * (1 - 1 / (1 + 10^(-400/400))) = 12.7.
+            stat = new EndGameStat { gameType = GameRoom.GameTypeEnum.TeamDeathmatch, roomElo = 1000, localPlayer = Player(1, 10) };
+            stat.localPlayer.elo = 1400;
+            stat.players = new List<EndGamePlayerStat> { stat.localPlayer, Player(2, 3) };
+            cd.ApplyCombatStats(stat);
+            Assert.InRange(stat.localPlayer.eloChange, 12.7f, 12.8f);
         }
 
         [Fact]

@@ -1,4 +1,8 @@
-// The hangar through Main: equipping, upgrading and salvaging an item of a registered player.
+// The hangar through Main: equipping, upgrading and salvaging an item of a registered player; the promo banner's offers.
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Xml.Linq;
 using DalriVex.FlatArmy;
 using UnityEngine;
 using Xunit;
@@ -69,6 +73,30 @@ namespace FlatArmy.Tests
             Assert.DoesNotContain(weapon, data.ArmoryInfo.Weapons);
             Assert.True(data.GetCurrency(CurrencyEnum.Tags) > tags);
             Assert.Equal(count - 1, Saved().ArmoryInfo.Weapons.Count);
+        }
+
+        [Fact]
+        public void APromoImageThatDoesNotArriveInTimeKeepsItsOfferOffTheBanner()
+        {
+            // The server stand-in's data files, the offer's landscape image on a server that never answers.
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            string data = Path.Combine(Path.GetTempPath(), "flatarmy-data-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(data, "promo"));
+            foreach (var f in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "Data"), "*", SearchOption.AllDirectories))
+                File.Copy(f, Path.Combine(data, Path.GetRelativePath(Path.Combine(System.AppContext.BaseDirectory, "Data"), f)));
+            var promo = XElement.Load(Path.Combine(data, "promo.xml"));
+            promo.Element("offer").SetAttributeValue("landscape_image", "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/1_landscape.png");
+            promo.Save(Path.Combine(data, "promo.xml"));
+            using var game = new Game(serverData: data);
+            // 100 s of game time: each image is waited for 30 s, the portrait one arrives, the landscape one never does.
+            for (int i = 0; i < 1000; i++)
+            {
+                Game.Frames(1, 0.1f);
+                System.Threading.Thread.Sleep(1);
+            }
+            Assert.False(DalriVex.Center.SGPromo.IsPromoReady);
+            silent.Stop();
         }
     }
 }

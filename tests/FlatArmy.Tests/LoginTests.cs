@@ -156,6 +156,10 @@ namespace FlatArmy.Tests
             Assert.True(Game.Pump(() => Main.Instance.Data.Get(ButtonControl.GetTextKey(OptionsControl.Events.Gpgs)) as string == DalriVex.L._("connected"))); // the options panel
             Assert.True(Game.Pump(() => Main.Instance.Data.Get("is_weapon_and_armor_loaded") != null));
             Assert.True(Main.Instance.Data.GetBool("is_weapon_and_armor_loaded")); // the hangar's model holds the restored items
+            // Its one armour (legs) leaves the head and body slots empty: a round still lets the player in, armoured by the legs.
+            var room = DeathmatchTests.StartRound();
+            Assert.True(Game.Pump(() => Main.Instance.Data.GetBool("player_joined_to_room")));
+            Assert.True(room.GameLocalPlayer.TotalHitpointsMax > StuffManager.Instance.GetBalanceInfo(CharacterData.Instance.Level).Health);
         }
     }
 }

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using DalriVex;
 using DalriVex.FlatArmy;
@@ -81,12 +82,17 @@ namespace FlatArmy.Tests
         public void APushErrorReportIsMailedToTheLocalSink()
         {
             using var game = Game.Registered("Options4");
+            new GameObject("log").AddComponent<InGameLog>(); // a scene's second log object: the first one keeps the log
             var push = new OSNotification();
             push.payload.additionalData["set_gold"] = -5; // refused: the game mails a report without a player's email
             DalriVex.Center.SGNotification.Receive(push);
             string folder = Path.Combine(game.Folder, "server", "mail");
             Assert.True(Game.Pump(() => Directory.GetFiles(folder).Length > 0, 10));
-            Assert.Contains("Subject: Flat Army bug report from Options4", File.ReadAllText(Directory.GetFiles(folder)[0]));
+            string mail = File.ReadAllText(Directory.GetFiles(folder)[0]);
+            Assert.Contains("Subject: Flat Army bug report from Options4", mail);
+            // The attached log holds the refusal that the game logged just before the report.
+            string log = Regex.Match(mail, @"name=output\.txt[\s\S]*?\r\n\r\n([\s\S]*?)\r\n--").Groups[1].Value;
+            Assert.Contains("Condition was not met. key:set_gold", System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(log)));
         }
     }
 }

@@ -175,6 +175,8 @@ namespace DalriVex.Center {
             StartCoroutine(Request(url, null, (success, www) => {
                 if (!success) {
                     Debug.LogWarning("Could not load reward icon");
+                    // The promo goes on without the icon: FixedUpdate's checks no longer wait for it.
+                    rewardIconDone = true;
                     return;
                 }
                 // The 1x1 size is a placeholder; LoadImageIntoTexture resizes the texture to the
@@ -182,8 +184,6 @@ namespace DalriVex.Center {
                 Texture2D tex = new Texture2D(1, 1);
                 www.LoadImageIntoTexture(tex);
                 myRewardIcon = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
-                // The flag is only set on success, so a failed icon download with a positive
-                // reward amount keeps FixedUpdate from checking.
                 rewardIconDone = true;
             }));
         }
@@ -427,10 +427,10 @@ namespace DalriVex.Center {
                     if (poffer.landscapeImage == null) {
                         WWW www = new WWW(poffer.landscapeImageUrl);
                         yield return WaitFor(www, 30f);
-                        if (!String.IsNullOrEmpty(www.error)) {
+                        if (!www.isDone || !String.IsNullOrEmpty(www.error)) {
                             Debug.LogWarning(string.Format("Fail to load landscape image for campaign {0} on url: {1}", poffer.id, poffer.landscapeImageUrl));
-                            // Skips to the next offer; the missing image is retried on the next
-                            // pass.
+                            // Skips to the next offer; the missing (or not yet downloaded) image
+                            // is retried on the next pass.
                             continue;
                         }
                         Texture2D tempTexture = new Texture2D(1, 1);
@@ -440,7 +440,7 @@ namespace DalriVex.Center {
                     if (poffer.portraitImage == null) {
                         WWW www = new WWW(poffer.portraitImageUrl);
                         yield return WaitFor(www, 30f);
-                        if (!String.IsNullOrEmpty(www.error)) {
+                        if (!www.isDone || !String.IsNullOrEmpty(www.error)) {
                             Debug.LogWarning(string.Format("Fail to load portrait image for campaign {0} on url: {1}", poffer.id, poffer.portraitImageUrl));
                             continue;
                         }
@@ -485,17 +485,18 @@ namespace DalriVex.Center {
             if (!IsShowingBanner) {
                 return;
             }
+            var shownPromo = showingPromo;
             offers.Remove(showingPromo);
             StartCoroutine(HideBanner());
             RequestOffer(showingPromo.id, result, String.Empty);
+            // Cleared before the callback, which may show another promo.
+            showingPromo = null;
             if (callback != null) {
                 callback(result ? PromoStatusEnum.Clicked : PromoStatusEnum.Showed);
             }
             if (result) {
-                Application.OpenURL(showingPromo.applicationLink);
+                Application.OpenURL(shownPromo.applicationLink);
             }
-            // Cleared last because the calls above still read showingPromo.
-            showingPromo = null;
         }
 
         /// <summary>
