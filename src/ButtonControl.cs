@@ -402,6 +402,10 @@ namespace DalriVex.FlatArmy
         /// </summary>
         protected bool isGlow;
         /// <summary>
+        /// The material copies made for this button's graphics, reused by glow and blink.
+        /// </summary>
+        protected List<Material> ownMaterials = new List<Material>();
+        /// <summary>
         /// Display the glow.
         /// </summary>
         /// <param name="_args">Arguments.</param>
@@ -417,9 +421,9 @@ namespace DalriVex.FlatArmy
             }
             if (state)
             {
-				// Each graphic gets its own material copy before the shader values are set, so
-				// other users of the shared material are unaffected.
-				Content.ForEach(o =>o.Item.material = new Material(o.Item.material));
+				// Each graphic gets its own material copy, once, before the shader values are set,
+				// so other users of the shared material are unaffected.
+				Content.ForEach(o => { if (!ownMaterials.Contains(o.Item.material)) ownMaterials.Add(o.Item.material = new Material(o.Item.material)); });
 				Content.ForEach(o => o.Item.material.SetFloat("_ModeTwo", 0));
 				Content.ForEach(o => o.Item.material.SetFloat("_effect_enabled", 1));
 				Content.ForEach(o => o.Item.material.SetFloat("_effect_str", 4));
@@ -427,24 +431,31 @@ namespace DalriVex.FlatArmy
             isGlow = state;
         }
         /// <summary>
+        /// If true - has blink.
+        /// </summary>
+        protected bool isBlink;
+        /// <summary>
         /// Displays the blink.
         /// </summary>
         /// <param name="_args">The arguments.</param>
         public virtual void ChangeBlink(ZEventArgs _args)
         {
             var state = Model.GetBool(GetBlinkKey(dataName));
-            if (!state)
+            // Blink is switched off only when it was on before: a button that never blinked keeps
+            // its glow and never writes to the shared material.
+            if (isBlink && !state)
             {
                     Content.ForEach(o => o.Item.material.SetFloat("_ModeTwo", 1));
                     Content.ForEach(o => o.Item.material.SetFloat("_effect_enabled", 0));
             }
             if (state)
             {
-                    Content.ForEach(o => o.Item.material = new Material(o.Item.material));
+                    Content.ForEach(o => { if (!ownMaterials.Contains(o.Item.material)) ownMaterials.Add(o.Item.material = new Material(o.Item.material)); });
                     Content.ForEach(o => o.Item.material.SetFloat("_ModeTwo", 1));
                     Content.ForEach(o => o.Item.material.SetFloat("_effect_enabled", 0.65f));
                     Content.ForEach(o => o.Item.material.SetFloat("_effect_str", 1));
             }
+            isBlink = state;
         }
 
         /// <summary>

@@ -32,11 +32,18 @@ namespace DalriVex.FlatArmy
         void UpdateEndGameStats()
         {
             EndGameStat egs = Model.Get("update_end_game_stats", null) as EndGameStat;
+            // Cleared stats or a non-team mode hide it again.
             if (egs == null)
+            {
+                gameObject.SetActive(false);
                 return;
+            }
 
             if (egs.gameType != GameRoom.GameTypeEnum.TeamDeathmatch && egs.gameType != GameRoom.GameTypeEnum.Conquest)
+            {
+                gameObject.SetActive(false);
                 return;
+            }
 
             gameObject.SetActive(true);
 

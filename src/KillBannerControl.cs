@@ -112,6 +112,10 @@ namespace DalriVex.FlatArmy
 
 		private void CreateKillEvent(EventInfo eInfo, string victimName)
 		{
+			// The queue is gone once end-game stats show, so later events are dropped.
+			if (path == null)
+				return;
+
 			Sprite toShow = null;
 			var isEG = Main.Instance.Data.GetBool("endgame_counter_state");
 			// During the end-game countdown only the sound plays, with no image.

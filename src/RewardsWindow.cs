@@ -131,8 +131,7 @@ namespace DalriVex.FlatArmy
 			// again.
 			extraChestOpened = true;
 
-			// The flag is never reset, so every later chest in this window is also requested as
-			// paid.
+			// Only the chest this key opens is requested as paid; ChestOpened clears the flag.
 			nextChestPaid = true;
 		}
 
@@ -292,6 +291,7 @@ namespace DalriVex.FlatArmy
 			SetKeys(keys.Count - 1);
 
 			OpenRequest(chestIndex, nextChestPaid);
+			nextChestPaid = false;
 		}
 
 		private void OpenRequest(int chestIndex, bool isPayedChest)
