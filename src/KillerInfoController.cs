@@ -72,6 +72,8 @@ namespace DalriVex.FlatArmy
             {
                 path = null;
                 canvas.alpha = 0;
+                // The discarded animation's last step would have cleared the showing state.
+                Main.Instance.Data.Set("killer_info_showing_state", false);
 
                 return;
             }

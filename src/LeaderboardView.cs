@@ -122,9 +122,7 @@ namespace DalriVex.FlatArmy
                 {
                     c.gameObject.SetActive(false);
                     Cards.Remove(c);
-                    // Only the LeaderboardCard component is destroyed; its deactivated GameObject
-                    // stays under this transform.
-                    Destroy(c);
+                    Destroy(c.gameObject);
                 });
             });
 

@@ -69,6 +69,7 @@ namespace DalriVex.FlatArmy {
 					// Kept in step with the refund so the next click spends from the reset total,
 					// not the old pending value.
 					currentPerkPoint = CharacterData.Instance.PerkPoints;
+					CheckBlinkButtons();
 					CharacterData.Instance.ChangeCurrency(CurrencyEnum.Gold, -ServerSettings.PerkResetPrice);
 
 					Center.SGAnalytics.LogEvent("Perks", "Reset", string.Empty, CharacterData.Instance.PerkPoints);

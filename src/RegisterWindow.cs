@@ -27,11 +27,11 @@ namespace DalriVex.FlatArmy
 
         protected char NameLetterValidate(string text, int pos, char ch)
         {
-            // The character at the caret stands in for the neighbour before it, and the one after
-            // it for the neighbour after; an empty text uses a space and a newline so that only
-            // the apostrophe and space rules apply.
-            var prevCh = text.Length > 0 ? text[Mathf.Clamp(pos, 0, text.Length - 1)] : ' ';
-            var nextCh = text.Length > 0 ? text[Mathf.Clamp(pos + 1, 0, text.Length - 1)] : '\n';
+            // The characters before and after the caret are its neighbours; at the text's start a
+            // space and at its end a newline stand in, so that only the apostrophe and space rules
+            // apply.
+            var prevCh = pos > 0 && text.Length > 0 ? text[Mathf.Clamp(pos - 1, 0, text.Length - 1)] : ' ';
+            var nextCh = pos < text.Length ? text[Mathf.Clamp(pos, 0, text.Length - 1)] : '\n';
             if (char.IsLetter(ch) || char.IsDigit(ch))
                 return ch;
             // At most one apostrophe is allowed per nickname, never at the start of the text or

@@ -288,6 +288,8 @@ namespace DalriVex.FlatArmy
             commonInfo.group.ChangeState(false);
 
             canvas.enabled = false;
+            // The next showcase opens fresh and fades in.
+            nowOpenedCoolWindow = false;
 
             // Sent only after everything is hidden and the canvas is off, so listeners see the
             // window fully closed.
