@@ -123,9 +123,10 @@ namespace DalriVex.FlatArmy {
 			{
 				OfflineConnect(roomsettings);
 			}
-			else
+			else if (!OnlineConnect(roomsettings))
 			{
-				OnlineConnect(roomsettings);
+				// A room that could not be created has already sent the game back to the hangar.
+				return;
 			}
 
 			LogScreenCombat(roomsettings);
@@ -155,7 +156,7 @@ namespace DalriVex.FlatArmy {
 			// Offline play always creates a fresh room and never searches existing ones.
 			Main.Instance.PhotonClient.OpCreateRoom(string.Empty, roomsettings.GetRoomOptions(), roomsettings.Lobby);
 		}
-		private void OnlineConnect(RoomSettings roomsettings)
+		private bool OnlineConnect(RoomSettings roomsettings)
 		{
 			Debug.Log("Total rooms count: " + Main.Instance.PhotonClient.RoomInfoList.Count);
 
@@ -218,9 +219,10 @@ namespace DalriVex.FlatArmy {
 					// to the hangar.
 					Main.Instance.Data.Set("close_scene_loader_fader", false);
 					Parent.ChangeState("HangarState");
-					return;
+					return false;
 				}
 			}
+			return true;
 		}
 
 

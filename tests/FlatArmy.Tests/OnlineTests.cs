@@ -95,6 +95,16 @@ namespace FlatArmy.Tests
         }
 
         [Fact]
+        public void PlayWhoseRoomCannotBeCreatedStaysInTheHangar()
+        {
+            using var game = Online("Online3");
+            Game.Click("play");
+            Main.Instance.PhotonClient.Disconnect(); // the connection drops as the combat scene loads: no room can be made
+            Game.Frames(10);
+            Assert.Equal("HangarState", Game.State);
+        }
+
+        [Fact]
         public void ASquadOfFacebookFriendsSetUpOverTheChatStartsInTheMastersRoom()
         {
             using var game = Online("Squad1");
