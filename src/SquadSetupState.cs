@@ -194,7 +194,8 @@ namespace DalriVex.FlatArmy
                         }
                     }
 
-                    if (obj is SquadPlayerInfo)
+                    // Only the master keeps the squad's list; members take it from the master's SquadGameInfo.
+                    if (obj is SquadPlayerInfo && IsMaster)
                     {
                         UpdatePlayer((SquadPlayerInfo)obj);
                     }
@@ -368,7 +369,17 @@ namespace DalriVex.FlatArmy
 
                 var message = new PrivateMessage();
                 message.Type = PrivateMessage.TypeEnum.LeaveSquad;
-                Main.Instance.Chat.SendPrivateMessage(gameInfo.Master, message);
+                if (IsMaster)
+                {
+                    // The master's leaving ends the squad: every other player is removed from it.
+                    message.Type = PrivateMessage.TypeEnum.RemoveFromSquad;
+                    foreach (var player in gameInfo.Players.Where(o => o.Nickname != selfInfo.Nickname))
+                        Main.Instance.Chat.SendPrivateMessage(player.Nickname, message);
+                }
+                else
+                {
+                    Main.Instance.Chat.SendPrivateMessage(gameInfo.Master, message);
+                }
 
                 Main.Instance.Chat.UnsubscribeChannel(gameInfo.ChannelName);
                 return "HangarState";

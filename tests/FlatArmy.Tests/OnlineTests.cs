@@ -18,6 +18,7 @@ namespace FlatArmy.Tests
     {
         readonly List<LoadBalancingClient> others = new List<LoadBalancingClient>();
         readonly List<PrivateMessage> received = new List<PrivateMessage>();
+        readonly List<KeyValuePair<string, object>> channel = new List<KeyValuePair<string, object>>();
         ChatClient friendChat;
 
         // Another player's client in the lobby, or in a room made as RoomSettings makes one.
@@ -153,6 +154,31 @@ namespace FlatArmy.Tests
             Assert.True(Pump(() => Main.Instance.Data.GetString("current_messagebox_id") == "invite_question"));
             Main.Send("messagebox_button_press", UnityEngine.Object.FindObjectsOfType<ButtonControl>().First(b => b.isActiveAndEnabled && b.localizationKey == "yes"));
             Assert.True(Game.WaitState("SquadSetupState"));
+            // Another player's info is the master's to take in: a member sends no squad list of its own.
+            friendChat.Subscribe(new[] { info.ChannelName });
+            friendChat.PublishMessage(info.ChannelName, new SquadPlayerInfo { Nickname = "Squad5", Status = SquadPlayerStatusEnum.Online });
+            Assert.True(Pump(() => channel.Count(m => m.Key == "Squad3") >= 3));
+            Assert.DoesNotContain(channel, m => m.Key == "Squad3" && m.Value is SquadGameInfo);
+        }
+
+        [Fact]
+        public void ASquadMasterWhoLeavesRemovesHisPlayers()
+        {
+            using var game = Online("Squad6");
+            (friendChat = new ChatClient(this)).Connect("chat", "1", new AuthenticationValues { UserId = "Squad7" });
+            FB.User = new Dictionary<string, object> { { "id", "fb6" }, { "name", "Sixth" } };
+            Game.Click("facebook_in_friends_btn");
+            Assert.True(Pump(() => Main.Instance.Chat.IsConnected && friendChat.CanChat));
+            Main.Instance.Data.Set("selected_online_status", CombatModeEnum.Friends);
+            Game.Click("play");
+            var info = Main.Instance.Data.Get<SquadGameInfo>("squad_setup_game_info");
+            friendChat.Subscribe(new[] { info.ChannelName });
+            friendChat.PublishMessage(info.ChannelName, new SquadPlayerInfo { Nickname = "Squad7", Status = SquadPlayerStatusEnum.Online });
+            Assert.True(Pump(() => info.Players.Count == 2));
+            Game.Click("back");
+            Assert.True(Pump(() => Main.Instance.Data.GetString("current_messagebox_id") == "leave_squad_window"));
+            FlatArmy.Host.Program.Line("messagebox_button_press 0", new[] { "messagebox_button_press", "0" });
+            Assert.True(Pump(() => Game.State == "HangarState" && received.Any(m => m.Type == PrivateMessage.TypeEnum.RemoveFromSquad)));
         }
 
         internal static XElement Post(Game game, string method, params string[] fields) => XElement.Parse(new HttpClient().PostAsync(game.Server.Prefix + method,
@@ -162,7 +188,7 @@ namespace FlatArmy.Tests
         public void OnPrivateMessage(string sender, object message, string channelName) => received.Add((PrivateMessage)message);
         public void OnDisconnected() { }
         public void OnChatStateChange(ChatState state) { }
-        public void OnGetMessages(string channelName, string[] senders, object[] messages) { }
+        public void OnGetMessages(string channelName, string[] senders, object[] messages) => channel.AddRange(senders.Zip(messages, (s, m) => new KeyValuePair<string, object>(s, m)));
         public void OnSubscribed(string[] channels, bool[] results) { }
         public void OnUnsubscribed(string[] channels) { }
         public void OnStatusUpdate(string user, int status, bool gotMessage, object message) { }
