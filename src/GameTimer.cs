@@ -80,6 +80,7 @@ namespace DalriVex.FlatArmy {
                 this.counter.text = string.Empty;
                 this.counter2.text = string.Empty;
                 this.secondsLeft = 0;
+                AudioListener.volume = 1;
                 return;
             }
 

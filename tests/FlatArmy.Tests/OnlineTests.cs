@@ -22,14 +22,14 @@ namespace FlatArmy.Tests
         ChatClient friendChat;
 
         // Another player's client in the lobby, or in a room made as RoomSettings makes one.
-        internal LoadBalancingClient Other(string nick, string room = null, int level = 0, bool open = true)
+        internal LoadBalancingClient Other(string nick, string room = null, int level = 0, bool open = true, int secondsLeft = 0)
         {
             var other = new LoadBalancingClient { NickName = nick };
             others.Add(other);
             other.ConnectToRegionMaster("eu");
             Assert.True(Pump(() => other.State == ClientState.JoinedLobby));
             var props = new Hashtable { { "GameType", (int)GameRoom.GameTypeEnum.Deathmatch }, { "MapKey", "acid_cave" }, { "Opened", true },
-                { "EndTime", DateTime.UtcNow.AddSeconds(Options.LevelDuration - 40).Ticks }, { "Level", level }, { "Elo", (float)CharacterData.Instance.Rating.Elo } };
+                { "EndTime", DateTime.UtcNow.AddSeconds(secondsLeft > 0 ? secondsLeft : Options.LevelDuration - 40).Ticks }, { "Level", level }, { "Elo", (float)CharacterData.Instance.Rating.Elo } };
             if (room != null)
                 other.OpCreateRoom(room, new RoomOptions { IsOpen = open, MaxPlayers = 8, CustomRoomProperties = props, CustomRoomPropertiesForLobby = props.Keys.Cast<string>().ToArray() }, TypedLobby.Default);
             // The cloud's lobby list reaches the game a moment later.
@@ -103,6 +103,21 @@ namespace FlatArmy.Tests
             Main.Instance.PhotonClient.Disconnect(); // the connection drops as the combat scene loads: no room can be made
             Game.Frames(10);
             Assert.Equal("HangarState", Game.State);
+        }
+
+        [Fact]
+        public void ANetworkLossInTheLastSecondsGivesTheSoundBack()
+        {
+            using var game = Online("Online4");
+            Other("HostE", "ending", CharacterData.Instance.Level, secondsLeft: 14);
+            Game.Click("join_custom_room", "ending");
+            Assert.True(Pump(() => Main.Instance.Data.GetBool(ButtonControl.GetEnabledKey("respawn_btn"))));
+            Game.Click("respawn_btn");
+            Assert.True(Pump(() => UnityEngine.AudioListener.volume < 1)); // the countdown's last ten seconds
+            game.Cloud.Dispose();
+            Assert.True(Pump(() => Main.Instance.Data.GetString("current_messagebox_id") == "fatal"));
+            Game.Frames(10);
+            Assert.Equal(1f, UnityEngine.AudioListener.volume);
         }
 
         [Fact]
