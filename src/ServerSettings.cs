@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using UnityEngine;
@@ -112,23 +113,23 @@ namespace DalriVex.FlatArmy
                     case "remonder_notification_delay": ReminderNotificationDelay = int.Parse(stringValue); break;
                     case "timed_chest_duration": TimedChestDuration = int.Parse(stringValue); break;
                     case "lock_room_time": LockRoomTime = int.Parse(stringValue); break;
-                    case "max_warning": MaxWarning = float.Parse(stringValue); break;
+                    case "max_warning": MaxWarning = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
                     case "social_attach_reward": SocialAttachReward = int.Parse(stringValue); break;
                     // The value is a number of seconds.
                     case "free_chest_interval": FreeChestInterval = new System.TimeSpan(0, 0, int.Parse(stringValue)); break;
-                    case "upgrade_modifier_add": UpgradeMultiplier = float.Parse(stringValue); break;
+                    case "upgrade_modifier_add": UpgradeMultiplier = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
                     // These keys replace the default dictionary entries in place, so a rarity
                     // missing from the node keeps its default.
-                    case "rarity_modifier_add_0": RarityMultiplier[Rarity.Common] = float.Parse(stringValue); break;
-                    case "rarity_modifier_add_1": RarityMultiplier[Rarity.Uncommon] = float.Parse(stringValue); break;
-                    case "rarity_modifier_add_2": RarityMultiplier[Rarity.Rare] = float.Parse(stringValue); break;
-                    case "bot_difficulty_elo_min": BotDifficultyElo.Min = float.Parse(stringValue); break;
-                    case "bot_difficulty_elo_max": BotDifficultyElo.Max = float.Parse(stringValue); break;
-                    case "bot_difficulty_level_min": BotDifficultyLevel.Min = float.Parse(stringValue); break;
-                    case "bot_difficulty_level_max": BotDifficultyLevel.Max = float.Parse(stringValue); break;
-                    case "bot_elo_limit": BotEloLimit = float.Parse(stringValue); break;
-                    case "bot_level_limit": BotLevelLimit = float.Parse(stringValue); break;
-                    case "bot_training_difficulty": BotTrainingDifficulty = float.Parse(stringValue); break;
+                    case "rarity_modifier_add_0": RarityMultiplier[Rarity.Common] = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
+                    case "rarity_modifier_add_1": RarityMultiplier[Rarity.Uncommon] = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
+                    case "rarity_modifier_add_2": RarityMultiplier[Rarity.Rare] = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
+                    case "bot_difficulty_elo_min": BotDifficultyElo.Min = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
+                    case "bot_difficulty_elo_max": BotDifficultyElo.Max = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
+                    case "bot_difficulty_level_min": BotDifficultyLevel.Min = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
+                    case "bot_difficulty_level_max": BotDifficultyLevel.Max = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
+                    case "bot_elo_limit": BotEloLimit = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
+                    case "bot_level_limit": BotLevelLimit = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
+                    case "bot_training_difficulty": BotTrainingDifficulty = float.Parse(stringValue, CultureInfo.InvariantCulture); break;
                     case "chest_price": ChestPrice = int.Parse(stringValue); break;
                     case "perks_reset_price": PerkResetPrice = int.Parse(stringValue); break;
                     case "perk_points_per_level": PerkPointsPerLevel = int.Parse(stringValue); break;

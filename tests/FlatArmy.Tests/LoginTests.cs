@@ -115,6 +115,24 @@ namespace FlatArmy.Tests
         }
 
         [Fact]
+        public void SettingsLoadOnAPhoneWhoseDecimalsHaveACommaKeepTheServersDottedValues()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using var game = new Game();
+                Assert.True(Game.Pump(() => Game.State != "InitState" && Game.State != "LoadDataState"));
+                Assert.Equal(0.2f, ServerSettings.UpgradeMultiplier);
+                Assert.Equal(0.5f, ServerSettings.BotDifficultyElo.Min);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void PushSetsValuesUnlessItsCheckRefusesThem()
         {
             using var game = Game.Register("Login3", 10);
