@@ -129,7 +129,7 @@ namespace DalriVex.FlatArmy
             RaiseEventOptions options = new RaiseEventOptions {
                 Receivers = receivers,
                 CachingOption = caching,
-                SequenceChannel = 0
+                SequenceChannel = sequenceChannel
             };
             if (subject != null)
             {

@@ -175,7 +175,7 @@ namespace DalriVex.FlatArmy
         [Timer(0.5f)]
         protected void BonusUpdate()
         {
-            if (Parent.StateName != "MovingState")
+            if (Parent.StateName != "MovingState" || Main.Instance.PhotonClient.CurrentRoom == null)
             {
                 return;
             }
