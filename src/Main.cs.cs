@@ -630,10 +630,10 @@ namespace DalriVex.FlatArmy
             result.TutorialNeedRegistration = false;
             result.TutorialCompleteCraft = true;
             result.TutorialCompletePerk = true;
-            result.MaxRating.Elo = float.Parse(node["max_elo"].InnerText);
+            result.MaxRating.Elo = float.Parse(node["max_elo"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
             result.WheelLastDate = DateTime.Parse(node["wheel"].InnerText);
             result.Warnings = int.Parse(node["warnings"].InnerText);
-            result.Rating.Elo = float.Parse(node["elo"].InnerText);
+            result.Rating.Elo = float.Parse(node["elo"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 
             // profile
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy;

@@ -161,14 +161,24 @@ namespace FlatArmy.Tests
             Assert.True(Game.Pump(() => (string)XElement.Load(file).Element("data") != "")); // the registration's upload landed
             var account = XElement.Load(file);
             account.SetElementValue("data", ""); // an account of the old game: no save, its legacy data instead (a gun and a knife: every player holds a primary gun)
-            account.Add(XElement.Parse("<legacy><nickname>Login6</nickname><level>3</level><exp>0</exp><perk_points>6</perk_points><created>2015-01-01</created><support_id/><facebook_id/><max_elo>90</max_elo><wheel>2015-01-01</wheel><warnings>0</warnings><elo>90</elo><profile/><currencies><c id='2'>250</c></currencies><perks/><weapons><w stuff_item_id='10' level='3'/><w stuff_item_id='106' level='3'/></weapons><armors><a stuff_item_id='401' level='3'/></armors><inventory/></legacy>"));
+            account.Add(XElement.Parse("<legacy><nickname>Login6</nickname><level>3</level><exp>0</exp><perk_points>6</perk_points><created>2015-01-01</created><support_id/><facebook_id/><max_elo>90.5</max_elo><wheel>2015-01-01</wheel><warnings>0</warnings><elo>90.5</elo><profile/><currencies><c id='2'>250</c></currencies><perks/><weapons><w stuff_item_id='10' level='3'/><w stuff_item_id='106' level='3'/></weapons><armors><a stuff_item_id='401' level='3'/></armors><inventory/></legacy>"));
             account.Save(file);
             SGStoreGameServices.Account = "pg-login6";
             CharacterData.Manager.UploadCredentials(); // as RegisterWindow does: the account's cloud keeps the credentials
-            game.Start("device_b"); // a fresh device signed in to the same account
-            Assert.True(Game.Pump(() => Main.Instance.Data.Get(MessageBox.Fields.CurrentId) as string == "create_or_restore_account"));
-            Game.Click("messagebox_closed", "create_or_restore_account", 1);
-            Assert.True(Game.WaitState("HangarState"));
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE"); // a phone whose decimals have a comma
+            try
+            {
+                game.Start("device_b"); // a fresh device signed in to the same account
+                Assert.True(Game.Pump(() => Main.Instance.Data.Get(MessageBox.Fields.CurrentId) as string == "create_or_restore_account"));
+                Game.Click("messagebox_closed", "create_or_restore_account", 1);
+                Assert.True(Game.WaitState("HangarState"));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(90.5f, (float)CharacterData.Instance.Rating.Elo);
             Assert.Equal("Login6", CharacterData.Instance.Nickname);
             Assert.Equal(250, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
             Assert.True(Game.Pump(() => Main.Instance.Data.Get(ButtonControl.GetTextKey(OptionsControl.Events.Gpgs)) as string == DalriVex.L._("connected"))); // the options panel
