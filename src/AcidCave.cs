@@ -168,7 +168,7 @@ namespace DalriVex.FlatArmy {
         /// Checks only x and y, so depth is ignored.
         /// </summary>
         public bool IsInVoidzone(Vector3 position) {
-            var dif = position - (this.damageZone.center);
+            var dif = position - (this.transform.position + this.damageZone.center);
             return Mathf.Abs(dif.x) <= (this.damageZone.size.x * 0.5f) && Mathf.Abs(dif.y) <= (this.damageZone.size.y * 0.5f);
         }
 

@@ -47,10 +47,14 @@ namespace DalriVex.FlatArmy
             int layer = Helper.GetLayerMask(LayerEnum.Level, LayerEnum.Player, LayerEnum.Ragdoll, LayerEnum.Trash);
             bool end = false;
             Vector3 endPos = Vector3.zero;
-            // All hits along the step are processed, so one step can both hit a wall and damage
-            // players. The bullet stops at the last recorded end point, not the nearest one.
-            foreach (RaycastHit hit in Physics.RaycastAll(currPos, casterVec.normalized, casterVec.magnitude, layer))
+            // Hits along the step are taken nearest first (RaycastAll returns them in no set
+            // order), and the first wall or player that stops the bullet ends the step.
+            foreach (RaycastHit hit in Physics.RaycastAll(currPos, casterVec.normalized, casterVec.magnitude, layer).OrderBy(h => h.distance))
             {
+                if (end)
+                {
+                    break;
+                }
                 if (hit.transform.gameObject.IsOnLayer(LayerEnum.Level))
                 {
                     if (!IsRicochet(hit, newPositionMove))

@@ -90,9 +90,9 @@ namespace DalriVex.FlatArmy
             if (stuffArmor == null)
             {
                 Debug.LogErrorFormat("NO ARMOR FOR {0} and level {1}", slot, level);
+                // The slot stays empty: an empty armor slot is skipped when the bot is dressed.
+                return null;
             }
-            // Logging does not stop execution: with no matching armor, stuffArmor.StuffId below
-            // throws.
             var result = new ArmorItem(stuffArmor.StuffId, level, UnityEngine.Random.Range(0.1f, 0.9f), 0);
 
             return result;
@@ -106,6 +106,8 @@ namespace DalriVex.FlatArmy
             if (stuffWeapon == null)
             {
                 Debug.LogErrorFormat("NO WEAPON FOR {0} and level {1}", slot, level);
+                // The slot stays empty: the bot neither equips nor fires an empty weapon slot.
+                return null;
             }
 
             // Rarity multiplier is negated and rounded, then passed as the weapon's last

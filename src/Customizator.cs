@@ -28,8 +28,7 @@ namespace DalriVex.FlatArmy
 		}
 
 		/// <summary>
-		/// Weapon slots start as null containers. SwapGun reads Instances from each value, so it
-		/// throws until every slot has had EquipGun called.
+		/// Weapon slots start as null containers, which SwapGun skips until EquipGun fills them.
 		/// </summary>
 		private Dictionary<WeaponSlotEnum, GunContainer> weapons;
 		public IEnumerable<WeaponItem> Weapons {
@@ -98,8 +97,8 @@ namespace DalriVex.FlatArmy
 			}
 
 			this.armorMeat = new List<string>();
-			// These meat paths are relative to the model root. FitMeat drops the last segment on
-			// the ragdoll side.
+			// These meat paths are relative to the model root; on the ragdoll they lie under
+			// radical_model.
 			this.armorMeat.Add("zero/bedro/flat/spline/L_hand/r_cut_meat_hand_u_2");
 			this.armorMeat.Add("zero/bedro/flat/spline/L_hand/l_hand_break/r_cut_meat_hand_d_2");
 			this.armorMeat.Add("zero/bedro/flat/spline/R_hand_1/r_cut_meat_hand_u");
@@ -161,7 +160,7 @@ namespace DalriVex.FlatArmy
 
 			foreach (var path in bloodParts) {
 				// radical_model/zero/bedro/R_foot_1/r_foot_break/r_cut_meat_d
-				MeshFilter rbMeatMf = target.Find("radical_model/" + path.Remove(path.LastIndexOf('/'))).GetComponent<MeshFilter>();
+				MeshFilter rbMeatMf = target.Find("radical_model/" + path).GetComponent<MeshFilter>();
 				MeshFilter itemMeatMf = item.Prefab.transform.Find(path).GetComponent<MeshFilter>();
 				rbMeatMf.sharedMesh = itemMeatMf.sharedMesh;
 			}
@@ -212,6 +211,9 @@ namespace DalriVex.FlatArmy
 		public void SwapGun(WeaponSlotEnum slot) {
 			this.currentWeaponSlot = slot;
 			foreach(var item in this.weapons) {
+				if (item.Value == null) {
+					continue;
+				}
 				item.Value.Instances.ForEach(delegate(GameObject o) {
 					// Grenade instances are always hidden, even when their slot is selected.
 					o.SetActive(item.Key == slot && item.Key != WeaponSlotEnum.Grenade);

@@ -837,8 +837,8 @@ namespace DalriVex.FlatArmy
                         SetTeam();
                         return;
                     }
-                    resultPlayers += fakePlayers.Count(o => o.Team == (int)TeamEnum.Team1 && players.Any(p => p.NickName != o.Nickname));
-                    resultEnemies += fakePlayers.Count(o => o.Team == (int)TeamEnum.Team2 && players.Any(p => p.NickName != o.Nickname));
+                    resultPlayers += fakePlayers.Count(o => o.Team == (int)TeamEnum.Team1 && !players.Any(p => p.NickName == o.Nickname));
+                    resultEnemies += fakePlayers.Count(o => o.Team == (int)TeamEnum.Team2 && !players.Any(p => p.NickName == o.Nickname));
                 }
 
                 if (players.All(o => o.Team > (int)TeamEnum.None))
@@ -874,9 +874,8 @@ namespace DalriVex.FlatArmy
         {
             SetupTeam();
 
-            // Clears the streak after 5 seconds without a kill. The comparison uses
-            // timeSinceLevelLoad, while lastKillTime is set from Time.time.
-            if (Time.timeSinceLevelLoad > lastKillTime + 5 && KillStreak != 0)
+            // Clears the streak after 5 seconds without a kill.
+            if (Time.time > lastKillTime + 5 && KillStreak != 0)
             {
                 SetCustomProperty("MKS", 0);
             }
@@ -914,6 +913,7 @@ namespace DalriVex.FlatArmy
                 if (Position.y < -100)
                 {
                     Debug.LogWarning("Negative position. Death");
+                    Alive = false;
                     Main.Instance.PhotonClient.SendDie(new DeathInfo() { Direction = Vector3.up});
                 }
             }
@@ -975,11 +975,10 @@ namespace DalriVex.FlatArmy
             Deaths += 1;
 
             // Unlocks when the killer is the player last killed by us and the weapon is a hand
-            // grenade. Find returns null for an unknown StuffWeaponId, and reading DamageType then
-            // throws.
+            // grenade. An unknown StuffWeaponId (a belt or an accident) is no grenade.
             if (info != null && info.Killer != null && lastVictim != null 
                 && info.Killer == (BasePlayer)lastVictim 
-                && StuffManager.Instance.Weapons.Find(w => w.StuffId == info.StuffWeaponId).DamageType == DamageTypeEnum.HandGrenade)
+                && StuffManager.Instance.Weapons.Find(w => w.StuffId == info.StuffWeaponId)?.DamageType == DamageTypeEnum.HandGrenade)
             {
                 DalriVex.Center.SGStoreGameServices.UnlockAchievement("ACHIEVEMENT_ID_FIRE", true);
             }

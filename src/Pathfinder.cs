@@ -311,7 +311,7 @@ namespace DalriVex.FlatArmy
             }
 
             // Stays put once the desired node is reached, until the goal is cleared or changed.
-            if (desiredNode != null && desiredNode == startNode)
+            if (desiredNode != null && desiredNode == startNode && Position == startNode.Position)
             {
                 return;
             }

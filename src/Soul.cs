@@ -371,8 +371,9 @@ namespace DalriVex.FlatArmy
 		public void ShootingUpdate()
 		{
 			// Sniper and launcher never fire while the stick is held. They fire once, through
-			// OnInputAction, when the stick is released.
-			if (this.Player.Weapons[WeaponSlotEnum.Primary].Item.StuffWeapon.DamageType != DamageTypeEnum.Launcher
+			// OnInputAction, when the stick is released. With no primary weapon nothing fires.
+			if (this.Player.Weapons[WeaponSlotEnum.Primary] != null
+				&& this.Player.Weapons[WeaponSlotEnum.Primary].Item.StuffWeapon.DamageType != DamageTypeEnum.Launcher
 				&& this.Player.Weapons[WeaponSlotEnum.Primary].Item.StuffWeapon.DamageType != DamageTypeEnum.Sniper)
 			{
 				this.ShootAction(this.ShootingVector);

@@ -106,5 +106,33 @@ namespace FlatArmy.Tests
                 Options.DisableBotSpawn = false;
             }
         }
+
+        [Fact]
+        public void ABotSentBackToTheWaypointItJustLeftWalksBackToIt()
+        {
+            Options.DisableBotSpawn = true;
+            try
+            {
+                Client client = StartOffline(GameRoom.GameTypeEnum.Deathmatch, "canyon");
+                Tick(0.7f);
+                // A bot's pathfinder at the canyon's left end (-8, 0), whose one edge leads right.
+                var pathfinder = new Pathfinder(client.CurrentRoom.Map, 4f);
+                var start = new Vector2(-8, 0);
+                pathfinder.Init(start);
+                Action walk = () => { EngineLoop.RunFrame(0.05f); pathfinder.Service(); };
+                for (int i = 0; i < 10; i++)
+                    walk();
+                Assert.True(pathfinder.Position.x > -7.5f && pathfinder.Position.x < -4.5f);
+                // Midway, the goal becomes the waypoint just left: the bot ends its edge and comes back.
+                Assert.True(pathfinder.SetDesiredPosition(start));
+                for (int i = 0; i < 60; i++)
+                    walk();
+                Assert.True(pathfinder.Position == start, pathfinder.Position.ToString());
+            }
+            finally
+            {
+                Options.DisableBotSpawn = false;
+            }
+        }
     }
 }

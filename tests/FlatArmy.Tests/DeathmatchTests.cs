@@ -51,6 +51,11 @@ namespace FlatArmy.Tests
             var room = StartRound();
             Assert.True(room.ElapsedTime <= Options.LevelDuration && Options.LevelDuration == 60);
             Assert.Equal(4, room.Players.Count);
+            // The player's ragdoll wears his legs armor's cut meat pieces, as his skin wears the armor.
+            const string meat = "zero/bedro/R_foot_1/r_foot_break/r_cut_meat_d";
+            var legs = CharacterData.Instance.ArmoryInfo.GetEquippedArmor(ArmorSlotEnum.Legs).Prefab.transform.Find(meat);
+            Assert.Same(legs.GetComponent<MeshFilter>().sharedMesh,
+                room.GameLocalPlayer.AttachedAvatar.transform.Find("ragdoll_local_prefab/radical_model/" + meat).GetComponent<MeshFilter>().sharedMesh);
             // The death screen's weapon list: a typed click on another owned gun, then the respawn carries it.
             var armory = CharacterData.Instance.ArmoryInfo;
             var gun = armory.Weapons.First(w => w.StuffWeapon.Slot == WeaponSlotEnum.Primary && w != armory.GetEquippedWeapon(WeaponSlotEnum.Primary));

@@ -1,4 +1,4 @@
-// Online play against the Photon cloud and chat stand-in: matchmaking, joining a room by name, a squad of friends
+// Online play against the Photon cloud and chat stand-in: matchmaking, joining a room by name, a squad of friends, a fall out of the level
 // (the test plays the other players with plain clients, and is the invited friend's chat listener).
 using System;
 using System.Collections.Generic;
@@ -73,6 +73,22 @@ namespace FlatArmy.Tests
             Assert.True(Pump(() => Main.Instance.Data.GetString("current_messagebox_id") == "fatal" && client.State == ClientState.Disconnected));
             Game.Click("messagebox_button_press");
             Assert.True(Game.WaitState("HangarState"));
+        }
+
+        [Fact]
+        public void AFallBelowTheLevelIsOneDeathWhileTheRoomAnswers()
+        {
+            using var game = Online("Faller1");
+            Game.Click("play");
+            Assert.True(Game.WaitState("CombatState"));
+            Assert.True(Pump(() => Main.Instance.Data.GetBool(ButtonControl.GetEnabledKey("respawn_btn"))));
+            Game.Click("respawn_btn");
+            var me = Main.Instance.PhotonClient.LocalPlayer;
+            Assert.True(Pump(() => me.Alive));
+            Soul.Instance.transform.position = new UnityEngine.Vector3(0, -150, 0);
+            Assert.True(Pump(() => me.Deaths > 0));
+            Game.Frames(20);
+            Assert.Equal(1, me.Deaths);
         }
 
         [Fact]

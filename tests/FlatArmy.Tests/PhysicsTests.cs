@@ -1,4 +1,4 @@
-// Physics: a rifle's Bullet flies through the frames, meets the capsule of a bot's avatar and the hit reaches the bot.
+// Physics: a rifle's Bullet flies through the frames, meets the capsule of a bot's avatar and the hit reaches the bot; a wall before it stops the bullet.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -63,6 +63,15 @@ namespace FlatArmy.Tests
                 CombatTests.Tick(0.5f);
 
                 Assert.True(bot.HitPoints < hitPoints);
+
+                // A wall just before the bot's body: the bullet stops at the wall and the bot takes nothing.
+                hitPoints = bot.HitPoints;
+                var wall = new GameObject("wall") { layer = (int)LayerEnum.Level };
+                wall.AddComponent<BoxCollider>().size = new Vector3(0.1f, 2, 2);
+                wall.transform.position = (Vector3)(bot.Position + new Vector2(-0.7f * side, 0.5f));
+                rifle.Shoot(bot.Position + new Vector2(-4 * side, 0.5f), Vector2.right * side, client.LocalPlayer, weapon, 1f);
+                CombatTests.Tick(0.5f);
+                Assert.Equal(hitPoints, bot.HitPoints);
             }
             finally
             {
