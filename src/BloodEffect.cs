@@ -55,11 +55,10 @@ namespace DalriVex.FlatArmy
 			{
 				image.sprite = Sprites[UnityEngine.Random.Range(0, Sprites.Count)];
 
-				var rot = image.transform.rotation;
-				// Writes a raw value into the quaternion's z component rather than setting an
-				// angle in degrees.
+				var rot = image.transform.eulerAngles;
+				// A random z rotation in degrees.
 				rot.z = UnityEngine.Random.Range(0, 360);
-				image.transform.rotation = rot;
+				image.transform.eulerAngles = rot;
 			}
 		}
 

@@ -70,11 +70,8 @@ namespace DalriVex.FlatArmy {
             PlaySoundClip(obj, Loader.GetSound(clipName), true, volume);
         }
 
-        /// <summary>
-        /// randomPitch is not passed on, so this always plays at pitch 1.
-        /// </summary>
         public static void PlayWorldSoundClip(GameObject obj, AudioClip clip, float volume = 1, bool randomPitch = false) {
-            PlaySoundClip(obj, clip, true, volume);
+            PlaySoundClip(obj, clip, true, volume, randomPitch);
         }
 
         public static void PlaySoundClip(GameObject obj, AudioClip clip, bool is3D, float volume = 1, bool randomPitch = false) {

@@ -74,12 +74,12 @@ namespace DalriVex.FlatArmy {
             // Any inactive copy counts as free; a new one is created only if all copies are busy.
             var freeInstance = this.effectInstancesList[id].FirstOrDefault(o => !o.instance.activeSelf);
             if (freeInstance == null) {
-                // time is set only on creation, so a reused copy keeps its first spawn time for
-                // the spam check.
                 freeInstance = new EffectInstance(UnityEngine.Object.Instantiate(prefab), Time.time);
                 freeInstance.instance.transform.SetParentClear(transform);
                 this.effectInstancesList[id].Add(freeInstance);
             }
+            // The spawn time for the spam check and for AutoDisable, renewed on each reuse.
+            freeInstance.time = Time.time;
             freeInstance.instance.SetActive(true);
             // Lifetime is the longest ProjectorBehaviour lifetime, or 3 s; the object is switched
             // off 2 s after that.
@@ -88,15 +88,18 @@ namespace DalriVex.FlatArmy {
             if (projectors.Count() > 0) {
                 length = projectors.Max(o => o.lifetime);
             }
-            // Each call starts its own coroutine, so an early coroutine from a previous use can
-            // switch off a reused copy too soon.
-            StartCoroutine(AutoDisable(freeInstance.instance, length));
+            // Each call starts its own coroutine; one left from a previous use of the copy finds
+            // a newer spawn time and leaves it on.
+            StartCoroutine(AutoDisable(freeInstance, length));
             return freeInstance.instance;
         }
 
-        private IEnumerator AutoDisable(GameObject obj, float duration) {
+        private IEnumerator AutoDisable(EffectInstance inst, float duration) {
+            float spawnTime = inst.time;
             yield return new WaitForSeconds(duration + 2);
-            obj.SetActive(false);
+            if (inst.time == spawnTime) {
+                inst.instance.SetActive(false);
+            }
         }
 
         public GameObject LoadPrefab(string prefabName) {

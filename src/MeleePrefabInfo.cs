@@ -101,9 +101,8 @@ namespace DalriVex.FlatArmy
 					hitInfo.Velocity = direction;
 					hitInfo.PlayerEffectPrefab = PlayerEffectPrefab;
 					
-					// Damage comes from the item's base value; damageMod is not applied to melee
-					// hits.
-					damage.Player.TakeDamage(shooter, transform.position, instance.Item.Damage, instance.Item.StuffWeapon.DamageType, instance.Item.StuffId, hitInfo);
+					// The item's base damage scaled by the shooter's damage modifier.
+					damage.Player.TakeDamage(shooter, transform.position, instance.Item.Damage * damageMod, instance.Item.StuffWeapon.DamageType, instance.Item.StuffId, hitInfo);
 				}
 				else if (Helper.IsOnLayer(col.transform.gameObject, LayerEnum.Trash))
 				{

@@ -354,7 +354,7 @@ namespace DalriVex.FlatArmy
 			// Replaces the grenade chapter's path, so its remaining steps never run.
 			this.path = new ContinuesPath();
 			this.PLogEvent("grenade_throw_done");
-			this.PInputControl(StickerType.Grenade, true);
+			this.PInputControl(StickerType.Grenade, false);
 			this.PWaitForSeconds(1);
 			this.PSetMessage(120, GirlPos.Right);
 			this.PWaitForSeconds(3);
