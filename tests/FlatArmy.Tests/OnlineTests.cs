@@ -1,4 +1,4 @@
-// Online play against the Photon cloud and chat stand-in: matchmaking, joining a room by name, a squad of friends, a fall out of the level
+// Online play against the Photon cloud and chat stand-in: matchmaking, joining a room by name, a squad of friends, a stranger in a squad's team room, a fall out of the level
 // (the test plays the other players with plain clients, and is the invited friend's chat listener).
 using System;
 using System.Collections.Generic;
@@ -89,6 +89,29 @@ namespace FlatArmy.Tests
             Assert.True(Pump(() => me.Deaths > 0));
             Game.Frames(20);
             Assert.Equal(1, me.Deaths);
+        }
+
+        [Fact]
+        public void AStrangerInASquadsTeamRoomCountsEachExpectedSquadPlayerOnce()
+        {
+            using var game = Online("Team1");
+            // A Team Deathmatch room of a squad expecting A and B on team 1 and F and G on team 2; A, B and C (team 2) are in.
+            var players = new[] { Other("A"), Other("B"), Other("C") };
+            var squad = new[] { ("A", 1), ("B", 1), ("F", 2), ("G", 2) }.Select(p => new SquadPlayerInfo { Nickname = p.Item1, Team = p.Item2 }).ToArray();
+            var props = new Hashtable { { "GameType", (int)GameRoom.GameTypeEnum.TeamDeathmatch }, { "MapKey", "acid_cave" }, { "Opened", true },
+                { "EndTime", DateTime.UtcNow.AddSeconds(Options.LevelDuration).Ticks }, { "Level", CharacterData.Instance.Level }, { "Elo", (float)CharacterData.Instance.Rating.Elo }, { "EF", squad } };
+            players[0].OpCreateRoom("squad", new RoomOptions { MaxPlayers = 8, CustomRoomProperties = props, CustomRoomPropertiesForLobby = new[] { "GameType", "MapKey", "EndTime", "Opened", "Level", "Elo" } }, TypedLobby.Default);
+            Assert.True(Pump(() => players[0].CurrentRoom != null));
+            players[1].OpJoinRoom("squad");
+            players[2].OpJoinRoom("squad");
+            Assert.True(Pump(() => players.All(p => p.CurrentRoom != null) && Main.Instance.PhotonClient.RoomInfoList.ContainsKey("squad")));
+            for (int i = 0; i < 3; i++)
+                players[i].LocalPlayer.SetCustomProperties(new Hashtable { { "T", i < 2 ? 1 : 2 } });
+            // Team 1: A and B; team 2: C and the two friends yet to come. The smaller side takes him.
+            Game.Click("join_custom_room", "squad");
+            var me = Main.Instance.PhotonClient;
+            Assert.True(Pump(() => me.CurrentRoom?.Name == "squad" && me.LocalPlayer != null && me.LocalPlayer.Team != 0));
+            Assert.Equal(1, me.LocalPlayer.Team);
         }
 
         [Fact]
