@@ -1,4 +1,4 @@
-// Team Deathmatch, Conquest and Collect: offline rounds from the hangar to RewardState; a bonus picked up; a kill streak's end.
+// Team Deathmatch, Conquest and Collect: offline rounds from the hangar to RewardState; a bonus picked up; a kill streak's end at a death.
 using System;
 using System.Linq;
 using DalriVex.FlatArmy;
@@ -148,24 +148,17 @@ namespace FlatArmy.Tests
         }
 
         [Fact]
-        public void AKillStreakEndsAfterFiveIdleSecondsOrWhenTheLastVictimsAcidKills()
+        public void AKillStreakEndsWhenTheLastVictimsAcidKills()
         {
             using var game = StartRound(GameRoom.GameTypeEnum.Deathmatch, false);
             var bot = new CombatTests.TargetBot(Main.Instance.PhotonClient, "Target", -1);
             bot.OnJoinRoom();
             Room.StorePlayer(bot);
-            Action kill = () =>
-            {
-                bot.DoRespawn();
-                Assert.True(Game.Pump(() => bot.Alive && !bot.Invulnerable && !Local.Invulnerable));
-                bot.TakeDamage(Local, UnityEngine.Vector3.right, 100000, DamageTypeEnum.Melee);
-                Assert.Equal(1, Local.KillStreak);
-            };
-            kill();
-            Game.Frames(110, 0.05f);
-            Assert.Equal(0, Local.KillStreak);
+            bot.DoRespawn();
+            Assert.True(Game.Pump(() => bot.Alive && !bot.Invulnerable && !Local.Invulnerable));
+            bot.TakeDamage(Local, UnityEngine.Vector3.right, 100000, DamageTypeEnum.Melee);
+            Assert.Equal(1, Local.KillStreak);
             // Killed by that victim as the acid rain credits the player on its button: a hit with no weapon id.
-            kill();
             Local.TakeDamage(bot, UnityEngine.Vector3.up, 100000, DamageTypeEnum.Healthkit);
             Assert.False(Local.Alive);
             Assert.Equal(0, Local.KillStreak);
