@@ -41,8 +41,7 @@ namespace DalriVex.FlatArmy
         {
             // Includes private fields, so private fields marked with SaveValue are saved too.
             var flags = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy;
-            var fields = GetType().GetFields(flags).Where(o => o.GetCustomAttributes(typeof(SaveValue), true).Count() > 0).ToList();
-            return fields;
+            return GetType().GetFields(flags).Where(o => o.GetCustomAttributes(typeof(SaveValue), true).Count() > 0).ToList();
         }
 
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)

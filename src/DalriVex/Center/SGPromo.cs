@@ -144,8 +144,7 @@ namespace DalriVex.Center {
                     Debug.LogWarning("Initialization of SGPromo failed due to internet error");
                     return;
                 }
-                var responsedoc = XDocument.Parse(www.text);
-                var response = new StartResponse(responsedoc);
+                var response = new StartResponse(XDocument.Parse(www.text));
 
                 // Only offers whose test flag matches the build type are kept, so debug builds see
                 // test campaigns and release builds see the rest.
@@ -203,8 +202,7 @@ namespace DalriVex.Center {
                 if (!success) {
                     return;
                 }
-                var responsedoc = XDocument.Parse(www.text);
-                var response = new CheckResponse(responsedoc);
+                var response = new CheckResponse(XDocument.Parse(www.text));
                 // Проверяем все кампании заново и выявяем кампании, которые были отменены
                 if (response.Rewards.Count() > 0) {
                     Debug.Log(string.Format("User got {0} rewards", response.Rewards.Count()));
@@ -336,7 +334,7 @@ namespace DalriVex.Center {
             canvas.sortingOrder = 999;
             group = canvasGo.AddComponent<CanvasGroup>();
             scaler = canvasGo.AddComponent<CanvasScaler>();
-            var raycaster = canvasGo.AddComponent<GraphicRaycaster>();
+            canvasGo.AddComponent<GraphicRaycaster>();
             GameObject bgContainer = new GameObject("bg");
             var bgVLG = bgContainer.AddComponent<VerticalLayoutGroup>();
             bgVLG.childForceExpandWidth = true;
@@ -462,10 +460,8 @@ namespace DalriVex.Center {
         /// it gives b + c exactly; midway (t/d = 0.5) with b=0, c=1 it gives about 1.088.
         /// </summary>
         public static double BackEaseOut(double t, double b, double c, double d) {
-            var s = c;
-            var shifted = t / d - 1;
-            t = shifted;
-            return s * (shifted * t * (2.70158 * t + 1.70158) + 1) + b;
+            t = t / d - 1;
+            return c * (t * t * (2.70158 * t + 1.70158) + 1) + b;
         }
 
         ScreenOrientation GetDeviceOrientation() {
