@@ -24,10 +24,10 @@ namespace DalriVex.FlatArmy
             {
                 try
                 {
-                    var obj = info.GetValue(field.Name, field.FieldType);
-                    if (obj != null)
+                    var value = info.GetValue(field.Name, field.FieldType);
+                    if (value != null)
                     {
-                        field.SetValue(this, obj);
+                        field.SetValue(this, value);
                     }
                 }
                 catch (Exception ex)

@@ -55,8 +55,8 @@ namespace DalriVex.FlatArmy
 
         public static string ToRGBHex(Color color)
         {
-            Func<float, int> b = c => Mathf.Clamp(Mathf.RoundToInt(c * 255f), 0, 255);
-            return string.Format("{0:X2}{1:X2}{2:X2}", b(color.r), b(color.g), b(color.b));
+            Func<float, int> toByte = c => Mathf.Clamp(Mathf.RoundToInt(c * 255f), 0, 255);
+            return string.Format("{0:X2}{1:X2}{2:X2}", toByte(color.r), toByte(color.g), toByte(color.b));
         }
 
         public static int GetLayerMask(params LayerEnum[] layers)
