@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace DalriVex.FlatArmy
 {
-    // A new, empty profile at level 1 (the saved one is restored by the serialization constructor in Main.cs.cs).
+    // A new, empty profile at level 1 (the saved one is restored by the serialization constructor in CharacterData.cs).
     public partial class CharacterData
     {
         public CharacterData()
