@@ -27,7 +27,7 @@ namespace DalriVex.FlatArmy
         /// </summary>
         private static XmlNode CachedData(string key, XmlNode node)
         {
-            XmlNode node2 = node;
+            XmlNode result = node;
             try
             {
                 string path = string.Format("{0}/{1}.xml", Application.persistentDataPath, key);
@@ -45,22 +45,22 @@ namespace DalriVex.FlatArmy
                     document.LoadXml(xml);
                     // The cached file holds the node's OuterXml, so the root element is expected
                     // to be named "result".
-                    node2 = document["result"];
+                    result = document["result"];
                 }
             }
             catch (UnauthorizedAccessException exception)
             {
                 Debug.LogWarning(exception.Message);
             }
-            catch (IOException exception2)
+            catch (IOException exception)
             {
-                Debug.LogWarning(exception2.Message);
+                Debug.LogWarning(exception.Message);
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                Debug.LogException(exception3);
+                Debug.LogException(exception);
             }
-            return node2;
+            return result;
         }
 
         /// <summary>
@@ -87,20 +87,20 @@ namespace DalriVex.FlatArmy
             byte[] bytes = Encoding.UTF8.GetBytes(plainText);
             // The 32-byte key is derived anew on each call from the same password and salt, so
             // Encrypt and Decrypt always get the same key.
-            byte[] buffer2 = new Rfc2898DeriveBytes(PasswordHash, Encoding.UTF8.GetBytes(SaltKey)).GetBytes(0x20);
+            byte[] keyBytes = new Rfc2898DeriveBytes(PasswordHash, Encoding.UTF8.GetBytes(SaltKey)).GetBytes(0x20);
             var rijndael = new RijndaelManaged { Mode = CipherMode.CBC, Padding = PaddingMode.Zeros };
             // The IV comes from the UTF-8 bytes of VIKey, so these must be a valid block length
             // for the cipher.
-            ICryptoTransform transform = rijndael.CreateEncryptor(buffer2, Encoding.UTF8.GetBytes(VIKey));
+            ICryptoTransform transform = rijndael.CreateEncryptor(keyBytes, Encoding.UTF8.GetBytes(VIKey));
             using (MemoryStream stream = new MemoryStream())
             {
-                using (CryptoStream stream2 = new CryptoStream(stream, transform, CryptoStreamMode.Write))
+                using (CryptoStream cryptoStream = new CryptoStream(stream, transform, CryptoStreamMode.Write))
                 {
-                    stream2.Write(bytes, 0, bytes.Length);
-                    stream2.FlushFinalBlock();
+                    cryptoStream.Write(bytes, 0, bytes.Length);
+                    cryptoStream.FlushFinalBlock();
                     // Read only after FlushFinalBlock, so the last padded block is included.
                     bytes = stream.ToArray();
-                    stream2.Close();
+                    cryptoStream.Close();
                 }
                 stream.Close();
             }
@@ -109,20 +109,20 @@ namespace DalriVex.FlatArmy
 
         public static string Decrypt(string encryptedText)
         {
-            byte[] buffer = Convert.FromBase64String(encryptedText);
-            byte[] buffer2 = new Rfc2898DeriveBytes(PasswordHash, Encoding.UTF8.GetBytes(SaltKey)).GetBytes(0x20);
+            byte[] encryptedBytes = Convert.FromBase64String(encryptedText);
+            byte[] keyBytes = new Rfc2898DeriveBytes(PasswordHash, Encoding.UTF8.GetBytes(SaltKey)).GetBytes(0x20);
             var rijndael = new RijndaelManaged { Mode = CipherMode.CBC, Padding = PaddingMode.None };
-            ICryptoTransform transform = rijndael.CreateDecryptor(buffer2, Encoding.UTF8.GetBytes(VIKey));
-            MemoryStream stream = new MemoryStream(buffer);
-            CryptoStream stream2 = new CryptoStream(stream, transform, CryptoStreamMode.Read);
+            ICryptoTransform transform = rijndael.CreateDecryptor(keyBytes, Encoding.UTF8.GetBytes(VIKey));
+            MemoryStream stream = new MemoryStream(encryptedBytes);
+            CryptoStream cryptoStream = new CryptoStream(stream, transform, CryptoStreamMode.Read);
             // The plaintext never exceeds the ciphertext length, so a buffer of that size is
             // enough for one Read.
-            byte[] buffer3 = new byte[buffer.Length];
-            int count = stream2.Read(buffer3, 0, buffer3.Length);
+            byte[] plainBytes = new byte[encryptedBytes.Length];
+            int count = cryptoStream.Read(plainBytes, 0, plainBytes.Length);
             stream.Close();
-            stream2.Close();
+            cryptoStream.Close();
             // Zero padding leaves trailing NUL characters, which are stripped here.
-            return Encoding.UTF8.GetString(buffer3, 0, count).TrimEnd("\0".ToCharArray());
+            return Encoding.UTF8.GetString(plainBytes, 0, count).TrimEnd("\0".ToCharArray());
         }
 
         private void OnLoadMainDataError()
@@ -132,21 +132,21 @@ namespace DalriVex.FlatArmy
 
         private void OnLocalesCallback(XmlNode node)
         {
-            XmlNode node2 = CachedData("locales", node);
+            XmlNode loadedNode = CachedData("locales", node);
             // A null node here means both the download and the cached copy failed.
-            if (node2 != null)
+            if (loadedNode != null)
             {
                 try
                 {
-                    L.Load(Options.Language.ToString(), node2);
+                    L.Load(Options.Language.ToString(), loadedNode);
                     this.localeLoaded = true;
                     // Loads scene 1 again so that UI already shown picks up the newly loaded
                     // translations.
                     SceneManager.LoadScene(1);
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    Debug.LogWarning(exception2);
+                    Debug.LogWarning(exception);
                     this.OnLoadMainDataError();
                 }
             }
@@ -162,20 +162,20 @@ namespace DalriVex.FlatArmy
         /// </summary>
         private static void OnServerSettingsLoaded(XmlNode node, Action<bool> callback)
         {
-            XmlNode node2 = CachedData("settings", node);
-            if (node2 != null)
+            XmlNode loadedNode = CachedData("settings", node);
+            if (loadedNode != null)
             {
                 try
                 {
-                    ServerSettings.Load(node2);
+                    ServerSettings.Load(loadedNode);
                     if (callback != null)
                     {
                         callback(true);
                     }
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    Debug.LogWarning(exception2);
+                    Debug.LogWarning(exception);
                     if (callback != null)
                     {
                         callback(false);
@@ -190,18 +190,18 @@ namespace DalriVex.FlatArmy
 
         private void OnStuffCallback(XmlNode node)
         {
-            XmlNode node2 = CachedData("stuff", node);
-            if (node2 != null)
+            XmlNode loadedNode = CachedData("stuff", node);
+            if (loadedNode != null)
             {
                 try
                 {
-                    StuffManager.Init(node2);
+                    StuffManager.Init(loadedNode);
                     this.stuffLoaded = true;
                     return;
                 }
-                catch (Exception exception2)
+                catch (Exception exception)
                 {
-                    Debug.LogWarning(exception2);
+                    Debug.LogWarning(exception);
                     this.OnLoadMainDataError();
                     return;
                 }
