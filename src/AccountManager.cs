@@ -61,8 +61,7 @@ namespace DalriVex.FlatArmy
 				currentData = Prime31.P31Prefs.getString(PrefsKeySavedata , string.Empty);
 				if(!string.IsNullOrEmpty(currentData))
 				{
-					var res = CharacterData.Load(currentData);
-					return res;
+					return CharacterData.Load(currentData);
 				}
 				// Empty storage or a load failure both return null, so callers must handle no
 				// data.

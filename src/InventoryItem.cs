@@ -77,7 +77,7 @@ namespace DalriVex.FlatArmy
 		
 		public static InventoryItem Generate(Rarity rarity, bool isWeapon)
 		{
-			float reqPercent = CharacterData.Instance.Level / (float)6;
+			float reqPercent = CharacterData.Instance.Level / 6f;
 			if (UnityEngine.Random.value > reqPercent)
 				return InventoryItem.GenerateRequired(rarity, isWeapon);
 			else
@@ -117,8 +117,7 @@ namespace DalriVex.FlatArmy
 			{
 				for (var i = 0; i < 3; i++)
 				{
-					InventoryItem itm = new InventoryItem (rarity, InventoryItemTypeEnum.WeaponPart, i) { Amount = 1 };
-					InventoryItem item = itm;
+					InventoryItem item = new InventoryItem (rarity, InventoryItemTypeEnum.WeaponPart, i) { Amount = 1 };
 					int amount = CharacterData.Instance.GetInventoryItemsAmount (item);
 					if (amount == 0)
 						requiredItems.Add (item);
@@ -128,10 +127,9 @@ namespace DalriVex.FlatArmy
 			{
 				for (var i = 0; i < 2; i++)
 				{
-					InventoryItem itm = new InventoryItem(rarity, InventoryItemTypeEnum.ArmorPart, i){
+					InventoryItem item = new InventoryItem(rarity, InventoryItemTypeEnum.ArmorPart, i){
 						Amount = 1
 					};
-					InventoryItem item = itm;
 					int amount = CharacterData.Instance.GetInventoryItemsAmount (item);
 					if (amount == 0)
 						requiredItems.Add (item);
@@ -140,10 +138,9 @@ namespace DalriVex.FlatArmy
 
 			for (var i = 0; i < 1; i++)
 			{
-				InventoryItem itm = new InventoryItem(rarity, InventoryItemTypeEnum.CommonPart, i){
+				InventoryItem item = new InventoryItem(rarity, InventoryItemTypeEnum.CommonPart, i){
 					Amount = 1
 				};
-				InventoryItem item = itm;
 				int amount = CharacterData.Instance.GetInventoryItemsAmount (item);
 				if (amount == 0)
 					requiredItems.Add (item);

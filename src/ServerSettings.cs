@@ -72,7 +72,7 @@ namespace DalriVex.FlatArmy
             GoldForVideo = 1;
 
         public static int RewardExp = 1;
-        public static byte secretKey = (byte)0;
+        public static byte secretKey = 0;
 
         public static float CalcBotDifficulty(float elo, float level)
         {
