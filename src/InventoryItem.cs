@@ -115,7 +115,7 @@ namespace DalriVex.FlatArmy
 			List<InventoryItem> requiredItems = new List<InventoryItem>();
 			if (isWeapon == true)
 			{
-				for (var i = 0; i < 3; i++)
+				for (var i = 0; i < Constants.maxWeaponParts; i++)
 				{
 					InventoryItem item = new InventoryItem (rarity, InventoryItemTypeEnum.WeaponPart, i) { Amount = 1 };
 					int amount = CharacterData.Instance.GetInventoryItemsAmount (item);
@@ -125,7 +125,7 @@ namespace DalriVex.FlatArmy
 			}
 			else
 			{
-				for (var i = 0; i < 2; i++)
+				for (var i = 0; i < Constants.maxArmorParts; i++)
 				{
 					InventoryItem item = new InventoryItem(rarity, InventoryItemTypeEnum.ArmorPart, i){
 						Amount = 1
@@ -136,7 +136,7 @@ namespace DalriVex.FlatArmy
 				}
 			}
 
-			for (var i = 0; i < 1; i++)
+			for (var i = 0; i < Constants.maxCommonParts; i++)
 			{
 				InventoryItem item = new InventoryItem(rarity, InventoryItemTypeEnum.CommonPart, i){
 					Amount = 1

@@ -22,7 +22,7 @@ namespace DalriVex.FlatArmy
 		{
 			get
 			{
-				return (League - 1) * 3 + (3 - Division);
+				return (League - 1) * RatingInfo.LADDER_DIVISIONS + (RatingInfo.LADDER_DIVISIONS - Division);
 			}
 		}
 
@@ -49,8 +49,8 @@ namespace DalriVex.FlatArmy
 		{
 			return new LadderScore()
 			{
-				League = index / 3 + 1,
-				Division = 3 - index % 3
+				League = index / RatingInfo.LADDER_DIVISIONS + 1,
+				Division = RatingInfo.LADDER_DIVISIONS - index % RatingInfo.LADDER_DIVISIONS
 			};
 		}
 	}
