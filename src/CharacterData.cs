@@ -62,12 +62,12 @@ namespace DalriVex.FlatArmy
         {
             get
             {
-                var s = Created.ToLocalTime();
-                var d1 = new DateTime(s.Year, s.Month, s.Day);
-                var d2 = DateTime.Now;
-                var d3 = new DateTime(d2.Year, DateTime.Now.Month, DateTime.Now.Day);
+                var created = Created.ToLocalTime();
+                var createdDay = new DateTime(created.Year, created.Month, created.Day);
+                var now = DateTime.Now;
+                var today = new DateTime(now.Year, DateTime.Now.Month, DateTime.Now.Day);
 
-                return (int)(d3 - d1).TotalDays;
+                return (int)(today - createdDay).TotalDays;
             }
         }
 
@@ -163,13 +163,13 @@ namespace DalriVex.FlatArmy
                 EloRewardContent rewardContent = new EloRewardContent();
                 rewardContent.DisplayText = Rating.RankName;
                 rewardContent.Icon = Rating.Icon;
-                var sp = StuffManager.Instance.LadderScores.FirstOrDefault(s => s.Index == Rating.Index);
-                if (sp != null)
+                var ladderScore = StuffManager.Instance.LadderScores.FirstOrDefault(s => s.Index == Rating.Index);
+                if (ladderScore != null)
                 {
-                    rewardContent.Tags = sp.SoftReward;
-                    Instance.ChangeCurrency(CurrencyEnum.Tags, sp.SoftReward);
-                    rewardContent.Gold = sp.HardReward;
-                    Instance.ChangeCurrency(CurrencyEnum.Gold, sp.HardReward);
+                    rewardContent.Tags = ladderScore.SoftReward;
+                    Instance.ChangeCurrency(CurrencyEnum.Tags, ladderScore.SoftReward);
+                    rewardContent.Gold = ladderScore.HardReward;
+                    Instance.ChangeCurrency(CurrencyEnum.Gold, ladderScore.HardReward);
                 }
 
                 Main.Instance.Data.Set("elo_reward_window_data", rewardContent);
@@ -273,14 +273,14 @@ namespace DalriVex.FlatArmy
                 AddExp(stat.expChange);
             }
 
-            int gameModeIndex = Profile.games;
+            int gamesPlayed = Profile.games;
             int EloCoeff = 10; //rebalance
 
-            if (gameModeIndex < 10)
+            if (gamesPlayed < 10)
                 EloCoeff = 140;
-            else if (gameModeIndex < 25)
+            else if (gamesPlayed < 25)
                 EloCoeff = 60;
-            else if (gameModeIndex < 100)
+            else if (gamesPlayed < 100)
                 EloCoeff = 20;
 
             var mode = Main.Instance.Data.Get<CombatModeEnum>("selected_online_status", CombatModeEnum.Offline);
@@ -410,16 +410,16 @@ namespace DalriVex.FlatArmy
 
         private float CalcElo(float localPlayerElo, float currentPlayerElo, float localPlayerAdvantage)
         {
-            var part00 = Mathf.Pow(10f, (currentPlayerElo - localPlayerElo) / 400f);
-            var mid = 1f / (1f + part00);
+            var powerRatio = Mathf.Pow(10f, (currentPlayerElo - localPlayerElo) / 400f);
+            var expectedScore = 1f / (1f + powerRatio);
 
             if (localPlayerAdvantage < 0)
             {
-                return 0 - mid;
+                return 0 - expectedScore;
             }
             else if (localPlayerAdvantage > 0)
             {
-                return 1 - mid;
+                return 1 - expectedScore;
             }
             else
             {
@@ -510,14 +510,14 @@ namespace DalriVex.FlatArmy
         public int[] GetRewardMap(int seed, int count)
         {
             var rand = new System.Random(seed + Id);
-            var temps = new List<int>();
+            var marks = new List<int>();
             var maxExp = CurExpCap;
             for (var i = 0; i < count; i++)
             {
-                temps.Add(rand.Next(1, maxExp - 1));
+                marks.Add(rand.Next(1, maxExp - 1));
             }
 
-            return temps.OrderBy(i => i).ToArray();
+            return marks.OrderBy(i => i).ToArray();
         }
 
         public int GetRewardMapValue(int[] map)
@@ -600,9 +600,9 @@ namespace DalriVex.FlatArmy
             DeviceId = node.GetChildStr("device_id");
             DeviceName = node.GetChildStr("device_name");
 
-            var nname = node.TryGetChildStr("nickname", string.Empty);
-            if(!string.IsNullOrEmpty(nname))
-                Nickname = nname;
+            var nickname = node.TryGetChildStr("nickname", string.Empty);
+            if(!string.IsNullOrEmpty(nickname))
+                Nickname = nickname;
 
             LinkedCredentials = new CredentialsInfo(node.GetChildStr("uid"), node.GetChildStr("pwd"));
         }
