@@ -34,9 +34,9 @@ namespace DalriVex.FlatArmy {
                 // Copied into a local so each lambda captures this iteration's value rather than
                 // the shared loop variable.
                 DamageTypeEnum damType1 = damType;
-                var t = guns.Where(g => g.StuffWeapon.DamageType == damType1).OrderByDescending(g => g.DPS).FirstOrDefault();
-                if (t != null)
-                    res.Add(t);
+                var best = guns.Where(g => g.StuffWeapon.DamageType == damType1).OrderByDescending(g => g.DPS).FirstOrDefault();
+                if (best != null)
+                    res.Add(best);
             }
             return res;
         }
@@ -89,9 +89,9 @@ namespace DalriVex.FlatArmy {
         /// Replaces the owned lists without touching equipped entries, which may then point at
         /// items no longer owned.
         /// </summary>
-        public void SetItems(List<WeaponItem> g, List<ArmorItem> a) {
-            guns = g;
-            armors = a;
+        public void SetItems(List<WeaponItem> weapons, List<ArmorItem> armors) {
+            guns = weapons;
+            this.armors = armors;
         }
         /// <summary>
         /// Every slot gets an entry, null when nothing owned fits, so later lookups by slot do not
@@ -113,12 +113,12 @@ namespace DalriVex.FlatArmy {
         /// Best items are equipped first so slots missing from the saved indexes still get a value.
         /// Indexes out of range are dropped by ElementAtOrDefault.
         /// </summary>
-        public void RestoreEquippedItems(int[] equippedWeapons, int[] equippedArmors) {
+        public void RestoreEquippedItems(int[] weaponIndexes, int[] armorIndexes) {
             EquipBestItems();
             // Lazy queries: they are evaluated again inside each Restore call, against the lists
             // as they are then.
-            var weapons = equippedWeapons.Select(o => guns.ElementAtOrDefault(o)).Where(o => o != null);
-            var armors = equippedArmors.Select(o => this.armors.ElementAtOrDefault(o)).Where(o => o != null);
+            var weapons = weaponIndexes.Select(o => guns.ElementAtOrDefault(o)).Where(o => o != null);
+            var armors = armorIndexes.Select(o => this.armors.ElementAtOrDefault(o)).Where(o => o != null);
             foreach (var eSlotEnum in Helper.GetEnumValues<ArmorSlotEnum>()) {
                 this.RestoreArmor(eSlotEnum, armors);
             }
