@@ -98,10 +98,10 @@ namespace DalriVex.FlatArmy
             var allItemsDict = new Dictionary<Rarity, List<InventoryItem>>();
             foreach (Rarity rarity in Helper.GetEnumValues<Rarity>())
             {
-                var e = new List<InventoryItem>();
-                e.Add(InventoryItem.GenerateRequired(rarity, true));
-                e.Add(InventoryItem.GenerateRequired(rarity, false));
-                allItemsDict.Add(rarity, e);
+                var candidates = new List<InventoryItem>();
+                candidates.Add(InventoryItem.GenerateRequired(rarity, true));
+                candidates.Add(InventoryItem.GenerateRequired(rarity, false));
+                allItemsDict.Add(rarity, candidates);
             }
             var result = new List<InventoryItem>();
             result.Add(allItemsDict[Rarity.Uncommon].OrderBy(o => UnityEngine.Random.value).FirstOrDefault());

@@ -59,8 +59,8 @@ namespace DalriVex.FlatArmy
 		public static string SerializePerksPhoton(List<PerkInfo> infos)
 		{
 			// Wire format is "id:level" pairs joined by ";", for example "3:50;7:10".
-			var builder = infos.Select(o => string.Format("{0}:{1}", o.Perk.Id, o.level)).ToArray();
-			return string.Join(";", builder);
+			var pairs = infos.Select(o => string.Format("{0}:{1}", o.Perk.Id, o.level)).ToArray();
+			return string.Join(";", pairs);
 		}
 		
 		public static Dictionary<PerkTypeEnum, PerkInfo> DeSerializePerksPhoton(string data)

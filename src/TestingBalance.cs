@@ -134,19 +134,19 @@ namespace DalriVex.FlatArmy
         /// </summary>
         void ManageItems()
         {
-            var isSalvageEnough = true;
+            var hasEnoughTags = true;
             foreach (Rarity r in Helper.GetEnumValues<Rarity>().Reverse())
             {
-                isSalvageEnough &= CraftOne(r, true);
-                isSalvageEnough &= CraftOne(r, false);
+                hasEnoughTags &= CraftOne(r, true);
+                hasEnoughTags &= CraftOne(r, false);
             }
 
             if(doSalvage)
                 SalvageItems();
 
-            // isSalvageEnough drops to false when any craft lacked Tags; this early return is the
+            // hasEnoughTags drops to false when any craft lacked Tags; this early return is the
             // last step, so nothing follows it.
-            if (!isSalvageEnough)
+            if (!hasEnoughTags)
                 return;
         }
 
