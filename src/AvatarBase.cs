@@ -88,7 +88,7 @@ namespace DalriVex.FlatArmy
 
         public float JetpackForce { get; set; }
 
-        public bool IsGrenageInHand { get; set; }
+        public bool IsGrenadeInHand { get; set; }
 
         public Vector2 ShootingVector
         {
@@ -384,13 +384,13 @@ namespace DalriVex.FlatArmy
                 }
                 // The pin sound plays once each time the grenade is taken, because of the latch.
                 // The held gun is shown again.
-                if (this.IsGrenageInHand && !this.alreadyPulledRing)
+                if (this.IsGrenadeInHand && !this.alreadyPulledRing)
                 {
                     this.alreadyPulledRing = true;
                     EffectManager.PlayWorldSoundByName(this.customizator.RagdollHead.gameObject, "pin_pull", 1f);
                     this.SwapGun(WeaponSlotEnum.Primary);
                 }
-                if (!this.IsGrenageInHand)
+                if (!this.IsGrenadeInHand)
                 {
                     this.alreadyPulledRing = false;
                 }

@@ -8,7 +8,7 @@ namespace DalriVex.FlatArmy
 {
     public class GamePlayer : BasePlayer
     {
-        private AvatarBase attavatar;
+        private AvatarBase attachedAvatar;
 
         public virtual int Level
         {
@@ -30,7 +30,7 @@ namespace DalriVex.FlatArmy
         /// Starts at -1 so the first read of Score always records a change time, even when the
         /// score is 0.
         /// </summary>
-        protected int prewScore = -1;
+        protected int prevScore = -1;
 
         /// <summary>
         /// Reading Score has a side effect: it stamps LastChangeScoreTime when the synced value
@@ -43,9 +43,9 @@ namespace DalriVex.FlatArmy
             {
                 int newScore = GetCustomProperty<int>(PropertyEnum.S.ToString());
 
-                if (prewScore != newScore)
+                if (prevScore != newScore)
                 {
-                    prewScore = newScore;
+                    prevScore = newScore;
                     LastChangeScoreTime = Time.time;
                 }
                 return newScore;
@@ -68,11 +68,11 @@ namespace DalriVex.FlatArmy
         {
             get
             {
-                return attavatar;
+                return attachedAvatar;
             }
             protected set
             {
-                attavatar = value;
+                attachedAvatar = value;
             }
         }
 
@@ -360,9 +360,9 @@ namespace DalriVex.FlatArmy
             }
         }
 
-        public override void TakeDamage(BasePlayer damager, Vector3 direction, float damage, DamageTypeEnum damageTypet, int StuffWeaponId, DamageHitInfo damageInfo)
+        public override void TakeDamage(BasePlayer damager, Vector3 direction, float damage, DamageTypeEnum damageType, int StuffWeaponId, DamageHitInfo damageInfo)
         {
-            base.TakeDamage(damager, direction, damage, damageTypet, StuffWeaponId, damageInfo);
+            base.TakeDamage(damager, direction, damage, damageType, StuffWeaponId, damageInfo);
 
             Vector2 pos = Position;
             // The effect is placed 0.3 units further along the bullet's path from the hit point.
@@ -419,10 +419,10 @@ namespace DalriVex.FlatArmy
             base.Service(delta);
             if (AttachedAvatar != null)
             {
-                Vector3 localPosBfore = AttachedAvatar.transform.localPosition;
+                Vector3 localPosBefore = AttachedAvatar.transform.localPosition;
                 float x = PositionSmooth.x;
                 float y = PositionSmooth.y;
-                Vector3 dirVec = localPosBfore - new Vector3(x, y, AttachedAvatar.transform.localPosition.z);
+                Vector3 dirVec = localPosBefore - new Vector3(x, y, AttachedAvatar.transform.localPosition.z);
                 float vertMove = dirVec.normalized.y;
                 if (AttachedAvatar.IsGrounded)
                 {
@@ -434,7 +434,7 @@ namespace DalriVex.FlatArmy
             if (AttachedAvatar != null)
             {
                 AttachedAvatar.SetLocalPosition(PositionSmooth, false);
-                AttachedAvatar.IsGrenageInHand = IsGrenadeInHand;
+                AttachedAvatar.IsGrenadeInHand = IsGrenadeInHand;
                 AttachedAvatar.BodyEffects = BodyEffects;
             }
         }

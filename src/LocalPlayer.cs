@@ -20,7 +20,7 @@ namespace DalriVex.FlatArmy
         AudioClip[] currentDeadSounds;
         AudioClip[] painSounds;
 
-        float prewCoolDeathApply = 0;
+        float lastCoolDeathApplyTime = 0;
         bool isBeltExploded;
         GameObject soul;
         #endregion
@@ -272,14 +272,14 @@ namespace DalriVex.FlatArmy
         }
 
 
-        int grnds;
+        int grenades;
         public int Grenades
         {
-            get { return grnds; }
+            get { return grenades; }
             set
             {
-                grnds = value;               
-                Main.Instance.Data.Set("player_grenades", grnds);
+                grenades = value;               
+                Main.Instance.Data.Set("player_grenades", grenades);
             }
         }
 
@@ -529,14 +529,14 @@ namespace DalriVex.FlatArmy
             Alive = true;
             JustRecovered = false;
             isBeltExploded = false;
-            var weaponHashEquppied = new ExitGames.Client.Photon.Hashtable();
-            var weaponHashSeleced = new ExitGames.Client.Photon.Hashtable();
+            var weaponHashEquipped = new ExitGames.Client.Photon.Hashtable();
+            var weaponHashSelected = new ExitGames.Client.Photon.Hashtable();
             foreach (var slot in Helper.GetActualWeaponSlots())
             {
-                weaponHashEquppied.Add(PropertyEnum.Weapon(slot), CharacterData.Instance.ArmoryInfo.GetEquippedWeapon(slot));
-                weaponHashSeleced.Add(PropertyEnum.Weapon(slot), CharacterData.Instance.ArmoryInfo.GetEquippedWeapon(slot));
+                weaponHashEquipped.Add(PropertyEnum.Weapon(slot), CharacterData.Instance.ArmoryInfo.GetEquippedWeapon(slot));
+                weaponHashSelected.Add(PropertyEnum.Weapon(slot), CharacterData.Instance.ArmoryInfo.GetEquippedWeapon(slot));
             }
-            SetCustomProperties(weaponHashEquppied);
+            SetCustomProperties(weaponHashEquipped);
 
             armor.Value = maxArmor.Value;
             health.Value = maxHealth.Value;
@@ -553,8 +553,8 @@ namespace DalriVex.FlatArmy
             var pos = (Vector3)GetRespawnPoint();
             Soul.Instance.transform.position = pos;
 
-            UpdateAvatarWeapons(weaponHashSeleced);
-            Main.Instance.PhotonClient.SendRespawn(pos, weaponHashSeleced);
+            UpdateAvatarWeapons(weaponHashSelected);
+            Main.Instance.PhotonClient.SendRespawn(pos, weaponHashSelected);
         }
 
         BasePlayer lastVictim;
@@ -574,14 +574,14 @@ namespace DalriVex.FlatArmy
                 doSendKill = false;
                 Main.Send("combat_kill_event", this, KillBannerControl.CombatEventEnum.FirstBlood, lastVictim.NickName);
             }
-            var victimCurrectStreak = info.Victim.KillStreak;
+            var victimCurrentStreak = info.Victim.KillStreak;
             // Shutdown or combobreaker depends on the victim's streak value at the moment of
             // death. 2 counts as a shutdown and anything above 2 as a combobreaker.
-            if (victimCurrectStreak == 2)
+            if (victimCurrentStreak == 2)
             {
                 Main.Send("combat_kill_event", this, KillBannerControl.CombatEventEnum.Shutdown, lastVictim.NickName);
             }
-            else if (victimCurrectStreak > 2 )
+            else if (victimCurrentStreak > 2 )
             {
                 Main.Send("combat_kill_event", this, KillBannerControl.CombatEventEnum.Combobreaker, lastVictim.NickName);
             }
@@ -956,7 +956,7 @@ namespace DalriVex.FlatArmy
 
             if (AttachedAvatar != null)
             {
-                AttachedAvatar.IsGrenageInHand = IsGrenadeInHand;
+                AttachedAvatar.IsGrenadeInHand = IsGrenadeInHand;
                 AttachedAvatar.BodyEffects = BodyEffects;
             }
 
@@ -1011,9 +1011,9 @@ namespace DalriVex.FlatArmy
         /// </summary>
         public void ApplyCoolDeath()
         {
-            if (Time.time - prewCoolDeathApply > 1)
+            if (Time.time - lastCoolDeathApplyTime > 1)
             {
-                prewCoolDeathApply = Time.time;
+                lastCoolDeathApplyTime = Time.time;
                 DalriVex.Center.SGStoreGameServices.IncrementAchievementProgress("ACHIEVEMENT_ID_COOL_DEATH", 1, 100);
             }
         }
