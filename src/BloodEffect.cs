@@ -16,7 +16,7 @@ namespace DalriVex.FlatArmy
 		
 		private CanvasGroup group;
 
-		private float lerped;
+		private float smoothedHealth;
 
 		private void Start()
 		{
@@ -31,21 +31,21 @@ namespace DalriVex.FlatArmy
 			{
 				// Moves part of the way toward current health each frame, so the overlay fades in
 				// and out instead of jumping.
-				this.lerped = Mathf.Lerp(this.lerped, Main.Instance.PhotonClient.LocalPlayer.HealthProgress, Time.deltaTime);
+				this.smoothedHealth = Mathf.Lerp(this.smoothedHealth, Main.Instance.PhotonClient.LocalPlayer.HealthProgress, Time.deltaTime);
 				if (Main.Instance.PhotonClient.CurrentRoom == null ||
 					Main.Instance.PhotonClient.CurrentRoom.GameStatus != GameRoom.GameStatusEnum.Started)
 				{
 					// Outside a started match, or while dead, this counts as full health and hides
 					// the overlay.
-					this.lerped = 1f;
+					this.smoothedHealth = 1f;
 				}
 				
 				if (!Main.Instance.PhotonClient.LocalPlayer.Alive)
 				{
-					this.lerped = 1f;
+					this.smoothedHealth = 1f;
 				}
 				
-				SetAlpha(group, 0.25f, 0.75f, this.lerped);
+				SetAlpha(group, 0.25f, 0.75f, this.smoothedHealth);
 			}
 		}
 

@@ -38,18 +38,18 @@ namespace DalriVex.FlatArmy
             transform.rotation = Quaternion.LookRotation(Velocity.normalized, Vector3.up);
             Vector3 newPositionMove = Velocity * Time.deltaTime;
 
-            Vector3 currPos = GetPrewPosition();
+            Vector3 prevPos = GetPreviousPosition();
             Vector3 newPos = transform.position + newPositionMove;
-            Vector3 casterVec = newPos - currPos;
+            Vector3 casterVec = newPos - prevPos;
 
-            Debug.DrawLine(currPos, newPos, Color.red);
+            Debug.DrawLine(prevPos, newPos, Color.red);
 
-            int layer = Helper.GetLayerMask(LayerEnum.Level, LayerEnum.Player, LayerEnum.Ragdoll, LayerEnum.Trash);
+            int layerMask = Helper.GetLayerMask(LayerEnum.Level, LayerEnum.Player, LayerEnum.Ragdoll, LayerEnum.Trash);
             bool end = false;
             Vector3 endPos = Vector3.zero;
             // Hits along the step are taken nearest first (RaycastAll returns them in no set
             // order), and the first wall or player that stops the bullet ends the step.
-            foreach (RaycastHit hit in Physics.RaycastAll(currPos, casterVec.normalized, casterVec.magnitude, layer).OrderBy(h => h.distance))
+            foreach (RaycastHit hit in Physics.RaycastAll(prevPos, casterVec.normalized, casterVec.magnitude, layerMask).OrderBy(h => h.distance))
             {
                 if (end)
                 {
@@ -66,10 +66,9 @@ namespace DalriVex.FlatArmy
                 }
                 else if (hit.transform.gameObject.IsOnLayer(LayerEnum.Player))
                 {
-                    // Despite its name, canHurt is true when the hit is the shooter's own body,
-                    // and those hits are skipped.
-                    bool canHurt = Owner != null && (Owner.GameObject != null) && (Owner.GameObject == hit.transform.gameObject);
-                    if (!canHurt)
+                    // Hits on the shooter's own body are skipped.
+                    bool isOwnBody = Owner != null && (Owner.GameObject != null) && (Owner.GameObject == hit.transform.gameObject);
+                    if (!isOwnBody)
                     {
                         DamageBody hittedPlayer = hit.transform.GetComponent<DamageBody>();
                         if (hittedPlayer != null && !hittedPlayers.Contains(hittedPlayer) && hittedPlayer.Player.CanHitBy(Owner))
@@ -112,7 +111,7 @@ namespace DalriVex.FlatArmy
         /// Falls back to the latest position until three are stored. Set must have run first,
         /// because Last() throws on an empty list.
         /// </summary>
-        private Vector3 GetPrewPosition()
+        private Vector3 GetPreviousPosition()
         {
             if (positions.Count > 2)
             {

@@ -45,9 +45,9 @@ namespace DalriVex.FlatArmy
             {
                 // New charges are not made visible here. Visibility must be set by the caller,
                 // usually through Set, or the same instance is handed out again.
-                GameObject prefab = Instantiate(Resources.Load(string.Format("Bullets/{0}/prefab", bulletId)) as GameObject);
-                prefab.transform.parent = transform;
-                T charge = prefab.AddComponent<T>();
+                GameObject bulletObject = Instantiate(Resources.Load(string.Format("Bullets/{0}/prefab", bulletId)) as GameObject);
+                bulletObject.transform.parent = transform;
+                T charge = bulletObject.AddComponent<T>();
                 bullets.Add(charge);
                 return charge;
             }

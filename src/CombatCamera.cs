@@ -243,8 +243,8 @@ namespace DalriVex.FlatArmy
                     {
                         Rect limit = Level.Instance.CameraLimit;
                         float orthoSize = Camera.main.orthographicSize;
-                        float orthoWith = Camera.main.orthographicSize * Camera.main.aspect;
-                        currentPosition.x = Mathf.Clamp(currentPosition.x, limit.x - limit.width / 2 + orthoWith, limit.x + limit.width / 2 - orthoWith);
+                        float orthoWidth = Camera.main.orthographicSize * Camera.main.aspect;
+                        currentPosition.x = Mathf.Clamp(currentPosition.x, limit.x - limit.width / 2 + orthoWidth, limit.x + limit.width / 2 - orthoWidth);
                         currentPosition.y = Mathf.Clamp(currentPosition.y, limit.y - limit.height / 2 + orthoSize, limit.y + limit.height / 2 - orthoSize);
                     }
                 }

@@ -166,45 +166,45 @@ namespace DalriVex.FlatArmy
 			}
 		}
 
-		public WeaponPrefabInfo EquipGun(WeaponItem g) {
+		public WeaponPrefabInfo EquipGun(WeaponItem weapon) {
 			// Old gun instances are destroyed right away so the slot never holds two guns.
-			if (this.weapons[g.StuffWeapon.Slot] != null) {
-				this.weapons[g.StuffWeapon.Slot].Instances.ForEach(o => {
+			if (this.weapons[weapon.StuffWeapon.Slot] != null) {
+				this.weapons[weapon.StuffWeapon.Slot].Instances.ForEach(o => {
 					DestroyImmediate(o);
 				});
-				this.weapons[g.StuffWeapon.Slot].Instances.Clear();
+				this.weapons[weapon.StuffWeapon.Slot].Instances.Clear();
 			} else {
-				this.weapons[g.StuffWeapon.Slot] = new GunContainer();
+				this.weapons[weapon.StuffWeapon.Slot] = new GunContainer();
 			}
 
 			// The weapon is recorded before the prefab check, so a missing prefab leaves the slot
 			// with no instances.
-			this.weapons[g.StuffWeapon.Slot].Weapon = g;
-			if (g.Prefab == null) {
-				Debug.Log("Can't load prefab for " + g.StuffWeapon.Key);
+			this.weapons[weapon.StuffWeapon.Slot].Weapon = weapon;
+			if (weapon.Prefab == null) {
+				Debug.Log("Can't load prefab for " + weapon.StuffWeapon.Key);
 				return null;
 			}
 			
-			this.FitWeapon(g, this.ragdollPrefab);
+			this.FitWeapon(weapon, this.ragdollPrefab);
 			
 			// One gun is spawned on the ragdoll prefab and one on the skeleton. Only the
 			// skeleton's WeaponPrefabInfo is returned.
-			WeaponPrefabInfo wpi = this.FitWeapon(g, this.skeletInstance);
+			WeaponPrefabInfo wpi = this.FitWeapon(weapon, this.skeletInstance);
 			return wpi;
 		}
 		
-		private WeaponPrefabInfo FitWeapon(WeaponItem g, RagdollPrefabInfo prefabInfo) {
-			GameObject gameObjectGun = (Instantiate(g.Prefab, prefabInfo.GunHolder) as GameObject);
+		private WeaponPrefabInfo FitWeapon(WeaponItem weapon, RagdollPrefabInfo prefabInfo) {
+			GameObject gameObjectGun = (Instantiate(weapon.Prefab, prefabInfo.GunHolder) as GameObject);
 			gameObjectGun.transform.localPosition = Vector3.zero;
 			gameObjectGun.transform.localRotation = Quaternion.identity;
 			// The x scale is set to 1.001 rather than 1.
 			gameObjectGun.transform.localScale = new Vector3(1.001f, 1.0f, 1.0f);
-			gameObjectGun.name = "gun_" + g.StuffWeapon.Slot;
+			gameObjectGun.name = "gun_" + weapon.StuffWeapon.Slot;
 			prefabInfo.UpdateGuns(gameObjectGun.transform);
 
 			var wpi = gameObjectGun.GetComponent<WeaponPrefabInfo>();
 			
-			this.weapons[g.StuffWeapon.Slot].Instances.Add(gameObjectGun);
+			this.weapons[weapon.StuffWeapon.Slot].Instances.Add(gameObjectGun);
 			return wpi;
 		}
 		
@@ -235,13 +235,13 @@ namespace DalriVex.FlatArmy
 			this.ragdollInstance.name = "ragdoll";
 			
 			this.bones = new List<Bone>();
-			var skeletBones = this.ragdollInstance.GetAllBones();
+			var ragdollBones = this.ragdollInstance.GetAllBones();
 			var originBones = this.skeletInstance.GetAllBones();
 			
 			foreach(var item in originBones) {
 				// Bones are matched by name. Skeleton bones with no ragdoll counterpart are
 				// skipped.
-				BoneInfo found = skeletBones.FirstOrDefault(o => o.Name == item.Name);
+				BoneInfo found = ragdollBones.FirstOrDefault(o => o.Name == item.Name);
 				if (found != null) {
 					var newBone = new Bone(item, found);
 					this.bones.Add(newBone);

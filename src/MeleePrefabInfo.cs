@@ -92,9 +92,9 @@ namespace DalriVex.FlatArmy
 					// The swing sphere also catches the shooter, who must not hit themselves.
 					if (shooter.GameObject == col.transform.gameObject) continue;
 					
-					var damage = col.transform.GetComponent<DamageBody>();
-					if (damage == null) continue;
-					if (!damage.Player.CanHitBy(shooter, false)) continue;
+					var damageBody = col.transform.GetComponent<DamageBody>();
+					if (damageBody == null) continue;
+					if (!damageBody.Player.CanHitBy(shooter, false)) continue;
 					
 					var hitInfo = new DamageHitInfo();
 					hitInfo.LocalPoint = Vector3.up;
@@ -102,7 +102,7 @@ namespace DalriVex.FlatArmy
 					hitInfo.PlayerEffectPrefab = PlayerEffectPrefab;
 					
 					// The item's base damage scaled by the shooter's damage modifier.
-					damage.Player.TakeDamage(shooter, transform.position, instance.Item.Damage * damageMod, instance.Item.StuffWeapon.DamageType, instance.Item.StuffId, hitInfo);
+					damageBody.Player.TakeDamage(shooter, transform.position, instance.Item.Damage * damageMod, instance.Item.StuffWeapon.DamageType, instance.Item.StuffId, hitInfo);
 				}
 				else if (Helper.IsOnLayer(col.transform.gameObject, LayerEnum.Trash))
 				{

@@ -62,7 +62,7 @@ namespace DalriVex.FlatArmy
             var delta = Velocity * Time.deltaTime;
             // The ray starts from a position two frames back, so hits that a single frame's step
             // would miss are caught.
-            Vector3 prevPos = GetPrewPosition();
+            Vector3 prevPos = GetPreviousPosition();
             var nextPos = transform.position + delta;
             var deltaPos = nextPos - prevPos;
 
@@ -97,7 +97,7 @@ namespace DalriVex.FlatArmy
                 positions.RemoveAt(0);
         }
 
-        private Vector3 GetPrewPosition()
+        private Vector3 GetPreviousPosition()
         {
             // With three or fewer stored positions, the newest one is used.
             if (positions.Count > 2)

@@ -26,7 +26,7 @@ namespace DalriVex.FlatArmy
 			float spreadAngle = accuracy * Mathf.Deg2Rad * 40;
 			
 			var normalizedDir = direction.normalized;
-			var list = new System.Collections.Generic.List<Vector3>();
+			var pelletVelocities = new System.Collections.Generic.List<Vector3>();
 			
 			// The seed comes from direction and position, so the same shot from the same spot
 			// yields the same spread on every client.
@@ -35,19 +35,19 @@ namespace DalriVex.FlatArmy
 			var random = new System.Random(seed);
 			for (int i = 0; i < bulletCount; ++i)
 			{
-				var val1 = random.Next(-1000, 1000) / 1000f;
-				var val2 = random.Next(-1000, 1000) / 1000f;
+				var angleRoll = random.Next(-1000, 1000) / 1000f;
+				var speedRoll = random.Next(-1000, 1000) / 1000f;
 				var cone = Vector3.RotateTowards(normalizedDir,
 					normal,
-					spreadAngle * val1, 1f)
+					spreadAngle * angleRoll, 1f)
 					.normalized;
 				// Pellet speed varies by up to 20% of the spread factor, so tighter weapons also
 				// have more even pellet speeds.
-				var v3 = cone * (1f - val2 * 0.2f * accuracy);
-				list.Add(v3);
+				var pelletVelocity = cone * (1f - speedRoll * 0.2f * accuracy);
+				pelletVelocities.Add(pelletVelocity);
 			}
 			
-			foreach (var vel in list)
+			foreach (var vel in pelletVelocities)
 			{
 				var bullet = BulletPool.Instance.GetFreeBullet<Bullet>(BulletId);
 				bullet.Set(position, vel, shooter, instance, damageMod);

@@ -252,8 +252,8 @@ namespace DalriVex.FlatArmy
 				// How much each rifle shot adds to recoilProgress. Example: accuracy 0.5 gives
 				// 0.06; with a cooldown of 0.1 that is 0.06 per shot, so about 17 shots reach the
 				// cap of 1.
-				float progressVector = Mathf.Lerp(0.1f, 0.02f, accuracy) * weapon.Item.Cooldown * 10f;
-				this.recoilProgress = Mathf.Clamp(this.recoilProgress + progressVector, 0f, 1f);
+				float progressStep = Mathf.Lerp(0.1f, 0.02f, accuracy) * weapon.Item.Cooldown * 10f;
+				this.recoilProgress = Mathf.Clamp(this.recoilProgress + progressStep, 0f, 1f);
 				this.recoilVector = Quaternion.Euler(0f, 0f, randomRecoil) * shootVector;
 
 				CombatCamera.Instance.Shake(-this.recoilVector.normalized, weapon.Item.Cooldown * 0.2f);
@@ -281,7 +281,7 @@ namespace DalriVex.FlatArmy
 				Direction = this.recoilVector.normalized,
 				WeaponSlot = WeaponSlotEnum.Primary,
 				DamageType = weapon.Item.StuffWeapon.DamageType,
-				DamageMod = this.GetPrimaryDamageMode(weapon.Item.StuffWeapon.DamageType),
+				DamageMod = this.GetPrimaryDamageMod(weapon.Item.StuffWeapon.DamageType),
 			};
 			// Rifle shots are not sent right away. The shot rides along with the next SendMove,
 			// which runs every 0.05 s and then clears shootToSend. If two rifle shots happen
@@ -295,7 +295,7 @@ namespace DalriVex.FlatArmy
 			Main.Instance.PhotonClient.SendShoot(newShoot);
 		}
 
-		private float GetPrimaryDamageMode(DamageTypeEnum weaponDamageType)
+		private float GetPrimaryDamageMod(DamageTypeEnum weaponDamageType)
 		{
 			float mod = this.Player.GlobalDamageMod;
 			if (this.Player.ActivePerks.HasFlag(PerkTypeEnum.SpecOps) && weaponDamageType == DamageTypeEnum.Rifle)
@@ -326,7 +326,7 @@ namespace DalriVex.FlatArmy
 			return mod;
 		}
 
-		private float GetMeleeDamageMode()
+		private float GetMeleeDamageMod()
 		{
 			float mod = this.Player.GlobalDamageMod;
 			if (this.Player.ActivePerks.HasFlag(PerkTypeEnum.Butcher))
@@ -363,7 +363,7 @@ namespace DalriVex.FlatArmy
 				Direction = this.ShootingVector,
 				DamageType = weapon.Item.StuffWeapon.DamageType,
 				WeaponSlot = WeaponSlotEnum.Melee,
-				DamageMod = this.GetMeleeDamageMode(),
+				DamageMod = this.GetMeleeDamageMod(),
 			};
 			Main.Instance.PhotonClient.SendShoot(newShoot);
 		}
