@@ -81,9 +81,9 @@ namespace DalriVex.FlatArmy
 
         protected bool IsRicochet(RaycastHit hitInfo, Vector3 delta)
         {
-            // Only grazing hits on layer 9 ricochet: the dot product of direction and normal below
+            // Only grazing hits on the Level layer ricochet: the dot product of direction and normal below
             // 0.2 means the path is within about 11.5 degrees of the surface.
-            if (hitInfo.transform.gameObject.layer == 9 && Mathf.Abs(Vector3.Dot(delta.normalized, hitInfo.normal)) < 0.2f)
+            if (hitInfo.transform.gameObject.layer == (int)LayerEnum.Level && Mathf.Abs(Vector3.Dot(delta.normalized, hitInfo.normal)) < 0.2f)
             {
                 EffectManager.SpawnRicochet(hitInfo.point, (instance.Info as GunPrefabInfo).RicochetEffectPrefab);
                 Velocity = Vector3.Reflect(Velocity, hitInfo.normal);
@@ -135,7 +135,7 @@ namespace DalriVex.FlatArmy
             // The modifier applies after the shotgun split, so it scales each pellet.
             Damage *= damageMod;
 
-            var speed = (float)instance.Item.StuffWeapon.BulletSpeed;
+            var speed = instance.Item.StuffWeapon.BulletSpeed;
 
             if (owner is GamePlayer)
             {

@@ -189,12 +189,11 @@ namespace DalriVex.FlatArmy
 			
 			// One gun is spawned on the ragdoll prefab and one on the skeleton. Only the
 			// skeleton's WeaponPrefabInfo is returned.
-			WeaponPrefabInfo wpi = this.FitWeapon(weapon, this.skeletInstance);
-			return wpi;
+			return this.FitWeapon(weapon, this.skeletInstance);
 		}
 		
 		private WeaponPrefabInfo FitWeapon(WeaponItem weapon, RagdollPrefabInfo prefabInfo) {
-			GameObject gameObjectGun = (Instantiate(weapon.Prefab, prefabInfo.GunHolder) as GameObject);
+			GameObject gameObjectGun = Instantiate(weapon.Prefab, prefabInfo.GunHolder);
 			gameObjectGun.transform.localPosition = Vector3.zero;
 			gameObjectGun.transform.localRotation = Quaternion.identity;
 			// The x scale is set to 1.001 rather than 1.

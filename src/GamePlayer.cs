@@ -14,7 +14,7 @@ namespace DalriVex.FlatArmy
         {
             get
             {
-                return GetCustomProperty<int>(PropertyEnum.LVL.ToString());
+                return GetCustomProperty<int>(PropertyEnum.LVL);
             }
         }
 
@@ -22,7 +22,7 @@ namespace DalriVex.FlatArmy
         {
             get
             {
-                return GetCustomProperty<int>(PropertyEnum.MKS.ToString());
+                return GetCustomProperty<int>(PropertyEnum.MKS);
             }
         }
 
@@ -41,7 +41,7 @@ namespace DalriVex.FlatArmy
         {
             get
             {
-                int newScore = GetCustomProperty<int>(PropertyEnum.S.ToString());
+                int newScore = GetCustomProperty<int>(PropertyEnum.S);
 
                 if (prevScore != newScore)
                 {
@@ -192,7 +192,7 @@ namespace DalriVex.FlatArmy
             GameObject.name = "Player_" + ID;
             AttachedAvatar.gameObject.AddComponent<DamageBody>().Player = this;
 
-            Perks = PerkInfo.DeSerializePerksPhoton(GetCustomProperty<string>(PropertyEnum.PS.ToString()));
+            Perks = PerkInfo.DeSerializePerksPhoton(GetCustomProperty<string>(PropertyEnum.PS));
             UpdateActivePerks();
 
             CacheProperties();
@@ -340,7 +340,7 @@ namespace DalriVex.FlatArmy
             base.CacheProperties();
 
             // Avatar effects are only refreshed when the team actually changes.
-            int newTeam = GetCustomProperty<int>(PropertyEnum.T.ToString());
+            int newTeam = GetCustomProperty<int>(PropertyEnum.T);
             if (newTeam != Team)
             {
                 Team = newTeam;
@@ -364,9 +364,8 @@ namespace DalriVex.FlatArmy
         {
             base.TakeDamage(damager, direction, damage, damageType, StuffWeaponId, damageInfo);
 
-            Vector2 pos = Position;
             // The effect is placed 0.3 units further along the bullet's path from the hit point.
-            EffectManager.SpawnFleshHit(new Vector3(pos.x, Position.y) + damageInfo.LocalPoint + damageInfo.Velocity.normalized * .3f, damageInfo.Velocity.normalized, damageInfo.PlayerEffectPrefab);
+            EffectManager.SpawnFleshHit(new Vector3(Position.x, Position.y) + damageInfo.LocalPoint + damageInfo.Velocity.normalized * .3f, damageInfo.Velocity.normalized, damageInfo.PlayerEffectPrefab);
         }
 
         public override void OnRespawn(Vector2 pos, Hashtable weapons)

@@ -26,7 +26,7 @@ namespace DalriVex.FlatArmy
             rigidBody.useGravity = true;
             timeElapsed = 3;
 
-            var speed = (float) instance.Item.StuffWeapon.BulletSpeed;
+            var speed = instance.Item.StuffWeapon.BulletSpeed;
             if (shooter is GamePlayer)
             {
                 var player = shooter as GamePlayer;

@@ -760,7 +760,7 @@ namespace DalriVex.FlatArmy
 
             // Self-damage, such as the explosive belt calling TakeDamage with this, is kept out of
             // the assist list. AddNewOnly keeps each damager listed once.
-            if (damager != (BasePlayer)this)
+            if (damager != this)
             {
                 Helper.AddNewOnly(damagersList, damager);
             }
@@ -977,7 +977,7 @@ namespace DalriVex.FlatArmy
             // Unlocks when the killer is the player last killed by us and the weapon is a hand
             // grenade. An unknown StuffWeaponId (a belt or an accident) is no grenade.
             if (info != null && info.Killer != null && lastVictim != null 
-                && info.Killer == (BasePlayer)lastVictim 
+                && info.Killer == lastVictim 
                 && StuffManager.Instance.Weapons.Find(w => w.StuffId == info.StuffWeaponId)?.DamageType == DamageTypeEnum.HandGrenade)
             {
                 DalriVex.Center.SGStoreGameServices.UnlockAchievement("ACHIEVEMENT_ID_FIRE", true);

@@ -45,7 +45,7 @@ namespace DalriVex.FlatArmy
             }
 
             //Удар 
-            InGameInputControl.Instance.SetStick(StickerType.Melee, shotDirection, (Input.GetKey(KeyCode.C) ? true : false));
+            InGameInputControl.Instance.SetStick(StickerType.Melee, shotDirection, Input.GetKey(KeyCode.C));
 
             //Стрельба 
             if (!Input.GetMouseButton(0))
