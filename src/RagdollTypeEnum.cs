@@ -1,9 +1,5 @@
 namespace DalriVex.FlatArmy
 {
-    #region using
-
-    #endregion
-
     /// <summary>
     /// How a body behaves when it turns into a ragdoll.
     /// </summary>
