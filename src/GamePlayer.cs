@@ -121,11 +121,11 @@ namespace DalriVex.FlatArmy
                 int takeCount = Mathf.Min(2, ordered.Count() / 2);
                 IEnumerable<Vector2> side1 = ordered.Take(takeCount);
                 IEnumerable<Vector2> side2 = ordered.Reverse().Take(takeCount);
-                if (Team == 1)
+                if (Team == (int)TeamEnum.Team1)
                 {
                     result = side1.OrderBy(o => UnityEngine.Random.value).First();
                 }
-                else if (Team == 2)
+                else if (Team == (int)TeamEnum.Team2)
                 {
                     result = side2.OrderBy(o => UnityEngine.Random.value).First();
                 }

@@ -652,8 +652,8 @@ namespace DalriVex.FlatArmy
             }
             if (info.DamageType == DamageTypeEnum.Shot)
             {
-                // Assumes the victim has a weapon in slot 0.
-                if (info.Victim.Weapons[0].Item.StuffWeapon.DamageType == DamageTypeEnum.Sniper)
+                // Assumes the victim has a weapon in the primary slot.
+                if (info.Victim.Weapons[WeaponSlotEnum.Primary].Item.StuffWeapon.DamageType == DamageTypeEnum.Sniper)
                 {
                     DalriVex.Center.SGStoreGameServices.UnlockAchievement("ACHIEVEMENT_ID_SNIPER_KILLER", true);
                 }
