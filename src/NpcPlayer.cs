@@ -1,6 +1,5 @@
 using ExitGames.Client.Photon.LoadBalancing;
 using ExitGames.Client.Photon;
-using ExitGames.Client.Photon.LoadBalancing;
 using DalriVex.FSM;
 
 namespace DalriVex.FlatArmy
