@@ -93,9 +93,7 @@ namespace DalriVex.FlatArmy
                 // The slot stays empty: an empty armor slot is skipped when the bot is dressed.
                 return null;
             }
-            var result = new ArmorItem(stuffArmor.StuffId, level, UnityEngine.Random.Range(0.1f, 0.9f), 0);
-
-            return result;
+            return new ArmorItem(stuffArmor.StuffId, level, UnityEngine.Random.Range(0.1f, 0.9f), 0);
         }
 
         public static WeaponItem MakeWeapon(WeaponSlotEnum slot, float roomElo)
@@ -114,9 +112,7 @@ namespace DalriVex.FlatArmy
             // constructor argument.
             float rarityPenalty = -ServerSettings.RarityMultiplier[stuffWeapon.Rarity];
 
-            var result = new WeaponItem(stuffWeapon.StuffId, level, UnityEngine.Random.Range(0.1f, .9f), UnityEngine.Random.Range(.1f, .9f), UnityEngine.Random.Range(0.1f, .9f), Mathf.RoundToInt(rarityPenalty));
-
-            return result;
+            return new WeaponItem(stuffWeapon.StuffId, level, UnityEngine.Random.Range(0.1f, .9f), UnityEngine.Random.Range(.1f, .9f), UnityEngine.Random.Range(0.1f, .9f), Mathf.RoundToInt(rarityPenalty));
         }
 
         public virtual void DoRespawn()
@@ -141,8 +137,8 @@ namespace DalriVex.FlatArmy
             }
             MaxHitPoints = HitPoints;
             Grenades = 2;
-            var spawnPoint = (Vector3)GetRespawnPoint();
-            pathfinder.Init((Vector2)spawnPoint);
+            var spawnPoint = GetRespawnPoint();
+            pathfinder.Init(spawnPoint);
 
             var ht2 = new Hashtable();
             foreach (var ws in Helper.GetActualWeaponSlots())
@@ -364,8 +360,7 @@ namespace DalriVex.FlatArmy
             // max HP deals 100.
             if (damageType == DamageTypeEnum.Accident || damageType == DamageTypeEnum.HandGrenade)
             {
-                float hp = MaxHitPoints;
-                damage = hp * damage;
+                damage = MaxHitPoints * damage;
             }
             else
             {
