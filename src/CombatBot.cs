@@ -140,13 +140,13 @@ namespace DalriVex.FlatArmy
             var spawnPoint = GetRespawnPoint();
             pathfinder.Init(spawnPoint);
 
-            var ht2 = new Hashtable();
+            var weaponProps = new Hashtable();
             foreach (var ws in Helper.GetActualWeaponSlots())
             {
                 var propkey = PropertyEnum.Weapon(ws);
-                ht2.Add(propkey, GetCustomProperty<object>(propkey));
+                weaponProps.Add(propkey, GetCustomProperty<object>(propkey));
             }
-            Main.Instance.PhotonClient.SendRespawn(pathfinder.Position, ht2, this);
+            Main.Instance.PhotonClient.SendRespawn(pathfinder.Position, weaponProps, this);
 
             // Invulnerability and the Alive flag are set 0.2 s after the respawn message; while
             // invulnerable, CanShootNow always returns false, so the bot holds fire for the first
@@ -297,13 +297,13 @@ namespace DalriVex.FlatArmy
             if (collider.tag == "bonus")
             {
                 var bonus = collider.GetComponent<MapPickupBonus>();
-                var bt = bonus.bonusType;
+                var bonusType = bonus.bonusType;
                 CurrentRoom.Bonuses.Remove(bonus);
-                switch (bt)
+                switch (bonusType)
                 {
                     case GameRoom.BonusTypeEnum.Medkit:
                     case GameRoom.BonusTypeEnum.Regeneration:
-                        if (bt == GameRoom.BonusTypeEnum.Regeneration)
+                        if (bonusType == GameRoom.BonusTypeEnum.Regeneration)
                         {
                             AddBodyEffect(BodyEffectEnum.Regen, 20f);
                         }
