@@ -28,7 +28,7 @@ namespace DalriVex.FlatArmy
         /// <summary>
         /// Progress along the current edge from startNode to endNode, as a fraction from 0 to 1.
         /// </summary>
-        private float position;
+        private float edgeProgress;
         /// <summary>
         /// Time until which movement is frozen, set after a sharp turn on ground.
         /// </summary>
@@ -199,7 +199,7 @@ namespace DalriVex.FlatArmy
         /// Walks parent links back to the node one step after the start, which is the next node to
         /// move to. A path of one node returns that node.
         /// </summary>
-        private Node GetLastNodeFromPath(PathNode path)
+        private Node GetNextNodeFromPath(PathNode path)
         {
             var parent = path;
             while (parent.parent != null)
@@ -229,7 +229,7 @@ namespace DalriVex.FlatArmy
                     // Service retries from here.
                     return;
                 }
-                endNode = GetLastNodeFromPath(path);
+                endNode = GetNextNodeFromPath(path);
             }
             else
             {
@@ -257,7 +257,7 @@ namespace DalriVex.FlatArmy
                 waitForControlPause = Time.time + Random.Range(0f, 0.3f);
             }
 
-            position = 0f;
+            edgeProgress = 0f;
 
         }
 
@@ -334,7 +334,7 @@ namespace DalriVex.FlatArmy
             var moveDirection = moveVector.normalized;
             LastMovingVector = moveDirection;
 
-            float diff = Speed * Time.deltaTime;
+            float step = Speed * Time.deltaTime;
 
             if (!startNode.isGround || !endNode.isGround)
             {
@@ -345,13 +345,13 @@ namespace DalriVex.FlatArmy
 
             // Adds this frame's step to the distance already covered; the result is clamped to the
             // edge, so overshoot is dropped, not carried into the next edge.
-            var newPoint = moveVector * position + moveDirection * diff;
+            var newPoint = moveVector * edgeProgress + moveDirection * step;
 
             var requiredProgress = Mathf.Clamp01(newPoint.magnitude / moveVector.magnitude);
 
             Position = startNode.Position + moveVector * requiredProgress;
 
-            position = requiredProgress;
+            edgeProgress = requiredProgress;
 
             if (requiredProgress >= 1f)
             {
