@@ -105,8 +105,7 @@ namespace DalriVex.FlatArmy
         {
             var distVect = (target.Position - Position).normalized * 3f;
             var desiredPos = target.Position + distVect;
-            var result = GetNearestNode(desiredPos);
-            return result;
+            return GetNearestNode(desiredPos);
         }
 
         private IEnumerable<PathNode> GetAdjacentPathNodes(PathNode node)
