@@ -43,17 +43,17 @@ namespace DalriVex.FlatArmy
 				Parent.ChangeState("MovingState");
 				return;
 			}
-			var dest = Vector2.Distance(target.Position, bot.Position);
+			var distance = Vector2.Distance(target.Position, bot.Position);
 
 			var damageType = bot.Weapons[WeaponSlotEnum.Primary].Item.StuffWeapon.DamageType;
 			// Launcher and sniper users switch to melee within 3 units 30% of the time; anyone
 			// switches below 1.
-			if ((damageType == DamageTypeEnum.Launcher || damageType == DamageTypeEnum.Sniper) && dest < 3 && Random.value > .7f)
+			if ((damageType == DamageTypeEnum.Launcher || damageType == DamageTypeEnum.Sniper) && distance < 3 && Random.value > .7f)
 			{
 				Parent.ChangeState("MeleeState", target);
 			}
 
-			if (dest < 1)
+			if (distance < 1)
 			{
 				Parent.ChangeState("MeleeState", target);
 			}

@@ -10,7 +10,7 @@ namespace DalriVex.FlatArmy
 		[TimersManager.Timer(0.5f, false)]
 		private void Chase()
 		{
-			var desitination = Vector2.Distance(target.Position, bot.Position);
+			var distance = Vector2.Distance(target.Position, bot.Position);
 			if (!target.Alive)
 			{
 				Parent.ChangeState("MovingState");
@@ -19,7 +19,7 @@ namespace DalriVex.FlatArmy
 
 			// Leaving only above 3 keeps the bot from bouncing straight back, since ChaseState
 			// enters melee below 1 or 3.
-			if (desitination > 3.0f)
+			if (distance > 3.0f)
 			{
 				Parent.ChangeState("ChaseState", target);
 				return;

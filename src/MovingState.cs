@@ -114,7 +114,7 @@ namespace DalriVex.FlatArmy
 
                 // Sorts all flags by distance and then drops our own team's, so the result is the
                 // nearest flag not owned by the bot's team.
-                var nearestFlags = (from o in room.Flags
+                var nearestFlag = (from o in room.Flags
                                     orderby Vector3.Distance(o.transform.position, bot.PositionSmooth)
                                     select o)
                                     .Where(o => o.Team != bot.Team)
@@ -122,9 +122,9 @@ namespace DalriVex.FlatArmy
 
                 // Only flags within 5 units trigger a capture; farther ones are left to normal
                 // roaming.
-                if (nearestFlags != null && Vector3.Distance(bot.PositionSmooth, nearestFlags.transform.position) < 5f)
+                if (nearestFlag != null && Vector3.Distance(bot.PositionSmooth, nearestFlag.transform.position) < 5f)
                 {
-                    Parent.ChangeState("ConquestState", nearestFlags);
+                    Parent.ChangeState("ConquestState", nearestFlag);
                 }
             }
         }

@@ -45,9 +45,9 @@ namespace DalriVex.FlatArmy
             var enemies = GetNearestEnemies(shootDistance);
 
             // Only enemies within shootDistance count; one visible enemy keeps the bot crouched.
-            var heCanSeeYay = enemies.Any(p => CanSee(p));
+            var canSeeEnemy = enemies.Any(p => CanSee(p));
 
-            if (!heCanSeeYay)
+            if (!canSeeEnemy)
             {
                 Parent.ChangeState("MovingState");
             }
