@@ -94,16 +94,16 @@ namespace DalriVex.FlatArmy
 
             Grenades = 0;
 
-            var w = DalriVex.FlatArmy.Level.Instance.LevelMapInfo.WayPoints.First(v => { return v.Id == waypointId; });
-            var spawnPoint = w.Position;
+            var waypoint = DalriVex.FlatArmy.Level.Instance.LevelMapInfo.WayPoints.First(v => { return v.Id == waypointId; });
+            var spawnPoint = waypoint.Position;
             pathfinder.Init(spawnPoint);
 
             Hashtable newProps = new Hashtable();
             // Sends every weapon slot property with the respawn, including the primary weapon set
             // above.
-            foreach (var val in Helper.GetActualWeaponSlots())
+            foreach (var slot in Helper.GetActualWeaponSlots())
             {
-                string key = PropertyEnum.Weapon(val);
+                string key = PropertyEnum.Weapon(slot);
                 newProps.Add(key, this.GetCustomProperty<object>(key));
             }
             Main.Instance.PhotonClient.SendRespawn(pathfinder.Position, newProps, this);
@@ -135,9 +135,9 @@ namespace DalriVex.FlatArmy
         /// </summary>
         public virtual void ManualMovement(int waypointId)
         {
-            Vector2 spawnPoint = DalriVex.FlatArmy.Level.Instance.LevelMapInfo.WayPoints.First(w => { return w.Id == waypointId; }).Position;
-            desiredPosition = spawnPoint;
-            pathfinder.SetDesiredPosition(spawnPoint);
+            Vector2 destination = DalriVex.FlatArmy.Level.Instance.LevelMapInfo.WayPoints.First(w => { return w.Id == waypointId; }).Position;
+            desiredPosition = destination;
+            pathfinder.SetDesiredPosition(destination);
         }
 
         public override void DoRespawn()

@@ -33,16 +33,16 @@ namespace DalriVex.FlatArmy
             props.Add("LVL", CharacterData.Instance.Level);
 
             var armorSlots = Helper.GetEnumValues<ArmorSlotEnum>();
-            foreach (var val in armorSlots)
+            foreach (var slot in armorSlots)
             {
                 // Armour and weapons are scaled by the room's Elo.
-                props.Add(PropertyEnum.Armor(val), CombatBot.MakeArmor(val, photonClient.CurrentRoom.Elo));
+                props.Add(PropertyEnum.Armor(slot), CombatBot.MakeArmor(slot, photonClient.CurrentRoom.Elo));
             }
 
             var actualWeaponSlots = Helper.GetActualWeaponSlots();
-            foreach (var val in actualWeaponSlots)
+            foreach (var slot in actualWeaponSlots)
             {
-                props.Add(PropertyEnum.Weapon(val), CombatBot.MakeWeapon(val, photonClient.CurrentRoom.Elo));
+                props.Add(PropertyEnum.Weapon(slot), CombatBot.MakeWeapon(slot, photonClient.CurrentRoom.Elo));
             }
 
             photonClient.AddNpc<TutorialBot>(name, props);
