@@ -76,8 +76,8 @@ namespace DalriVex.FlatArmy
 			foreach (WaypointInfo item in waypoints)
 				item.gameObject.SetActive(false);
 
-			var s = CharacterData.Instance.ArmoryInfo.Weapons.FirstOrDefault(o => o.StuffWeapon.DamageType == DamageTypeEnum.Rifle);
-			CharacterData.Instance.ArmoryInfo.EquipWeapon(s);
+			var rifle = CharacterData.Instance.ArmoryInfo.Weapons.FirstOrDefault(o => o.StuffWeapon.DamageType == DamageTypeEnum.Rifle);
+			CharacterData.Instance.ArmoryInfo.EquipWeapon(rifle);
 
 			Options.IsBloodEnabled = true;
 			this.UpdateControls(StickerType.None, false, GuideDirectionEnum.None);
@@ -150,7 +150,7 @@ namespace DalriVex.FlatArmy
 					this.Melee();
 					break;
 				case 2: // grenade & enemy with cover
-					this.SerchingGrenade();
+					this.SearchingGrenade();
 					this.ThrowGrenade();
 					break;
 				case 3:
@@ -292,7 +292,7 @@ namespace DalriVex.FlatArmy
 			this.PWaitForSeconds(2f);
 		}
 
-		private void SerchingGrenade()
+		private void SearchingGrenade()
 		{
 			// A fresh path drops any melee steps still pending, so the grenade chapter starts at
 			// once after the second kill.
@@ -556,10 +556,10 @@ namespace DalriVex.FlatArmy
 
 		#region Waypoints Routine
 
-		private void SetSpawnWayPoint(int spawntWayPointId) 
+		private void SetSpawnWayPoint(int spawnWayPointId) 
 		{
 			this.respawnPoints = LevelMapInfo.WayPoints
-				.Where(wp => wp.Id == spawntWayPointId)
+				.Where(wp => wp.Id == spawnWayPointId)
 				.Select(wp => wp.Position)
 				.ToArray();
 		}
