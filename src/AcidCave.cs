@@ -22,7 +22,7 @@ namespace DalriVex.FlatArmy {
         private AudioSource progressSound;
 
         private List<BasePlayer> playersOnButton = new List<BasePlayer>();
-        private bool prewStatus = false;
+        private bool prevStatus = false;
         private float damageTime = 0;
         private float buttonDuration;
         private bool buttonPushed;
@@ -50,8 +50,8 @@ namespace DalriVex.FlatArmy {
             col.a = 0f;
             greenBG.sharedMaterial.SetColor("_color", col);
 
-            foreach (var anim in rain) {
-                var em = anim.emission;
+            foreach (var particles in rain) {
+                var em = particles.emission;
                 em.enabled = false;
             }
 
@@ -73,9 +73,9 @@ namespace DalriVex.FlatArmy {
             // Dead or destroyed players are removed each tick so they no longer hold the button.
             playersOnButton = playersOnButton.Where(o => o != null && o.Alive).ToList();
 
-            if (prewStatus != isButtonPressed) {
-                this.prewStatus = isButtonPressed;
-                button.animaButton.Play(prewStatus ? "push" : "pull");
+            if (prevStatus != isButtonPressed) {
+                this.prevStatus = isButtonPressed;
+                button.animaButton.Play(prevStatus ? "push" : "pull");
                 if (playersOnButton.Contains(Main.Instance.PhotonClient.LocalPlayer)) {
                     EffectManager.PlayWorldSoundClip(button.gameObject, pushSound, 0.7f);
                 }
@@ -115,8 +115,8 @@ namespace DalriVex.FlatArmy {
                     }
                 }
 
-                foreach (var anim in rain) {
-                    var em = anim.emission;
+                foreach (var particles in rain) {
+                    var em = particles.emission;
                     em.enabled = true;
                 }
 
@@ -128,8 +128,8 @@ namespace DalriVex.FlatArmy {
             if (buttonDuration == 0 && activeRain) { //Stop damage
                 activeRain = false;
 
-                foreach (var anim in rain) {
-                    var em = anim.emission;
+                foreach (var particles in rain) {
+                    var em = particles.emission;
                     em.enabled = false;
                 }
 

@@ -20,9 +20,9 @@ namespace DalriVex.FlatArmy {
             if (Helper.IsOnLayer(obj, LayerEnum.Player)) {
                 // The damage direction points from the stone's centre toward the player.
                 var normal = (other.bounds.center - this.transform.position).normalized;
-                var damage = obj.GetComponent<DamageBody>();
-                if (damage != null) {
-                    damage.Player.TakeDamage(null, normal, 10, DamageTypeEnum.Healthkit);
+                var damageBody = obj.GetComponent<DamageBody>();
+                if (damageBody != null) {
+                    damageBody.Player.TakeDamage(null, normal, 10, DamageTypeEnum.Healthkit);
                 }
             }
         }
