@@ -79,7 +79,7 @@ namespace DalriVex.FlatArmy
                 { (byte) 3, typeof(T).FullName },
                 { (byte) 4, startProps }
             };
-            this.SendRaiseEvent(9, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
+            this.SendRaiseEvent(EventCodes.NpcJoin, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
         }
 
         protected void CallOnDisconnect()
@@ -133,11 +133,11 @@ namespace DalriVex.FlatArmy
             };
             if (subject != null)
             {
-                evData[(byte) 0xff] = (short) subject.ID;
+                evData[EventCodes.SubjectId] = (short) subject.ID;
             }
             if (isLocalLoopOn)
             {
-                evData[(byte) 0xfe] = (byte) 1;
+                evData[EventCodes.LoopedPacketFlag] = (byte) 1;
             }
             if (Main.Instance.IsOfflineMode)
             {
@@ -168,7 +168,7 @@ namespace DalriVex.FlatArmy
                 { (byte) 1, (byte) bonusType },
                 { (byte) 2, position }
             };
-            this.SendRaiseEvent(4, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
+            this.SendRaiseEvent(EventCodes.BonusSpawn, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
         }
 
         public void SendDie(DeathInfo info, NpcPlayer subject = null)
@@ -181,7 +181,7 @@ namespace DalriVex.FlatArmy
                 { (byte) 5, (byte) info.BodyPart },
                 { (byte) 6, info.StuffWeaponId }
             };
-            this.SendRaiseEvent(3, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, subject);
+            this.SendRaiseEvent(EventCodes.Die, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, subject);
         }
 
         public void SendNpc(BasePlayer receiver, NpcPlayer player)
@@ -192,7 +192,7 @@ namespace DalriVex.FlatArmy
                 { (byte) 3, player.GetType().FullName },
                 { (byte) 4, player.CustomProperties }
             };
-            this.SendRaiseEvent(9, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
+            this.SendRaiseEvent(EventCodes.NpcJoin, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
         }
 
         public void SendNpcCustomProperties(NpcPlayer player)
@@ -203,7 +203,7 @@ namespace DalriVex.FlatArmy
                 { (byte) 3, player.GetType().FullName },
                 { (byte) 4, player.CustomProperties }
             };
-            this.SendRaiseEvent(11, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
+            this.SendRaiseEvent(EventCodes.NpcCustomProperties, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
         }
 
         public void SendPosition(Vector2 position, Vector2 inputVector, Vector2 fireVector, bool isGrenadeInHand, ShootInfo shootToSend, NpcPlayer subject = null)
@@ -222,7 +222,7 @@ namespace DalriVex.FlatArmy
                 hashtable[(byte) 8] = shootToSend.DamageMod;
                 shootToSend = null;
             }
-            this.SendRaiseEvent(1, hashtable, false, ReceiverGroup.All, 1, EventCaching.DoNotCache, subject);
+            this.SendRaiseEvent(EventCodes.Move, hashtable, false, ReceiverGroup.All, 1, EventCaching.DoNotCache, subject);
         }
 
         public void SendRespawn(Vector3 pos, Hashtable weapons, NpcPlayer subject = null)
@@ -231,7 +231,7 @@ namespace DalriVex.FlatArmy
                 { (byte) 1, pos },
                 { (byte) 2, weapons }
             };
-            this.SendRaiseEvent(5, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, subject);
+            this.SendRaiseEvent(EventCodes.Respawn, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, subject);
         }
 
         public void SendShoot(ShootInfo info)
@@ -242,7 +242,7 @@ namespace DalriVex.FlatArmy
                 { (byte) 3, (byte) info.WeaponSlot },
                 { (byte) 4, info.DamageMod }
             };
-            this.SendRaiseEvent(2, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, info.Subject);
+            this.SendRaiseEvent(EventCodes.Shoot, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, info.Subject);
         }
 
         public void SendSpecialEvent(int id)
@@ -250,7 +250,7 @@ namespace DalriVex.FlatArmy
             Hashtable hashtable = new Hashtable { 
                 { (byte) 1, id }
             };
-            this.SendRaiseEvent(8, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
+            this.SendRaiseEvent(EventCodes.SpecialEvent, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
         }
 
         public bool ReconnectLobby()
@@ -267,7 +267,7 @@ namespace DalriVex.FlatArmy
                 Hashtable hashtable = new Hashtable { 
                     { (byte) 1, player.ID }
                 };
-                this.SendRaiseEvent(10, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
+                this.SendRaiseEvent(EventCodes.NpcLeave, hashtable, true, ReceiverGroup.All, 0, EventCaching.DoNotCache, null);
             }
         }
 
@@ -278,13 +278,13 @@ namespace DalriVex.FlatArmy
             {
                 senderId = (int) photonEvent[0xfe];
             }
-            int subjectId = -2147483648;
+            int subjectId = int.MinValue;
             if (photonEvent.Parameters.ContainsKey(0xf5))
             {
                 Hashtable table = photonEvent.Parameters[0xf5] as Hashtable;
-                if (table.ContainsKey((byte) 0xff))
+                if (table.ContainsKey(EventCodes.SubjectId))
                 {
-                    subjectId = (short) table[(byte) 0xff];
+                    subjectId = (short) table[EventCodes.SubjectId];
                 }
             }
             BasePlayer senderPlayer = null;
@@ -310,7 +310,7 @@ namespace DalriVex.FlatArmy
                     eventData = photonEvent.Parameters[0xf5] as Hashtable;
                 }
                 this.OnEventCustom(photonEvent.Code, senderPlayer, eventData);
-                if (!senderPlayer.IsLocal || !eventData.ContainsKey((byte) 0xfe) || (((byte) eventData[(byte) 0xfe]) != 1))
+                if (!senderPlayer.IsLocal || !eventData.ContainsKey(EventCodes.LoopedPacketFlag) || (((byte) eventData[EventCodes.LoopedPacketFlag]) != 1))
                 {
                     this.OnEventCustomLocal(photonEvent.Code, ((senderPlayerWOOffset != null) && (senderPlayer != null) && senderPlayer.IsMasterClient) ? senderPlayerWOOffset : senderPlayer, eventData);
                 }
@@ -338,7 +338,7 @@ namespace DalriVex.FlatArmy
         {
             if ((this.CurrentRoom != null) && (this.CurrentRoom.GameStatus == GameRoom.GameStatusEnum.Started))
             {
-                if ((eventCode == 9) && senderPlayer.IsMasterClient)
+                if ((eventCode == EventCodes.NpcJoin) && senderPlayer.IsMasterClient)
                 {
                     int entriesNumber = (int) data[(byte) 1];
                     string nickname = (string) data[(byte) 2];
@@ -369,7 +369,7 @@ namespace DalriVex.FlatArmy
                         }
                     }
                 }
-                if ((eventCode == 11) && senderPlayer.IsMasterClient)
+                if ((eventCode == EventCodes.NpcCustomProperties) && senderPlayer.IsMasterClient)
                 {
                     int npcId = (int) data[(byte) 1];
                     Hashtable customProperties = (Hashtable) data[(byte) 4];
@@ -384,7 +384,7 @@ namespace DalriVex.FlatArmy
                         return;
                     }
                 }
-                if ((eventCode == 10) && senderPlayer.IsMasterClient)
+                if ((eventCode == EventCodes.NpcLeave) && senderPlayer.IsMasterClient)
                 {
                     int npcId = (int) data[(byte) 1];
                     NpcPlayer item = base.CurrentRoom.GetPlayer(npcId) as NpcPlayer;
@@ -398,7 +398,7 @@ namespace DalriVex.FlatArmy
                         }
                     }
                 }
-                if (eventCode == 1)
+                if (eventCode == EventCodes.Move)
                 {
                     Vector2 position = (Vector2) data[(byte) 1];
                     Vector2 inputVector = (Vector2) data[(byte) 2];
@@ -418,7 +418,7 @@ namespace DalriVex.FlatArmy
                 }
                 else
                 {
-                    if (eventCode == 2)
+                    if (eventCode == EventCodes.Shoot)
                     {
                         ShootInfo shootInfo = new ShootInfo {
                             Position = (Vector2) data[(byte) 1],
@@ -429,7 +429,7 @@ namespace DalriVex.FlatArmy
                         senderPlayer.OnShoot(shootInfo);
                         return;
                     }
-                    if (eventCode == 8)
+                    if (eventCode == EventCodes.SpecialEvent)
                     {
                         int eventId = (int) data[(byte) 1];
                         if (Level.Instance != null)
@@ -438,7 +438,7 @@ namespace DalriVex.FlatArmy
                         }
                         return;
                     }
-                    if (eventCode == 3)
+                    if (eventCode == EventCodes.Die)
                     {
                         int killerId = (int) data[(byte) 1];
                         int[] assisters = (int[]) data[(byte) 2];
@@ -478,14 +478,14 @@ namespace DalriVex.FlatArmy
                         }
                         return;
                     }
-                    if (eventCode == 5)
+                    if (eventCode == EventCodes.Respawn)
                     {
                         Vector3 respawnPosition = (Vector3) data[(byte) 1];
                         Hashtable weapons = (Hashtable) data[(byte) 2];
                         senderPlayer.OnRespawn(respawnPosition, weapons);
                         return;
                     }
-                    if (eventCode == 4)
+                    if (eventCode == EventCodes.BonusSpawn)
                     {
                         GameRoom.BonusTypeEnum bonus = (GameRoom.BonusTypeEnum) ((byte) data[(byte) 1]);
                         Vector2 pos = (Vector2) data[(byte) 2];
