@@ -255,9 +255,9 @@ namespace DalriVex.FlatArmy
 
         public bool ReconnectLobby()
         {
-            bool flag = base.ConnectToRegionMaster(base.CloudRegion);
-            Debug.LogWarning("ReconnectLobby " + flag);
-            return flag;
+            bool connecting = base.ConnectToRegionMaster(base.CloudRegion);
+            Debug.LogWarning("ReconnectLobby " + connecting);
+            return connecting;
         }
 
         public void RemoveNpc(NpcPlayer player)
@@ -288,7 +288,7 @@ namespace DalriVex.FlatArmy
                 }
             }
             BasePlayer senderPlayer = null;
-            BasePlayer senderPlayerWOOffset = null;
+            BasePlayer subjectPlayer = null;
             if (base.CurrentRoom != null)
             {
                 senderPlayer = base.CurrentRoom.GetPlayer(senderId) as BasePlayer;
@@ -300,7 +300,7 @@ namespace DalriVex.FlatArmy
                 {
                     senderPlayer = base.CurrentRoom.GetPlayer(senderId) as BasePlayer;
                 }
-                senderPlayerWOOffset = base.CurrentRoom.GetPlayer(subjectId) as BasePlayer;
+                subjectPlayer = base.CurrentRoom.GetPlayer(subjectId) as BasePlayer;
             }
             if (senderPlayer != null)
             {
@@ -312,7 +312,7 @@ namespace DalriVex.FlatArmy
                 this.OnEventCustom(photonEvent.Code, senderPlayer, eventData);
                 if (!senderPlayer.IsLocal || !eventData.ContainsKey(EventCodes.LoopedPacketFlag) || (((byte) eventData[EventCodes.LoopedPacketFlag]) != 1))
                 {
-                    this.OnEventCustomLocal(photonEvent.Code, ((senderPlayerWOOffset != null) && (senderPlayer != null) && senderPlayer.IsMasterClient) ? senderPlayerWOOffset : senderPlayer, eventData);
+                    this.OnEventCustomLocal(photonEvent.Code, ((subjectPlayer != null) && (senderPlayer != null) && senderPlayer.IsMasterClient) ? subjectPlayer : senderPlayer, eventData);
                 }
             }
         }
@@ -340,25 +340,25 @@ namespace DalriVex.FlatArmy
             {
                 if ((eventCode == EventCodes.NpcJoin) && senderPlayer.IsMasterClient)
                 {
-                    int entriesNumber = (int) data[(byte) 1];
+                    int npcId = (int) data[(byte) 1];
                     string nickname = (string) data[(byte) 2];
                     string typeFullName = (string) data[(byte) 3];
                     Hashtable customProperties = (Hashtable) data[(byte) 4];
-                    ExitGames.Client.Photon.LoadBalancing.Player player = base.CurrentRoom.GetPlayer(entriesNumber);
+                    ExitGames.Client.Photon.LoadBalancing.Player player = base.CurrentRoom.GetPlayer(npcId);
                     if (player != null)
                     {
-                        Debug.LogWarningFormat("Try to add NPC with existing ID:{0}, name: {1}, class: {2}", new object[] { entriesNumber, nickname, typeFullName });
+                        Debug.LogWarningFormat("Try to add NPC with existing ID:{0}, name: {1}, class: {2}", new object[] { npcId, nickname, typeFullName });
                     }
                     else
                     {
                         Type type = Type.GetType(typeFullName);
                         if ((type == null) || type.IsAbstract || !typeof(NpcPlayer).IsAssignableFrom(type))
                         {
-                            Debug.LogWarningFormat("Try to add NPC with unknown class: {2}, ID:{0}, name: {1}", new object[] { entriesNumber, nickname, typeFullName });
+                            Debug.LogWarningFormat("Try to add NPC with unknown class: {2}, ID:{0}, name: {1}", new object[] { npcId, nickname, typeFullName });
                         }
                         else
                         {
-                            NpcPlayer npc = Activator.CreateInstance(type, new object[] { this, nickname, entriesNumber }) as NpcPlayer;
+                            NpcPlayer npc = Activator.CreateInstance(type, new object[] { this, nickname, npcId }) as NpcPlayer;
                             npc.CacheProperties(customProperties);
                             npc.OnJoinRoom();
                             base.CurrentRoom.StorePlayer(npc);
@@ -387,14 +387,14 @@ namespace DalriVex.FlatArmy
                 if ((eventCode == EventCodes.NpcLeave) && senderPlayer.IsMasterClient)
                 {
                     int npcId = (int) data[(byte) 1];
-                    NpcPlayer item = base.CurrentRoom.GetPlayer(npcId) as NpcPlayer;
-                    if (item != null)
+                    NpcPlayer npc = base.CurrentRoom.GetPlayer(npcId) as NpcPlayer;
+                    if (npc != null)
                     {
-                        base.CurrentRoom.RemovePlayer(item);
-                        item.OnLeaveRoom();
+                        base.CurrentRoom.RemovePlayer(npc);
+                        npc.OnLeaveRoom();
                         if (this._onPlayerLeave != null)
                         {
-                            this._onPlayerLeave(item);
+                            this._onPlayerLeave(npc);
                         }
                     }
                 }
