@@ -364,7 +364,7 @@ namespace DalriVex.FlatArmy
                             base.CurrentRoom.StorePlayer(npc);
                             if (this._onPlayerJoined != null)
                             {
-                                this._onPlayerJoined(npc as BasePlayer);
+                                this._onPlayerJoined(npc);
                             }
                         }
                     }
@@ -512,8 +512,7 @@ namespace DalriVex.FlatArmy
 
         protected void OnResponse(OperationResponse operationResponse)
         {
-            byte opcode = operationResponse.OperationCode;
-            if (opcode == 0xdc)
+            if (operationResponse.OperationCode == 0xdc)
             {
                 this.IsServersRecived = true;
             }
@@ -521,8 +520,7 @@ namespace DalriVex.FlatArmy
 
         protected void OnStateChanged(ClientState clientState)
         {
-            ClientState state = clientState;
-            switch (state)
+            switch (clientState)
             {
                 case ClientState.Disconnected:
                     Debug.LogFormat("Photon has disconnected in state {0}", new object[] { Main.Instance.StateMachine.StateName });

@@ -241,9 +241,7 @@ namespace DalriVex.FlatArmy {
 			var seconds = (float)(endTime - DateTime.UtcNow).TotalSeconds;
 			// The room must have more than 30 seconds left, and less than a full level duration
 			// remaining.
-			var res = seconds > 30 && seconds < Options.LevelDuration;
-
-			return res;
+			return seconds > 30 && seconds < Options.LevelDuration;
 		}
 
 		public static float GetRoomScoreDelta(ExitGames.Client.Photon.Hashtable properties)

@@ -179,50 +179,49 @@ namespace DalriVex.FlatArmy
         public void SpawnBonuses()
         {
             // Random.Range with ints excludes the upper bound, so this picks Medkit or Grenades.
-            BonusTypeEnum type = (BonusTypeEnum) (byte) UnityEngine.Random.Range(0, 2);
+            BonusTypeEnum type = (BonusTypeEnum) UnityEngine.Random.Range(0, 2);
             SpawnItem(type, "bonus_spawn_time", 30);
         }
 
         public void SpawnBigBonuses()
         {
             // This picks Berserk or Regeneration only.
-            BonusTypeEnum type = (BonusTypeEnum) (byte) UnityEngine.Random.Range(2, 4);
+            BonusTypeEnum type = (BonusTypeEnum) UnityEngine.Random.Range(2, 4);
             SpawnItem(type, "big_bonus_spawn_time", 61);
         }
 
         protected Node GetBonusSpawnNode()
         {
             IEnumerable<MapPickupBonus> bonuses = Bonuses.Where(o => o != null);
-            Node n =
+            return
                 Map.WayPoints.Where(w => w.isBonus && bonuses.All(b => Vector3.Distance(b.transform.position, w.Position) > 1))
                     .OrderBy(w => UnityEngine.Random.value)
                     .FirstOrDefault();
-            return n;
         }
 
 
         public object GetCustomProperty(string key, object def = null)
         {
-            if (CustomProperties.ContainsKey(key.ToString()))
+            if (CustomProperties.ContainsKey(key))
             {
-                return CustomProperties[key.ToString()];
+                return CustomProperties[key];
             }
             return def;
         }
 
         public T GetCustomProperty<T>(string key, T def = default(T))
         {
-            if (CustomProperties.ContainsKey(key.ToString()))
+            if (CustomProperties.ContainsKey(key))
             {
                 // If the stored value has a different type, the default is returned and a log is
                 // written; the value is not converted.
-                if (CustomProperties[key.ToString()] is T)
+                if (CustomProperties[key] is T)
                 {
-                    return (T) CustomProperties[key.ToString()];
+                    return (T) CustomProperties[key];
                 }
                 else
                 {
-                    Debug.Log("wrong cast type " + CustomProperties[key.ToString()].GetType());
+                    Debug.Log("wrong cast type " + CustomProperties[key].GetType());
                 }
                 return def;
             }
@@ -232,7 +231,7 @@ namespace DalriVex.FlatArmy
         public void SetCustomProperty(string key, object value)
         {
             var p = new Hashtable();
-            p.Add(key.ToString(), value);
+            p.Add(key, value);
             SetCustomProperties(p);
         }
 
@@ -358,7 +357,7 @@ namespace DalriVex.FlatArmy
             {
                 throw new Exception(string.Format("Level '{0}' prefab not found", mapKey));
             }
-            levelGameObject = UnityEngine.Object.Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;
+            levelGameObject = UnityEngine.Object.Instantiate(prefab, Vector3.zero, Quaternion.identity);
             levelGameObject.name = "Level_" + prefab.name;
             levelGameObject.GetComponent<Level>().InitMap(Map);
             Main.Send("on_level_loaded", this);
