@@ -229,7 +229,7 @@ namespace DalriVex.FlatArmy
 
 			if (!Main.Instance.IsOfflineMode)
 			{
-				if (Main.Instance.PhotonClient.loadBalancingPeer.RoundTripTime > 220 || Main.Instance.PhotonClient.loadBalancingPeer.RoundTripTimeVariance > 150)
+				if (Main.Instance.PhotonClient.loadBalancingPeer.RoundTripTime > Constants.MaxPing || Main.Instance.PhotonClient.loadBalancingPeer.RoundTripTimeVariance > Constants.MaxVariance)
 				{
 					maxPingTime += Time.deltaTime;
 				}
@@ -261,7 +261,7 @@ namespace DalriVex.FlatArmy
 
 		private float GetRespawnTime()
 		{
-			float baseRespawnTime = 4f;
+			float baseRespawnTime = Constants.respawnCooldown;
 
 			if (Main.Instance.PhotonClient.LocalPlayer.ActivePerks.HasFlag(PerkTypeEnum.Immortal))
 				baseRespawnTime = Mathf.Max(0f, baseRespawnTime - Main.Instance.PhotonClient.LocalPlayer.Perks[PerkTypeEnum.Immortal].Power1 * 100f);

@@ -15,7 +15,7 @@ namespace DalriVex.FlatArmy {
 		/// <summary>
 		/// The scene index to combat 
 		/// </summary> 
-		private const int combatSceneIndex = 3;
+		protected const int combatSceneIndex = 3;
 
 		/// <summary>
 		/// Entering to the State

@@ -180,14 +180,14 @@ namespace DalriVex.FlatArmy
         {
             // Random.Range with ints excludes the upper bound, so this picks Medkit or Grenades.
             BonusTypeEnum type = (BonusTypeEnum) UnityEngine.Random.Range(0, 2);
-            SpawnItem(type, "bonus_spawn_time", 30);
+            SpawnItem(type, "bonus_spawn_time", Constants.BonusSpawnInterval);
         }
 
         public void SpawnBigBonuses()
         {
             // This picks Berserk or Regeneration only.
             BonusTypeEnum type = (BonusTypeEnum) UnityEngine.Random.Range(2, 4);
-            SpawnItem(type, "big_bonus_spawn_time", 61);
+            SpawnItem(type, "big_bonus_spawn_time", Constants.BigBonusSpawnInterval);
         }
 
         protected Node GetBonusSpawnNode()

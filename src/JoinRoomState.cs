@@ -51,7 +51,7 @@ namespace DalriVex.FlatArmy
 
         SGAnalytics.LogEvent("Social", "JoinToFriendSuccess");
 
-        SceneManager.LoadScene(3);
+        SceneManager.LoadScene(combatSceneIndex);
         Main.Instance.Data.Set("close_scene_loader_fader", true);
 
         Parent.ChangeState("CombatState");

@@ -58,7 +58,7 @@ namespace DalriVex.FlatArmy
 
         SGAnalytics.LogEvent("Social", "JoinToSquad");
 
-        SceneManager.LoadScene(3);
+        SceneManager.LoadScene(combatSceneIndex);
         Main.Instance.Data.Set("close_scene_loader_fader", true);
 
         Parent.ChangeState("CombatState");
@@ -107,7 +107,7 @@ namespace DalriVex.FlatArmy
 
         SGAnalytics.LogEvent("Social", "SquadPlayersCount", gameInfo.Players.Count);
 
-        SceneManager.LoadScene(3);
+        SceneManager.LoadScene(combatSceneIndex);
         Parent.ChangeState("CombatState");
       }
       else
