@@ -41,10 +41,9 @@ namespace DalriVex.FlatArmy
             get { return (Client.Players.Where(o => o is GamePlayer).Cast<GamePlayer>()).ToList(); }
         }
 
-        public float ElapsedTime
+        public float TimeLeft
         {
-            // Despite the name, this is the number of seconds left until EndTime, and it goes
-            // negative after the match ends.
+            // The number of seconds left until EndTime; it goes negative after the match ends.
             get { return (float) (EndTime - DateTime.UtcNow).TotalSeconds; }
         }
 
@@ -106,7 +105,7 @@ namespace DalriVex.FlatArmy
             {
                 // The end check runs before the level and bonuses are serviced on the same tick.
                 // OnEndGame guards itself, so reaching it more than once is harmless.
-                if (ElapsedTime <= 0)
+                if (TimeLeft <= 0)
                 {
                     OnEndGame();
                 }
@@ -130,7 +129,7 @@ namespace DalriVex.FlatArmy
 
             //close room
             if (LoadBalancingClient.LocalPlayer.IsMasterClient && GetCustomProperty<bool>("Opened", false) &&
-                ElapsedTime < Options.LevelDuration - ServerSettings.LockRoomTime)
+                TimeLeft < Options.LevelDuration - ServerSettings.LockRoomTime)
             {
                 Debug.LogWarning("ROOM CLOSED");
                 SetCustomProperty("Opened", false);
@@ -147,10 +146,10 @@ namespace DalriVex.FlatArmy
 
         protected void SpawnItem(BonusTypeEnum type, string key, int interval)
         {
-            // ElapsedTime is the time remaining until EndTime, so t counts down; a new bucket
+            // TimeLeft is the time remaining until EndTime, so t counts down; a new bucket
             // begins every interval seconds, e.g. with 95 s left and interval 30, t is 3, and it
             // becomes 2 once 89 s are left.
-            int t = (int) ElapsedTime/interval;
+            int t = (int) TimeLeft/interval;
             if (!bonusesIndexes.ContainsKey(key))
             {
                 // The first call only records the current bucket, so nothing spawns until the

@@ -70,7 +70,7 @@ namespace DalriVex.FlatArmy {
         }
 
         /// <summary>
-        /// Polled every 0.1 s; the shown value is room.ElapsedTime treated as time left.
+        /// Polled every 0.1 s; the shown value is room.TimeLeft.
         /// </summary>
         [TimersManager.Timer(0.1f, false)]
         public void UpdateTime() {
@@ -84,7 +84,7 @@ namespace DalriVex.FlatArmy {
                 return;
             }
 
-            this.secondsLeft = room.ElapsedTime;
+            this.secondsLeft = room.TimeLeft;
             int secondsLeftIntFloor = Mathf.FloorToInt(this.secondsLeft);
 
             // A value above the level duration or below zero is out of range, so every label is

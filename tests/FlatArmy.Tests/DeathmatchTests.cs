@@ -49,7 +49,7 @@ namespace FlatArmy.Tests
         {
             using var game = Game.Registered("Deathmatch1");
             var room = StartRound();
-            Assert.True(room.ElapsedTime <= Options.LevelDuration && Options.LevelDuration == 60);
+            Assert.True(room.TimeLeft <= Options.LevelDuration && Options.LevelDuration == 60);
             Assert.Equal(4, room.Players.Count);
             // The player's ragdoll wears his legs armor's cut meat pieces, as his skin wears the armor.
             const string meat = "zero/bedro/R_foot_1/r_foot_break/r_cut_meat_d";
