@@ -46,11 +46,11 @@ namespace DalriVex.FlatArmy
         void OnScoreChange()
         {
             // Index 0 is red and 1 is blue, so the array needs at least two entries.
-            string[] arr = Model.Get<string[]>("teams_score_text");
-            if (arr != null)
+            string[] scores = Model.Get<string[]>("teams_score_text");
+            if (scores != null)
             {
-                redScore.text = arr[0];
-                blueScore.text = arr[1];
+                redScore.text = scores[0];
+                blueScore.text = scores[1];
             }
             else
             {

@@ -48,7 +48,7 @@ namespace DalriVex.FlatArmy {
         /// <summary>
         /// When map scene loaded
         /// </summary>
-        private void OnSceneLoaded(Scene scene, LoadSceneMode arg1)
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
         	// sceneLoaded fires for every scene load, so matchmaking starts only for the combat
         	// scene.

@@ -278,9 +278,9 @@ namespace DalriVex.FlatArmy
 
         protected virtual void FillScore(EndGameStat stat)
         {
-            foreach (EndGamePlayerStat t in stat.players)
+            foreach (EndGamePlayerStat player in stat.players)
             {
-                t.realScore = t.score;
+                player.realScore = player.score;
             }
         }
 

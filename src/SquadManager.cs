@@ -74,9 +74,9 @@ namespace DalriVex.FlatArmy
 
             // A malformed message is logged and dropped so it cannot break the chat dispatch.
             try {
-                PrivateMessage mes = eventInfo.Args[1] as PrivateMessage;
-                if(mes.Type == PrivateMessage.TypeEnum.InviteToSquad){
-                    SquadGameInfo info = mes.Message as SquadGameInfo;
+                PrivateMessage privateMessage = eventInfo.Args[1] as PrivateMessage;
+                if(privateMessage.Type == PrivateMessage.TypeEnum.InviteToSquad){
+                    SquadGameInfo info = privateMessage.Message as SquadGameInfo;
                     MessageContent content = MessageContent.GetWindowYesNo("invite_question", L._("invite_question", info.Master), info);
                     Main.Send("messagebox_show", this, content);
                 }
