@@ -260,14 +260,14 @@ namespace DalriVex.FlatArmy
             // among siblings so it draws behind the content.
             selectedImage.gameObject.transform.localPosition = Vector3.one;
 
-            RectTransform tr1 = this.GetComponent<RectTransform>();
-            RectTransform tr2 = selectedImage.gameObject.GetComponent<RectTransform>();
+            RectTransform buttonRect = this.GetComponent<RectTransform>();
+            RectTransform selectionRect = selectedImage.gameObject.GetComponent<RectTransform>();
 
-            tr2.anchorMax = Vector2.one;
-            tr2.anchorMin = Vector2.zero;
-            tr2.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, tr1.rect.width);
-            tr2.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, tr1.rect.height);
-            tr2.anchoredPosition = new Vector2(0, 0);
+            selectionRect.anchorMax = Vector2.one;
+            selectionRect.anchorMin = Vector2.zero;
+            selectionRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, buttonRect.rect.width);
+            selectionRect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, buttonRect.rect.height);
+            selectionRect.anchoredPosition = new Vector2(0, 0);
 
             if (EventSystem.current != null)
             {

@@ -321,13 +321,13 @@ namespace DalriVex.FlatArmy
                 var cardBlock = Instantiate(this.partCardPrefab);
                 cardBlock.SetActive(true);
                 cardBlock.transform.SetParentClear(this.partCardPrefab.transform.parent);
-                var card_ = cardBlock.GetComponent<CraftPartCard>();
-                card_.Set(
+                var partCard = cardBlock.GetComponent<CraftPartCard>();
+                partCard.Set(
                     x.Icon,
                     card.Rarity,
                     haveAmount,
                     active);
-                this.partCards.Add(card_);
+                this.partCards.Add(partCard);
 
 
                 // Each missing part adds its rarity's price to the gold cost; owned parts are
@@ -354,13 +354,13 @@ namespace DalriVex.FlatArmy
                 var cardBlock = Instantiate(this.partCardPrefab);
                 cardBlock.SetActive(true);
                 cardBlock.transform.SetParentClear(this.partCardPrefab.transform.parent);
-                var card_ = cardBlock.GetComponent<CraftPartCard>();
-                card_.Set(
+                var partCard = cardBlock.GetComponent<CraftPartCard>();
+                partCard.Set(
                     x.Icon,
                     card.Rarity,
                     haveAmount,
                     active);
-                this.partCards.Add(card_);
+                this.partCards.Add(partCard);
 
 
                 if (!active)
@@ -380,17 +380,17 @@ namespace DalriVex.FlatArmy
         /// </summary>
         void CheckBlinkCrafts()
         {
-            bool[] weaponks = { false, true };
+            bool[] weaponFlags = { false, true };
             bool show = false;
 
-            foreach (var x in Helper.GetEnumValues<Rarity>())
+            foreach (var rarity in Helper.GetEnumValues<Rarity>())
             {
                 if (show)
                     break;
 
-                foreach (var y in weaponks)
+                foreach (var isWeapon in weaponFlags)
                 {
-                    if (CanCraft(x, y))
+                    if (CanCraft(rarity, isWeapon))
                     {
                         show = true;
                         break;

@@ -49,7 +49,7 @@ namespace DalriVex.FlatArmy
 
             int team = egs.localPlayer.team;
             // Assumes teams 1 and 2; any other local team value makes the opposing team 1.
-            int oldTeam = egs.localPlayer.team == 1 ? 2 : 1;
+            int enemyTeam = egs.localPlayer.team == 1 ? 2 : 1;
 
             // The local team goes on the left when it matches the first player listed. teamScore
             // is indexed by team number.
@@ -57,12 +57,12 @@ namespace DalriVex.FlatArmy
             {
                 LeftText.text = egs.teamScore[team].ToString();
                 LeftImage.color = blue;
-                RightText.text = egs.teamScore[oldTeam].ToString();
+                RightText.text = egs.teamScore[enemyTeam].ToString();
                 RightImage.color = red;
             }
             else
             {
-                LeftText.text = egs.teamScore[oldTeam].ToString();
+                LeftText.text = egs.teamScore[enemyTeam].ToString();
                 LeftImage.color = red;
 
                 RightText.text = egs.teamScore[team].ToString();

@@ -95,9 +95,9 @@ namespace DalriVex.FlatArmy
 		{
 			// Streak counts start at 1, so a streak of 1 uses element 0. A streak longer than the
 			// list goes out of range.
-			int killCount = (int)args.Args[0] - 1;
+			int streakIndex = (int)args.Args[0] - 1;
 
-			var einfo = killStreakEvents[killCount];
+			var einfo = killStreakEvents[streakIndex];
 			CreateKillEvent(einfo, (string)args.Args[1]);
 		}
 
@@ -117,9 +117,9 @@ namespace DalriVex.FlatArmy
 				return;
 
 			Sprite toShow = null;
-			var isEG = Main.Instance.Data.GetBool("endgame_counter_state");
+			var endgameCounterShown = Main.Instance.Data.GetBool("endgame_counter_state");
 			// During the end-game countdown only the sound plays, with no image.
-			if (!isEG)
+			if (!endgameCounterShown)
 			{
 				toShow = eInfo.image;
 			}

@@ -67,8 +67,8 @@ namespace DalriVex.FlatArmy
         /// </summary>
         void OnSetKillerInfoBanner(DalriVex.FSM.ZEventArgs args)
         {
-            var indState = Main.Instance.Data.GetBool("endgame_counter_state");
-            if (indState)
+            var endgameCounterShown = Main.Instance.Data.GetBool("endgame_counter_state");
+            if (endgameCounterShown)
             {
                 path = null;
                 canvas.alpha = 0;
@@ -84,8 +84,8 @@ namespace DalriVex.FlatArmy
 
             var info = (DeathInfo)args.Args[0];
             var stuffId = info.StuffWeaponId;
-            var sw =  StuffManager.Instance.Weapons.FirstOrDefault(a => a.StuffId == stuffId);
-            icon.sprite = sw == null ? noWeaponIcon : sw.Icon;
+            var weapon =  StuffManager.Instance.Weapons.FirstOrDefault(a => a.StuffId == stuffId);
+            icon.sprite = weapon == null ? noWeaponIcon : weapon.Icon;
 
             headshot.SetActive(info.BodyPart == BodyPartEnum.Head);
             SetKillerText(info.Killer);

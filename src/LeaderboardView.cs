@@ -109,12 +109,12 @@ namespace DalriVex.FlatArmy
                 return;
 
             isStopped = true;
-            var palyers = Main.Instance.PhotonClient.Players;
+            var players = Main.Instance.PhotonClient.Players;
 
 
             // Except compares player references. A player object replaced by an equal but new
             // instance would count as both removed and added.
-            var removedPlayers = currentPlayers.Except(palyers).ToList();
+            var removedPlayers = currentPlayers.Except(players).ToList();
             removedPlayers.ForEach((p) =>
             {
                 Cards.Where((c) => c.AttachedPlayer == p)
@@ -126,7 +126,7 @@ namespace DalriVex.FlatArmy
                 });
             });
 
-            var addedPlayers = palyers.Except(currentPlayers).ToList();
+            var addedPlayers = players.Except(currentPlayers).ToList();
             addedPlayers.ForEach((p) =>
             {
                 var card = Instantiate(playerCardPrefab);
@@ -155,7 +155,7 @@ namespace DalriVex.FlatArmy
             targetTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, Cards.Count*80 + (Cards.Count-1)*10);
             // Copied so later changes to the client's list do not alter the snapshot used for the
             // next diff.
-            currentPlayers = new List<BasePlayer>(palyers);
+            currentPlayers = new List<BasePlayer>(players);
 
             // Indices are reassigned after removals so the stack has no gaps.
             for(int i = 0; i < Cards.Count; i++)

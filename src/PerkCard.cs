@@ -57,11 +57,11 @@ namespace DalriVex.FlatArmy
 			// The content is hidden while more than half a screen height outside the view, keeping
 			// the card's layout while skipping drawing.
 			var pos = Camera.main.WorldToScreenPoint(content.transform.position);
-			var viewBox = Screen.height * 0.5f;
-			var res = pos.y > -viewBox && pos.y < viewBox + Screen.height;
-			if (content.activeSelf != res)
+			var halfHeight = Screen.height * 0.5f;
+			var onScreen = pos.y > -halfHeight && pos.y < halfHeight + Screen.height;
+			if (content.activeSelf != onScreen)
 			{
-				content.SetActive(res);
+				content.SetActive(onScreen);
 			}
 		}
 

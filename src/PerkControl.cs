@@ -161,21 +161,21 @@ namespace DalriVex.FlatArmy {
 			BuildCurrentPerks();
 
 			int index = 0;
-			float speed = perksHeight + perksSpacing;
+			float rowStep = perksHeight + perksSpacing;
 			// Cards are stacked top-down by required level; each slot is height plus spacing, e.g.
 			// index 2 sits at 2 * 150 + 20 = 320 below the top.
 			foreach (var perk in currentPerks.OrderBy(p => p.Value.Perk.RequiredLevel)) {
 				PerkCard newPerk = perkPrefab.Clone() as PerkCard;
 				newPerk.Set(perk.Value.Perk, perk.Value.level, PerkClick);
 
-				newPerk.Rect.anchoredPosition = -Vector2.up * (index * speed + perksSpacing);
+				newPerk.Rect.anchoredPosition = -Vector2.up * (index * rowStep + perksSpacing);
 
 				perkCards.Add(newPerk);
 				index++;
 			}
 			// Content height covers all cards plus one trailing gap, e.g. 4 cards give 4 * 150 +
 			// 20 = 620.
-			scrollContent.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, index * speed + perksSpacing);
+			scrollContent.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, index * rowStep + perksSpacing);
 			scrollContent.anchoredPosition = Vector2.zero;
 
 			currentPerkPoint = CharacterData.Instance.PerkPoints;

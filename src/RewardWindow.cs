@@ -144,7 +144,7 @@ namespace DalriVex.FlatArmy
                 else
                 {
                     beautyInfo.gameObject.SetActive(false);
-                    SetupCommponWindow(content);
+                    SetupCommonWindow(content);
                 }
 
                 Main.Instance.Data.Set(Fields.RewardWindowState, true);
@@ -256,7 +256,7 @@ namespace DalriVex.FlatArmy
             beautyInfo.DamageImage.SetActive(current is WeaponItem);
         }
 
-        private void SetupCommponWindow(IRewardItem current)
+        private void SetupCommonWindow(IRewardItem current)
         {
             EffectManager.PlayUISoundByName("reward", 1);
 

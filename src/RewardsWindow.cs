@@ -57,7 +57,7 @@ namespace DalriVex.FlatArmy
 			Model.Set("btn_key_for_gold_button_text", ServerSettings.ChestPrice.ToString());
 
 			BindChangeField("update_end_game_stats", UpdateStats);
-			BindEvent(watchVideoButton.dataName, Watchvideo);
+			BindEvent(watchVideoButton.dataName, WatchVideo);
 			BindEvent(buyKeyButton.dataName, BuyKey);
 			UpdateStats();
 		}
@@ -104,7 +104,7 @@ namespace DalriVex.FlatArmy
 			}
 		}
 
-		private void Watchvideo()
+		private void WatchVideo()
 		{
 			DalriVex.Center.SGAds.ShowVideo("end_combat", (result) =>
 			{
@@ -239,19 +239,19 @@ namespace DalriVex.FlatArmy
 			// There are always four chests, so the chest indexes are 0 to 3.
 			for (var i = 0; i < 4; i++)
 			{
-				var obj = Instantiate(chestPrefab);
-				obj.SetActive(true);
-				obj.transform.SetParentClear(chestPrefab.transform.parent);
+				var chest = Instantiate(chestPrefab);
+				chest.SetActive(true);
+				chest.transform.SetParentClear(chestPrefab.transform.parent);
 
 				// Copied so each listener keeps its own index instead of sharing the loop
 				// variable.
 				var cIndex = i;
-				obj.GetComponent<Button>().onClick.AddListener(() =>
+				chest.GetComponent<Button>().onClick.AddListener(() =>
 				{
 					ChestOpened(cIndex);
 				});
 
-				chests.Add(obj);
+				chests.Add(chest);
 			}
 
 			if (stats.localPlayer.keys > 0)

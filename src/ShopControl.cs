@@ -207,13 +207,13 @@ namespace DalriVex.FlatArmy {
 
 		private void OnFreeItemPress() {
 			if (Center.SGAds.IsVideoReady("hangar_shop")) {
-				Watchvideo();
+				WatchVideo();
 			} else {
 				Main.Send("messagebox_show", this, MessageContent.GetWindow("notify", L._("ads_is_not_available_now"), "ok"));
 			}
 		}
 
-		private void Watchvideo() {
+		private void WatchVideo() {
 			Center.SGAds.ShowVideo("hangar_shop", result => {
 				// Gold is granted only for a finished video; skipped or failed views give nothing.
 				if (result == ShowResult.Finished) {

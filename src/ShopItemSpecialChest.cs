@@ -56,18 +56,18 @@ namespace DalriVex.FlatArmy
 		/// Gets time to next time chest refills
 		/// </summary>
 		/// <value>The time to refill.</value>
-		public string ElapsedTimeText
+		public string TimeToRefillText
 		{
 			get{
-				int timeIndex = (int)(GlobalTimeDelta.TotalSeconds % ServerSettings.TimedChestDuration);
-				TimeSpan elapsed = TimeSpan.FromSeconds(ServerSettings.TimedChestDuration - timeIndex);
-				if (elapsed.TotalDays < 1)
+				int secondsIntoCycle = (int)(GlobalTimeDelta.TotalSeconds % ServerSettings.TimedChestDuration);
+				TimeSpan timeToRefill = TimeSpan.FromSeconds(ServerSettings.TimedChestDuration - secondsIntoCycle);
+				if (timeToRefill.TotalDays < 1)
 				{
 					return string.Format("{0:D1}:{1:D2}:{2:D2}",
-					                     elapsed.Hours, elapsed.Minutes, elapsed.Seconds);
+					                     timeToRefill.Hours, timeToRefill.Minutes, timeToRefill.Seconds);
 				}
 				return string.Format("{3:D1}.{0:D2}:{1:D2}:{2:D2}",
-				                     elapsed.Hours, elapsed.Minutes, elapsed.Seconds, elapsed.Days);
+				                     timeToRefill.Hours, timeToRefill.Minutes, timeToRefill.Seconds, timeToRefill.Days);
 			}
 		}
 		

@@ -110,9 +110,9 @@ namespace DalriVex.FlatArmy
                 stickBase = roundTransform as RectTransform;
             stickPointer = stickBase.FindChild("center") as RectTransform;
 
-            var fingerTransfomr = stickPointer.FindChild("finger");
-            if (fingerTransfomr != null)
-                finger = fingerTransfomr.gameObject;
+            var fingerTransform = stickPointer.FindChild("finger");
+            if (fingerTransform != null)
+                finger = fingerTransform.gameObject;
             centerImage = stickPointer.GetComponent<Image>();
         }
 
@@ -120,27 +120,27 @@ namespace DalriVex.FlatArmy
         Vector2 pointerScreenPoint = Vector2.zero;
 
         /// <summary>
-        /// libH is 22% of screen height times ControlScale; e.g. 1080 high at scale 1 gives about
+        /// placementUnit is 22% of screen height times ControlScale; e.g. 1080 high at scale 1 gives about
         /// 237.6, so the moving stick sits at (285, 237.6). A type outside these cases keeps the
         /// previous point.
         /// </summary>
         void SetDefaultBaseScreenPos()
         {
-            var libH = Screen.height * 0.22f * ControlScale;
+            var placementUnit = Screen.height * 0.22f * ControlScale;
 
             switch (Type)
             {
                 case StickerType.Moving:
-                    baseScreenPoint = new Vector2(libH * 1.20f, libH);
+                    baseScreenPoint = new Vector2(placementUnit * 1.20f, placementUnit);
                     break;
                 case StickerType.Shooting:
-                    baseScreenPoint = new Vector2(Screen.width - libH * 1.20f, libH);
+                    baseScreenPoint = new Vector2(Screen.width - placementUnit * 1.20f, placementUnit);
                     break;
                 case StickerType.Grenade:
-                    baseScreenPoint = new Vector2(Screen.width - libH * 1.20f, libH * 2.5f);
+                    baseScreenPoint = new Vector2(Screen.width - placementUnit * 1.20f, placementUnit * 2.5f);
                     break;
                 case StickerType.Melee:
-                    baseScreenPoint = new Vector2(Screen.width - libH * 0.50f, libH * 1.8f);
+                    baseScreenPoint = new Vector2(Screen.width - placementUnit * 0.50f, placementUnit * 1.8f);
                     break;
             }
         }

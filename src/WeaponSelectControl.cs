@@ -141,8 +141,8 @@ namespace DalriVex.FlatArmy
 
             // Content height is count × (row + 20); e.g. 3 rows of 100 give 360, and the first row
             // sits 20 below the top.
-            var multy = newSortList.Count * (elementHeight + spacing);
-            rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, multy);
+            var contentHeight = newSortList.Count * (elementHeight + spacing);
+            rect.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, contentHeight);
 
             // Sort
             var offset = spacing;
@@ -183,8 +183,8 @@ namespace DalriVex.FlatArmy
 
         void OnWeaponChange(ZEventArgs args)
         {
-            var val = (WeaponItem)args.Args[0];
-            CharacterData.Instance.ArmoryInfo.EquipWeapon(val);
+            var weapon = (WeaponItem)args.Args[0];
+            CharacterData.Instance.ArmoryInfo.EquipWeapon(weapon);
         }
 
         /// <summary>
