@@ -146,7 +146,7 @@ namespace DalriVex.FlatArmy
                 if (!CharacterData.Instance.TutorialCompleteCraft)
                 {
                     CharacterData.Instance.TutorialCompleteCraft = true;
-                    reward = WeaponItem.Create(this.currentCard.Rarity, (DamageTypeEnum)1);
+                    reward = WeaponItem.Create(this.currentCard.Rarity, DamageTypeEnum.Rifle);
                 }
 
                 // Card colors and the parts list are refreshed before the currency and parts are

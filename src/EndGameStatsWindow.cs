@@ -60,7 +60,7 @@ namespace DalriVex.FlatArmy
 			}
 
 			// Button index 0 is "yes".
-			if ((int)args.Args[1] != 0)
+			if ((int)args.Args[1] != (int)MessageBoxResult.YES)
 			{
 				return;
 			}

@@ -152,7 +152,7 @@ namespace DalriVex.FlatArmy
             var targetTransform = transform as RectTransform;
             // Height fits the card stack: 80 per row plus 10 between rows, e.g. 3 cards give 3*80
             // + 2*10 = 260. With no cards this gives -10.
-            targetTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, Cards.Count*80 + (Cards.Count-1)*10);
+            targetTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, Cards.Count*LeaderboardCard.RowHeight + (Cards.Count-1)*LeaderboardCard.Spacing);
             // Copied so later changes to the client's list do not alter the snapshot used for the
             // next diff.
             currentPlayers = new List<BasePlayer>(players);

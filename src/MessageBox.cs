@@ -118,7 +118,7 @@ namespace DalriVex.FlatArmy
                 info.group.interactable = false;
                 // Closing this way always reports button index 1, the second button, "no" in a
                 // yes/no window.
-                Main.Send(Events.MessageBoxClosed, this, id, 1, currentContent.Content);
+                Main.Send(Events.MessageBoxClosed, this, id, (int)MessageBoxResult.NO, currentContent.Content);
                 Main.Instance.Data.Set(Fields.CurrentId, null);
                 currentContent = null;
             });

@@ -395,7 +395,7 @@ namespace DalriVex.FlatArmy
 		{
 			// Args[0] is the window id and Args[1] the pressed button index; 0 is "yes" in the
 			// order given at line 85.
-			if (args.Args[0].ToString() == "change_language" && ((int)args.Args[1]) == 0)
+			if (args.Args[0].ToString() == "change_language" && (int)args.Args[1] == (int)MessageBoxResult.YES)
 			{
 				Options.SetLanguage(selectedLanguage, s =>
 				{

@@ -47,7 +47,7 @@ namespace DalriVex.FlatArmy {
 			var eventKey = args.Args[0].ToString();
 			var eventAnswer = (int)args.Args[1];
 			if (eventKey == "perks_reset") {
-				if (eventAnswer == 0) {
+				if (eventAnswer == (int)MessageBoxResult.YES) {
 					int gold = CharacterData.Instance.GetCurrency(CurrencyEnum.Gold);
 					// Gold is checked before any perk changes, so a short balance leaves levels
 					// and points as they were.
@@ -208,9 +208,9 @@ namespace DalriVex.FlatArmy {
 		}
 		private void CheckBlinkButtons() {
 			// Blinking is due when some unlocked perk costs no more than the pending points; the
-			// back button blinks only on panel 1 outside the main menu.
+			// back button blinks only on the main screen panel outside the main menu.
 			bool needPerkUp = StuffManager.Instance.Perks.Count(p => p.RequiredLevel <= CharacterData.Instance.Level && p.Cost <= currentPerkPoint) > 0;
-			Main.Instance.Data.Set(ButtonControl.GetBlinkKey("back"), needPerkUp && Main.Instance.Data.GetInt("panel") == 1 && !Main.Instance.Data.GetBool("main_menu"));
+			Main.Instance.Data.Set(ButtonControl.GetBlinkKey("back"), needPerkUp && Main.Instance.Data.GetInt("panel") == (int)PanelEnum.MainScreen && !Main.Instance.Data.GetBool("main_menu"));
 			Main.Send("change_blink_button", this, "perks", needPerkUp);
 		}
 	}

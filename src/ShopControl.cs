@@ -53,8 +53,8 @@ namespace DalriVex.FlatArmy {
 						 where w.SaleType == 1
 						 orderby w.Value, w.Price descending
 						 select w;
-			AddList(tabs[0].Toggle, chests.Where(o => (o.Custom == 1)).Cast<WindowItem>().ToList());
-			AddList(tabs[1].Toggle, chests.Where(o => (o.Custom == 2)).Cast<WindowItem>().ToList());
+			AddList(tabs[0].Toggle, chests.Where(o => (o.Custom == (int)Rarity.Uncommon)).Cast<WindowItem>().ToList());
+			AddList(tabs[1].Toggle, chests.Where(o => (o.Custom == (int)Rarity.Rare)).Cast<WindowItem>().ToList());
 			AddList(tabs[2].Toggle, StuffManager.Instance.Sales.Where(w => w.ItemType == PurchaseType.Tags).Cast<WindowItem>().ToList());
 			videoButton = AddFreeGoldItem(tabs[3].Toggle);
 			AddList(tabs[3].Toggle, StuffManager.Instance.IAPs.Where(w => w.Type == IAPType.GoldChest).Cast<WindowItem>().ToList());
