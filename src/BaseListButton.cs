@@ -28,7 +28,7 @@ namespace DalriVex.FlatArmy
 
 		public BaseListButton Clone(string itemName)
 		{
-			BaseListButton clone = (BaseListButton)Instantiate(this);
+			BaseListButton clone = Instantiate(this);
 			clone.transform.SetParentClear(this.transform.parent);
 			clone.name = itemName;
 			// Activating runs Awake on a clone of an inactive template, so its button is cached

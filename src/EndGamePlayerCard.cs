@@ -58,7 +58,7 @@ namespace DalriVex.FlatArmy
 
 		public void Set(EndGameStat gameStat, EndGamePlayerStat stat, Action<EndGamePlayerCard> reportCallback)
 		{
-			var isMine = gameStat.localPlayer == stat;;
+			var isMine = gameStat.localPlayer == stat;
 			avatarImg.sprite = stat.avatar;
 
 			// In team modes the colour marks allies against enemies. Otherwise it marks the local

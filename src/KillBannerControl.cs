@@ -266,7 +266,6 @@ namespace DalriVex.FlatArmy
 		{
 			get
 			{
-				var weaponSelectState = Model.GetBool("weapon_select_panel_state");
 				return !Main.Instance.Data.GetBool("endgame_counter_state")
 					&& !Main.Instance.Data.GetBool("killer_info_showing_state");
 			}

@@ -106,7 +106,7 @@ namespace DalriVex.FlatArmy
 
 			for (int i = 1; i <= Perk.MaxPerkLevel; ++i)
 			{
-				var bar = (GameObject)Instantiate(barPrefab);
+				var bar = Instantiate(barPrefab);
 				bar.SetActive(true);
 				bar.transform.SetParentClear(barPrefab.transform.parent);
 				bar.transform.GetChild(0).GetComponent<Image>().enabled = (perkLevel >= i);

@@ -186,10 +186,9 @@ namespace DalriVex.FlatArmy {
 		}
 
 		private void PerkClick(StuffPerk perk) {
-			int maxPoints = currentPerkPoint;
 			// A click is ignored when the pending balance cannot cover the cost or the card is
 			// already at its maximum level.
-			if (perk.Cost > maxPoints) {
+			if (perk.Cost > currentPerkPoint) {
 				return;
 			}
 			var card = perkCards.FirstOrDefault(p => p.Perk == perk);

@@ -69,8 +69,7 @@ namespace DalriVex.FlatArmy {
 		}
 
 		private void OnOpenWindow(ZEventArgs args) {
-			object data = args.Args[0];
-			currentItem = data as WindowItem;
+			currentItem = args.Args[0] as WindowItem;
 			header.text = currentItem.DisplayName;
 			description.text = currentItem.DisplayDesc;
 			icon.sprite = currentItem.Icon;
@@ -79,14 +78,12 @@ namespace DalriVex.FlatArmy {
 				var item = currentItem as ShopItem;
 				// For soft-currency packs the description is replaced by the amount contained.
 				if (item.ItemType == PurchaseType.Tags) {
-					string amount = string.Format("{0} {1} {2}", L._("contain"), item.Value, L._("soft_name"));
-					description.text = amount;
+					description.text = string.Format("{0} {1} {2}", L._("contain"), item.Value, L._("soft_name"));
 				}
 
 			} else if (currentItem is InApplicationPurchase) {
 				var iap = currentItem as InApplicationPurchase;
-				string amount = string.Format("{0} {1} {2}", L._("contain"), iap.Amount, L._("hard_name"));
-				description.text = amount;
+				description.text = string.Format("{0} {1} {2}", L._("contain"), iap.Amount, L._("hard_name"));
 
 			}
 

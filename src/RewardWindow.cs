@@ -234,14 +234,14 @@ namespace DalriVex.FlatArmy
                 beautyInfo.itemInfo.Content.text = ((int)item.DPS).ToString();
                 // Localization key built from the rarity and damage type as integers, for example
                 // weapon_rarity_2_1.
-                beautyInfo.Name.text = L._(string.Format("weapon_rarity_{0}_{1}", (int) item.Rarity, (int) (byte) item.StuffWeapon.DamageType));
+                beautyInfo.Name.text = L._(string.Format("weapon_rarity_{0}_{1}", (int) item.Rarity, (int) item.StuffWeapon.DamageType));
                 beautyInfo.Name.color = Helper.GetRarityColor(item.Rarity);
             }
             if(current is ArmorItem)
             {
                 var item = (current as ArmorItem);
                 beautyInfo.itemInfo.Content.text = ((int)item.Armor).ToString();
-                beautyInfo.Name.text = L._(string.Format("armor_rarity_{0}_{1}", (int) item.Rarity, (int) (byte) item.StuffArmor.Slot));
+                beautyInfo.Name.text = L._(string.Format("armor_rarity_{0}_{1}", (int) item.Rarity, (int) item.StuffArmor.Slot));
                 beautyInfo.Name.color = Helper.GetRarityColor(item.Rarity);
             }
 
