@@ -239,7 +239,7 @@ namespace DalriVex.FlatArmy
 		private void ConfigStickers()
 		{
 			// Builds one selector entry per sticker type ordered by enum value, so the list index
-			// is expected to match the enum's int value, which line 219 relies on.
+			// is expected to match the enum's int value, which the selector's index relies on.
 			stickersTypes = Helper.GetEnumValues<StickerTypeEnum>()
 				.Select((o) => { var info = new StickerInfo(); info.Type = o; return info; })
 				.OrderBy(o => (int)o.Type)
@@ -394,7 +394,7 @@ namespace DalriVex.FlatArmy
 		private void OnLanguageChanged(ZEventArgs args)
 		{
 			// Args[0] is the window id and Args[1] the pressed button index; 0 is "yes" in the
-			// order given at line 85.
+			// order given in OpenMessage.
 			if (args.Args[0].ToString() == "change_language" && (int)args.Args[1] == (int)MessageBoxResult.YES)
 			{
 				Options.SetLanguage(selectedLanguage, s =>
