@@ -84,6 +84,10 @@ namespace DalriVex.FlatArmy
 				{
 					SaveData();
 				}
+				else
+				{
+					Update();
+				}
 
 				WebClient.SendSavedData(currentData, CharacterData.Instance, force);
 				Debug.Log("[AccountManager] sending data to server");

@@ -81,6 +81,12 @@ namespace FlatArmy.Tests
             Assert.Equal(15, CharacterData.Manager.TryToLoadData().GetCurrency(CurrencyEnum.Gold));
             Game.Frames(750);
             Assert.Equal(15, ServerSave().GetCurrency(CurrencyEnum.Gold));
+            // The upload timer coming due right after a change, before the save timer.
+            CharacterData.Instance.ChangeCurrency(CurrencyEnum.Gold, 5);
+            CharacterData.Manager.NeedSave();
+            typeof(Main).GetMethod("SaveUpload", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Main.Instance, null);
+            Game.Pump(() => false, 1);
+            Assert.Equal(20, ServerSave().GetCurrency(CurrencyEnum.Gold));
 
             // The engine's pause message, the app coming back after 31 minutes.
             var pause = typeof(Main).GetMethod("OnApplicationPause", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -89,7 +95,7 @@ namespace FlatArmy.Tests
             pause.Invoke(Main.Instance, new object[] { false });
             Assert.Equal("LoadDataState", Game.State);
             Assert.True(Game.WaitState("HangarState"));
-            Assert.Equal(15, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
+            Assert.Equal(20, CharacterData.Instance.GetCurrency(CurrencyEnum.Gold));
         }
 
         [Fact]
