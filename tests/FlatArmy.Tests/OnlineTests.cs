@@ -227,8 +227,17 @@ namespace FlatArmy.Tests
             Game.Click("play");
             var info = Main.Instance.Data.Get<SquadGameInfo>("squad_setup_game_info");
             friendChat.Subscribe(new[] { info.ChannelName });
-            friendChat.PublishMessage(info.ChannelName, new SquadPlayerInfo { Nickname = "Squad7", Status = SquadPlayerStatusEnum.Online });
-            Assert.True(Pump(() => info.Players.Count == 2));
+            // As a member does (SquadSetupState.CheckForOnline), the friend sends his info every second: the master may not be in the channel yet.
+            var sent = System.DateTime.MinValue;
+            Assert.True(Pump(() =>
+            {
+                if (System.DateTime.UtcNow > sent.AddSeconds(1))
+                {
+                    sent = System.DateTime.UtcNow;
+                    friendChat.PublishMessage(info.ChannelName, new SquadPlayerInfo { Nickname = "Squad7", Status = SquadPlayerStatusEnum.Online });
+                }
+                return info.Players.Count == 2;
+            }));
             Game.Click("back");
             Assert.True(Pump(() => Main.Instance.Data.GetString("current_messagebox_id") == "leave_squad_window"));
             FlatArmy.Host.Program.Line("messagebox_button_press 0", new[] { "messagebox_button_press", "0" });
